@@ -1,0 +1,65 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace ConfigToolGUI.Tools
+{
+    public class Wildcard : Regex
+    {
+        public Wildcard(string pattern)
+            : base(HexWildcardToRegex(pattern))
+        {
+        }
+        public Wildcard(string pattern, RegexOptions options)
+            : base(HexWildcardToRegex(pattern), options)
+        {
+        }
+
+        /// <summary>
+        /// A valid filter is one to eight tokens, each two hex digits, a "*", or a "??".
+        /// </summary>
+        public static bool IsFilterValid(string filter)
+        {
+            var test = new Regex("^([0-9a-fA-F]{2}|\\*|\\?{2}){1,8}$"); 
+            return test.IsMatch(filter);
+        }
+
+        /// <summary>
+        /// Each hex byte pair is read as a decimal number minus 30, so "31" becomes "1". Pairs
+        /// using A to F are not decimal, so Convert.ToInt16 throws. "?" consumes two pattern
+        /// characters and matches any single character.
+        /// </summary>
+        private static string HexWildcardToRegex(string pattern)
+        {
+            var result = new StringBuilder();
+            for (int i = 0; i < pattern.Length; i++)
+            {
+
+                var temp = new StringBuilder();
+
+                switch (pattern[i])
+                {
+                    case '*':
+                        result.Append("[0-9a-fA-F]*");
+                        break;
+
+                    case '?':
+                        result.Append(".");
+                        i++;
+                        break;
+
+                    default:
+                        temp.Append(pattern[i++]);
+                        temp.Append(pattern[i]);
+                        result.Append(Convert.ToInt16(temp.ToString()) - 30);
+                        break;
+                }
+            }
+
+
+            // Only the end is anchored, so "*3233" rejects "1234" but any prefix before a literal
+            // sequence still matches.
+            return result.ToString() + '$';
+        }
+    }
+}

@@ -11,6 +11,7 @@ namespace AT_ModemDriver
         /// <summary>
         /// These are powers of two, so one value can carry several error causes at once.
         /// </summary>
+        AT_ERRCODE_NONE        = 0,
         AT_ERRCODE_DATACORRUPT = 1,
         AT_ERRCODE_NORESPONSE  = 2,
         AT_ERRCODE_PINLOST     = 4,

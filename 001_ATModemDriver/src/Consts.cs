@@ -51,7 +51,11 @@ namespace AT_ModemDriver
         /// <summary>
         /// aktiv. Kommunikation läuft. 
         /// </summary>
-        SW_CommunicationOK
+        SW_CommunicationOK,
+        /// <summary>
+        /// Treiber noch nicht initialisiert.
+        /// </summary>
+        HW_NotInitialized
     }
 
     /// <summary>

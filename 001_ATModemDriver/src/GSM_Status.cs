@@ -34,8 +34,9 @@ namespace AT_ModemDriver
         CSD_CONNECTED			   =(1 << 22),
         GSM_PIN_2468_USED		   =(1 << 23),
         /// <summary>
-        /// Bits 24 to 27 are unused.
+        /// Bits 25 to 27 are unused.
         /// </summary>
+        GSM_DATA_AVAILABLE         =(1 << 24),
         GSM_CSD_REQUESTED		   =(1 << 28),
 	    GSM_UMTS_NETWORK           =(1 << 29)    
     };

@@ -756,7 +756,7 @@ namespace AT_ModemDriver
                 }
 
                 RS232Error at_readStatus = rs232.uart_read(ref at_ReadString);
-                if (at_readStatus == RS232Error.RS232_ERR_NO_ERROR)
+                if (at_readStatus == RS232Error.Ok)
                 {
                     at_atrsp = this.at_cmd_parser(at_ReadString);
                 }

@@ -24,6 +24,11 @@ namespace SerialDeviceDetection
             /// in the line.
             /// </summary>
             FilterKeyWord_LineStartsWithVelmefenTrace = 32,
+
+            // Combinations used by the device models' filter lists.
+            Regex = FilterKeyWord_LineStartsWith | PrepareLine_RemoveAllBeforeKeyWord | FilterKeyWord_LineStartsWithVelmefenTrace,
+            StartsWith = FilterKeyWord_LineStartsWith | PrepareLine_RemoveAllBeforeKeyWord,
+            Standard = FilterKeyWord_Anywhere | PrepareLine_RemoveAllBeforeKeyWord,
         }
 
         internal string DetectString { get; set; }

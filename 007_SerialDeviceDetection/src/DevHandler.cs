@@ -159,11 +159,11 @@ namespace SerialDeviceDetection
         /// <param name="EvA"></param>
         private void HandleDetectThreadErrors(DevHandlerErrorEventArgs EvA)
         {
-            // BeginInvoke runs the error event on a thread-pool thread, so handlers may call Stop,
+            // The error event runs on a thread-pool thread, so handlers may call Stop,
             // which joins the read thread, without deadlocking it.
             dlgt_OnNewError = OnNewError;
 
-            dlgt_OnNewError.BeginInvoke(EvA, null, null);
+            System.Threading.ThreadPool.QueueUserWorkItem(o => dlgt_OnNewError(EvA));
         }
 
         /// <summary>

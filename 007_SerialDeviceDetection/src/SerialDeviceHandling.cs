@@ -94,9 +94,9 @@ namespace SerialDeviceDetection
 
         public void Send(string data)
         {
-            // Sending needs a handler that exists and is in the Running state. Otherwise the call
+            // Sending needs a handler that exists and whose port is open. Otherwise the call
             // throws, rather than dropping the text without notice.
-            if (DeviceHandler != null && DeviceHandler.State == DevHandlerState.Running)
+            if (DeviceHandler != null && DeviceHandler.State == DevHandlerCOMStatus.PortOpen)
             {
                 try
                 {

@@ -1,4 +1,3 @@
-using System.Windows.Forms; //zu testzwecken
 using System.Threading;
 using System.Diagnostics;
 

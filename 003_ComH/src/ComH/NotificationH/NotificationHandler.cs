@@ -9,8 +9,7 @@ namespace ComH.NotificationH
     internal class NotificationHandler
     {
         /// <summary>
-        /// Each delegate type exists so that BeginInvoke can run the matching handler
-        /// asynchronously.
+        /// Each delegate is run on a thread-pool thread.
         /// </summary>
         private delegate void Dlgt_MsgNotify(object msg);
         private Dlgt_MsgNotify dlgt_msgnotify;
@@ -25,17 +24,17 @@ namespace ComH.NotificationH
             dlgt_msgnotify = new Dlgt_MsgNotify(MsgNotification);
             // Fire-and-forget: no callback and no EndInvoke, so an exception thrown by the
             // listener never reaches the caller.
-            dlgt_msgnotify.BeginInvoke(msg, null, null);
+            System.Threading.ThreadPool.QueueUserWorkItem(o => dlgt_msgnotify(o), msg);
         }
         internal void ErrorNotify(object error)
         {
             dlgt_errornotify = new Dlgt_ErrorNotify(ErrorNotification);
-            dlgt_errornotify.BeginInvoke(error, null, null);
+            System.Threading.ThreadPool.QueueUserWorkItem(o => dlgt_errornotify(o), error);
         }
         internal void StatusNotify(object infos)
         {
             dlgt_infonotify = new Dlgt_InfoNotify(InfoNotification);
-            dlgt_infonotify.BeginInvoke(infos, null, null);
+            System.Threading.ThreadPool.QueueUserWorkItem(o => dlgt_infonotify(o), infos);
         }
 
         private void MsgNotification(object _msg)

@@ -27,12 +27,12 @@ namespace ComH.SMSH
 
 
         /// <summary>
-        /// Gerr reports failure only through the ModemError branch. A constructor exception is
+        /// Gerr reports failure only through the UnableToStart branch. A constructor exception is
         /// rethrown, so the caller sees an exception rather than FailedToInitialise.
         /// </summary>
         internal SMSHandler(ref GenError Gerr)
 		{
-			ATDriverError err = ATDriverError.OK;
+			ATDriverError err = ATDriverError.Ok;
 
 
             try
@@ -42,12 +42,12 @@ namespace ComH.SMSH
             catch (Exception e)
             {
                 Trace.WriteLine("ModemError, received Exception: " + e.ToString());
-                err = ATDriverError.ModemError;
+                err = ATDriverError.UnableToStart;
                 throw;
             }
 
             
-            if (err == ATDriverError.ModemError)
+            if (err == ATDriverError.UnableToStart)
             {
                 Trace.WriteLine("ModemError: Unable to start Modem -> check: ComPort free; Modem connected");
                 Gerr = GenError.FailedToInitialise;
@@ -80,7 +80,7 @@ namespace ComH.SMSH
         /// </summary>
         private void ATDIF_NewDriverState(object sender, ATDriverStatusEventArgs e)
         {
-             Interface.Interface.ThrowEvent( new ATModemStateEventArgs(e.DriverState, ATDIF.GetSignalPower(), ATDIF.GetAllGSMSettings().band));
+             Interface.Interface.ThrowEvent( new Interface.ATModemStateEventArgs(e.DriverState, ATDIF.GetSignalPower(), ATDIF.GetAllGSMSettings().band));
         }
 
 
@@ -95,7 +95,7 @@ namespace ComH.SMSH
             GSM_Settings gsmset = ATDIF.GetAllGSMSettings();   
             ATDriverState state = ATDIF.GetDriverState();
 
-            Interface.Interface.ThrowEvent(new ATModemStateEventArgs(state, SignalPower, gsmset.band));
+            Interface.Interface.ThrowEvent(new Interface.ATModemStateEventArgs(state, SignalPower, gsmset.band));
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace ComH.SMSH
             {
                 ATErrorEventArgs ev = (ATErrorEventArgs)e;
                 Interface.ATModemDriverError err = new Interface.ATModemDriverError();
-                err.ATModemError = ev.ErrorCode;
+                err.ATModemError = (Interface.ModemError)ev.ErrorCode;
                 NotificationH.NotifyHComIF.ErrorNotify(err);
             }
             else if (e is ATInfoEventArgs)
@@ -132,10 +132,10 @@ namespace ComH.SMSH
 
                 // SMSSent and SMSNotSent both release the waiting sender. messagesent must be
                 // written before Set so the sender reads the right outcome.
-                if (ev.Info == ATDriverInfo.SMSSent || ev.Info == ATDriverInfo.SMSNotSent ) 
+                if (ev.Info == ATDriverInfo.MsgSent || ev.Info == ATDriverInfo.MsgNotSent ) 
                 {
                      Trace.WriteLine(" 2 Modem notify msgsend received! -> going to release sms transmitter thread");
-                    if (ev.Info ==ATDriverInfo.SMSSent)
+                    if (ev.Info ==ATDriverInfo.MsgSent)
                         messagesent = true;
                     else
                     {
@@ -144,7 +144,7 @@ namespace ComH.SMSH
                     SMSH_ARE.Set();
                 }
 
-                if (ev.Info == ATDriverInfo.SMSDelivered)
+                if (ev.Info == ATDriverInfo.MsgDelivered)
                 {
                     Interface.Interface.ThrowEvent(new Interface.SMSDeliveredEventArgs(ev.clip, ev.SMSId));
                 }             
@@ -198,11 +198,11 @@ namespace ComH.SMSH
         {
             // Sends are serialised by the single SMSH_ARE. Concurrent callers could consume each
             // other's completion signal.
-            ATDriverError error = ATDriverError.OK;
+            ATDriverError error = ATDriverError.Ok;
 
             error = ATDIF.SendSMS(num, msg);
 
-            if (error == ATDriverError.OK)
+            if (error == ATDriverError.Ok)
             {
                  Trace.WriteLine(" 1 'SendSMS' triggered -> goint to wait for modem to response");
 
@@ -210,7 +210,7 @@ namespace ComH.SMSH
                 // line could still be overwritten.
                 messagesent = false;
 
-                // Waits up to 30 s for the modem's result. A timeout is reported as GeneralError.
+                // Waits up to 30 s for the modem's result. A timeout is reported as Error.
                 if (SMSH_ARE.WaitOne(30000, false))
                 {
                     Trace.WriteLine(" 3 sms transmitter released due to set ");
@@ -218,13 +218,13 @@ namespace ComH.SMSH
                 else
                 {
                     Trace.WriteLine(" 3 sms transmitter released due to timeout");
-                    error = ATDriverError.GeneralError; //timeout
+                    error = ATDriverError.Error; //timeout
                 }
           
             }
 
             // Success requires both an accepted command and an SMSSent confirmation.
-            if (error == ATDriverError.OK && messagesent)
+            if (error == ATDriverError.Ok && messagesent)
                 return ErrSMSH.OK;
             else
             {

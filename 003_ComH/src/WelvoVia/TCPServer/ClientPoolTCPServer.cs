@@ -110,15 +110,6 @@ namespace WelvoVia.TCPServer
             {
                 bool joined = listenerThread.Join(2000);
                 System.Diagnostics.Debug.Assert(joined, "Thread '" + ThreadName + "' did not join before timeout!");
-                // If timeout occurs or thread is otherwise unjoinable, 
-                // try to abort it.
-                if (!joined)
-                {
-                    // Abort is only the fallback after the join times out. The listener thread
-                    // catches the resulting ThreadAbortException and still stops the listener and
-                    // the client service in its finally.
-                    listenerThread.Abort();
-                }
             }
             IsStarted = false;
         }

@@ -22,13 +22,13 @@ namespace TrackingDevices.Velmefen
     /// dereference it without a null check.
     /// </summary>
     VelmefenInboxState DeviceInitInbox = new VelmefenInboxState();
-    VelmefenOutboxState DeviceInitOutbox = new VelmefenOutboxState();
+    TelicOutboxState DeviceInitOutbox = new TelicOutboxState();
     /// <summary>
     /// The server-initiated pair stays null until the first server-initiated exchange; every reader
     /// of these two fields has to allow for null.
     /// </summary>
     VelmefenInboxState ServerInitInbox;
-    VelmefenOutboxState ServerInitOutbox;
+    TelicOutboxState ServerInitOutbox;
 
     #region Statistics
     public WelvoVia.Centaur.Common.MessagingStatistics Statistics { get; set; }
@@ -70,7 +70,7 @@ namespace TrackingDevices.Velmefen
           }
           if (this.DeviceInitOutbox == null)
           {
-            this.DeviceInitOutbox = new VelmefenOutboxState();
+            this.DeviceInitOutbox = new TelicOutboxState();
           }
           this.Inbox = this.DeviceInitInbox;
           this.Outbox = this.DeviceInitOutbox;
@@ -82,7 +82,7 @@ namespace TrackingDevices.Velmefen
           }
           if (this.ServerInitOutbox == null)
           {
-            this.ServerInitOutbox = new VelmefenOutboxState();
+            this.ServerInitOutbox = new TelicOutboxState();
           }
           this.Inbox = this.ServerInitInbox;
           this.Outbox = this.ServerInitOutbox;
@@ -163,7 +163,7 @@ namespace TrackingDevices.Velmefen
       this.Inbox.ReceiveMessage(deviceMsgContainer.ParsedMessage);
 
       // Set outbox state to confirmed, if the incomming message is acknowledging an outgoing request
-      if (Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch((VelmefenInboxState)this.Inbox, (VelmefenOutboxState)this.Outbox))
+      if (Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch((VelmefenInboxState)this.Inbox, (TelicOutboxState)this.Outbox))
       {
         this.Outbox.State = OutgoingMsgState.Confirmed;
       }
@@ -227,7 +227,7 @@ namespace TrackingDevices.Velmefen
       // device-initiated pair; anything else opens a new server-initiated exchange.
       TCPStateType retVal;
       // Outgoing messages, that are respond messages ...
-      if (VelmefenMessaging.IsSet(velmefenMsg.Header.MsgCodeMotivation, VelmefenMsgMotivation.AckResponse))
+      if (TelicMessaging.IsSet(velmefenMsg.Header.MsgCodeMotivation, TelicMsgMotivation.AckResponse))
       {
         retVal = TCPStateType.TCPDeviceInitiated;
       }
@@ -252,7 +252,7 @@ namespace TrackingDevices.Velmefen
       if (incomingMsg.ParsedMessage is VelmefenMessage)
       {
         VelmefenMessage tm = (VelmefenMessage)incomingMsg.ParsedMessage;
-        if (VelmefenMessaging.IsSet(tm.Header.MsgCodeMotivation, VelmefenMsgMotivation.AckResponse))
+        if (TelicMessaging.IsSet(tm.Header.MsgCodeMotivation, TelicMsgMotivation.AckResponse))
         {
           retVal = TCPStateType.TCPServerInitiated;
         }
@@ -323,7 +323,7 @@ namespace TrackingDevices.Velmefen
         return false;
       }
       // Check if there was any message that demanded an acknowledgement
-      if (VelmefenMessaging.IsSet(this.DeviceInitInbox.LastMessage.Header.MsgCodeMotivation, VelmefenMsgMotivation.AckRequest))
+      if (TelicMessaging.IsSet(this.DeviceInitInbox.LastMessage.Header.MsgCodeMotivation, TelicMsgMotivation.AckRequest))
       {
         // The result of this call is discarded; it has no effect on the value returned here.
         Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch(this.DeviceInitInbox, this.DeviceInitOutbox);
@@ -335,7 +335,7 @@ namespace TrackingDevices.Velmefen
       {
         serverInitMessageUnconfirmed = false;
       }
-      else if (VelmefenMessaging.IsSet(this.ServerInitOutbox.LastMessage.Header.MsgCodeMotivation, VelmefenMsgMotivation.AckRequest))
+      else if (TelicMessaging.IsSet(this.ServerInitOutbox.LastMessage.Header.MsgCodeMotivation, TelicMsgMotivation.AckRequest))
       {
         // Only a request that demanded an acknowledgement and is still Sent or Unsent blocks the
         // connection; an unacknowledged message with no AckRequest never does.

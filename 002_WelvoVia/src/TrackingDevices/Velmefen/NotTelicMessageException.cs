@@ -55,7 +55,12 @@ namespace TrackingDevices.Velmefen
       TelicMsg = null;
     }
 
-    public NotTelicMessageException(string message, TelicMessage telicMsg, Exception innerException)
+    public NotTelicMessageException(string message, DeviceMessage deviceMsg)
+      : this(message, deviceMsg, null)
+    {
+    }
+
+    public NotTelicMessageException(string message, VelmefenMessage telicMsg, Exception innerException)
       : base((DeviceMessage)null, message, innerException)
     {
       DeviceMsg = null;
@@ -86,7 +91,7 @@ namespace TrackingDevices.Velmefen
 
     public DeviceMessage DeviceMsg { get; set; }
 
-    public TelicMessage TelicMsg { get; set; }
+    public VelmefenMessage TelicMsg { get; set; }
 
     public string MessageStr { get; set; }
 

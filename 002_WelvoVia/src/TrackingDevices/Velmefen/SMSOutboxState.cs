@@ -12,11 +12,11 @@ namespace TrackingDevices.Velmefen
     /// Hides the base property with the same cast; callers going through a TelicOutboxState
     /// reference use the base version.
     /// </summary>
-    public new TelicMessage LastMessage
+    public new VelmefenMessage LastMessage
     {
       get
       {
-        return (TelicMessage)lastMessage;
+        return (VelmefenMessage)lastMessage;
       }
     }
     #endregion

@@ -5,7 +5,7 @@ using WelvoVia.Centaur.DeviceProtocols;
 namespace TrackingDevices.Velmefen
 {
   /// <summary>
-  /// SMS link state; unlike serial, it rejects any incoming message that is not a TelicMessage.
+  /// SMS link state; unlike serial, it rejects any incoming message that is not a VelmefenMessage.
   /// </summary>
   internal class SMSProtocolState : ProtocolState
   {
@@ -15,7 +15,7 @@ namespace TrackingDevices.Velmefen
     public SMSProtocolState()
       : base()
     {
-      this.Inbox = new TelicInboxState();
+      this.Inbox = new VelmefenInboxState();
       this.Outbox = new SMSOutboxState();
     }
     #endregion
@@ -28,15 +28,15 @@ namespace TrackingDevices.Velmefen
       if (deviceMsgContainer.ParsedMessage == null)
         throw new ArgumentException("deviceMsgContainer: the property Payload must not be null");
       // Throws for other types, whereas the serial state skips them without error.
-      if (!(deviceMsgContainer.ParsedMessage is TelicMessage))
+      if (!(deviceMsgContainer.ParsedMessage is VelmefenMessage))
         throw new ArgumentException("deviceMsgContainer: messages of type " +
           deviceMsgContainer.ParsedMessage.GetType().ToString() +
-          " are not supported. Only of type TelicMessage.");
+          " are not supported. Only of type VelmefenMessage.");
 
       Inbox.ReceiveMessage(deviceMsgContainer.ParsedMessage);
 
       // A match marks the outbox Confirmed, even for SMS where sending never blocks.
-      if (Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch((TelicInboxState)Inbox, (TelicOutboxState)Outbox))
+      if (Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch((VelmefenInboxState)Inbox, (TelicOutboxState)Outbox))
       {
         // NOTE: according to doc. only Shipment Mode seems to operate in
         //       this way. CallHomeCyclic acknowledge according to seq_nr
@@ -52,14 +52,14 @@ namespace TrackingDevices.Velmefen
     public override void ProcessOutgoing(object outgoingMsg)
     {
       if (outgoingMsg == null) throw new ArgumentNullException("outgoingMsg");
-      if (!(outgoingMsg is TelicMessage))
+      if (!(outgoingMsg is VelmefenMessage))
         throw new ArgumentException("The given type is not supported.");
 
       // The SMS outbox is always ready, so this only fails on the argument checks.
       Outbox.SendMessage(outgoingMsg);
 
       if (Statistics != null)
-        Statistics.Outgoing(outgoingMsg as TelicMessage);
+        Statistics.Outgoing(outgoingMsg as VelmefenMessage);
     }
 
     public override bool IsSupported(TransportMedium medium)

@@ -15,7 +15,7 @@ namespace TrackingDevices.Velmefen
     public SerialProtocolState()
       : base()
     {
-      this.Inbox = new TelicInboxState();
+      this.Inbox = new VelmefenInboxState();
       // Acknowledge checking later casts this to TelicOutboxState; any replacement must derive
       // from it.
       this.Outbox = new SMSOutboxState();
@@ -38,7 +38,7 @@ namespace TrackingDevices.Velmefen
       Inbox.ReceiveMessage(deviceMsgContainer.ParsedMessage);
 
       // Runs after the message is received, so LastMessage is the one just stored.
-      if (Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch((TelicInboxState)Inbox, (TelicOutboxState)Outbox))
+      if (Picotrack.PicotrackDevBehaviour.CheckAcknowledgeMatch((VelmefenInboxState)Inbox, (TelicOutboxState)Outbox))
       {
         // NOTE: according to doc. only Shipment Mode seems to operate in
         //       this way. CallHomeCyclic acknowledge according to seq_nr
@@ -59,13 +59,13 @@ namespace TrackingDevices.Velmefen
     public override void ProcessOutgoing(object outgoingMsg)
     {
       if (outgoingMsg == null) throw new ArgumentNullException("outgoingMsg");
-      if (!(outgoingMsg is TelicMessage))
+      if (!(outgoingMsg is VelmefenMessage))
         throw new ArgumentException("The given type is not supported.");
 
       Outbox.SendMessage(outgoingMsg);
 
       if (Statistics != null)
-        Statistics.Outgoing(outgoingMsg as TelicMessage);
+        Statistics.Outgoing(outgoingMsg as VelmefenMessage);
     }
 
     public override bool IsSupported(TransportMedium medium)

@@ -1,5 +1,4 @@
 using WelvoVia.Centaur.Common;
-using Toolbox.Math;
 
 namespace TrackingDevices.Velmefen
 {

@@ -177,7 +177,7 @@ namespace TrackingDevices.Velmefen
         /// <param name="motivation">Motivation to check.</param>
         /// <param name="flagToCheck">Flag to check in <paramref name="motivation"/>.</param>
         /// <returns>true if <paramref name="flagToCheck"/> is set in <paramref name="motivation"/>, false otherwise.</returns>
-        public static bool IsSet(TelicMsgMotivation motivation, TelicMsgMotivation flagToCheck)
+        public static bool IsSet(this TelicMsgMotivation motivation, TelicMsgMotivation flagToCheck)
         {
             // True only when every bit of flagToCheck is set; a combined flag needs all its bits
             // present.
@@ -396,22 +396,22 @@ namespace TrackingDevices.Velmefen
                     break;
                 case TelicMsgContentType.BasicConfiguration:
                     BasicConfig basconf;
-                    TelicConfig.ParsePayload(payload, out basconf);
+                    VelmefenConfig.ParsePayload(payload, out basconf);
                     retVal = basconf;
                     break;
                 case TelicMsgContentType.IPConfig:
                     IPConfig ipcfg;
-                    TelicConfig.ParsePayload(payload, out ipcfg);
+                    VelmefenConfig.ParsePayload(payload, out ipcfg);
                     retVal = ipcfg;
                     break;
                 case TelicMsgContentType.Geofencing:
                     AreaConfig geof;
-                    TelicConfig.ParsePayload(payload, out geof);
+                    VelmefenConfig.ParsePayload(payload, out geof);
                     retVal = geof;
                     break;
                 case TelicMsgContentType.ExpertConifg:
                     Configuration.XConfigs.XpertConfig expert;
-                    TelicConfig.ParsePayload(payload, out expert);
+                    VelmefenConfig.ParsePayload(payload, out expert);
                     retVal = expert;
                     break;
                 default:
@@ -698,10 +698,10 @@ namespace TrackingDevices.Velmefen
             string generatedCommand;
 
             // ConfigPayloadBase is tested first, so a payload deriving from it is always encoded
-            // by TelicConfig.
+            // by VelmefenConfig.
             if (payload is ConfigPayloadBase)
             {
-                generatedCommand = TelicConfig.MakePayload((ConfigPayloadBase)payload);
+                generatedCommand = VelmefenConfig.MakePayload((ConfigPayloadBase)payload);
             }
             else if (payload is EventMessage)
             {
@@ -950,14 +950,14 @@ namespace TrackingDevices.Velmefen
         }
 
         /// <summary>
-        /// Parses a Telic message in binary representation into a <see cref="TelicMessage"/> object. For Telic TCP messages only.
+        /// Parses a Telic message in binary representation into a <see cref="VelmefenMessage"/> object. For Telic TCP messages only.
         /// </summary>
         /// <param name="devmsg">Message we want to parse.</param>
-        /// <param name="telicMsg">Resulting <see cref="TelicMessage"/> with header and payload objects extracted from the incoming message.</param>
+        /// <param name="telicMsg">Resulting <see cref="VelmefenMessage"/> with header and payload objects extracted from the incoming message.</param>
         /// <returns>Length of parsed binary message.</returns>
         /// <exception cref="NotTelicMessageException">Thrown when the parameter is not a valid Telic message.</exception>
         /// <exception cref="IncompleteMessageException">Thrown when the received binary data is shorter then indicated by binary length.</exception>
-        public static int ParseMessage(WelvoVia.Centaur.Common.DeviceMessage devmsg, out TelicMessage telicMsg)
+        public static int ParseMessage(WelvoVia.Centaur.Common.DeviceMessage devmsg, out VelmefenMessage telicMsg)
         {
             //checks
             if (devmsg == null)
@@ -968,7 +968,7 @@ namespace TrackingDevices.Velmefen
 
             //parse
             int bytesParsed = devmsg.MessageBytes.Length;
-            telicMsg = new TelicMessage();
+            telicMsg = new VelmefenMessage();
             MessageHeader header;
             UInt32 binLen;
             bytesParsed -= ParseHeader(devmsg, out header, out binLen);
@@ -1355,11 +1355,11 @@ namespace TrackingDevices.Velmefen
         /// <summary>
         /// Make a device message carrying a telic message.
         /// </summary>
-        /// <param name="telicMsg">TelicMessage consisting of header and payload.</param>
+        /// <param name="telicMsg">VelmefenMessage consisting of header and payload.</param>
         /// <returns>Encoded message ready to be processed by layers on lower level.</returns>
         /// <exception cref="ArgumentNullException">Thrown when <paramref name="telicMsg"/> is null.</exception>
         /// <exception cref="ArgumentException">If the <paramref name="telicMsg"/> has any null propeties.</exception>
-        public static DeviceMessage MakeMessage(TelicMessage telicMsg)
+        public static DeviceMessage MakeMessage(VelmefenMessage telicMsg)
         {
             if (telicMsg == null)
                 throw new ArgumentNullException("telicMsg");

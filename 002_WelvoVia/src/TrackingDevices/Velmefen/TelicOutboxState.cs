@@ -9,11 +9,11 @@ namespace TrackingDevices.Velmefen
   internal class TelicOutboxState : OutboxState
   {
     #region Properties
-    public TelicMessage LastMessage
+    public VelmefenMessage LastMessage
     {
       get
       {
-        return (TelicMessage)lastMessage;
+        return (VelmefenMessage)lastMessage;
       }
     }
     #endregion
@@ -48,7 +48,7 @@ namespace TrackingDevices.Velmefen
       return false;
     }
 
-    private void ValidateOutboxReady(TelicMessage outgoingMsg)
+    private void ValidateOutboxReady(VelmefenMessage outgoingMsg)
     {
       byte newMsgCode = outgoingMsg.Header.MsgCode;
       byte newMsgID = outgoingMsg.Header.MsgID;
@@ -79,12 +79,12 @@ namespace TrackingDevices.Velmefen
     public override void SendMessage(object outgoingMsg)
     {
       if (outgoingMsg == null) throw new ArgumentNullException("outgoingMsg");
-      if (!(outgoingMsg is TelicMessage))
-        throw new ArgumentException("Only TelicMessage is supported.");
-      if (((TelicMessage)outgoingMsg).Header == null)
+      if (!(outgoingMsg is VelmefenMessage))
+        throw new ArgumentException("Only VelmefenMessage is supported.");
+      if (((VelmefenMessage)outgoingMsg).Header == null)
         throw new ArgumentException("Header must not be null for EventMessages");
 
-      ValidateOutboxReady((TelicMessage)outgoingMsg);
+      ValidateOutboxReady((VelmefenMessage)outgoingMsg);
       base.SendMessage(outgoingMsg);
     }
 

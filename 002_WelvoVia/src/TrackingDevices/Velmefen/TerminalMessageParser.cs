@@ -50,7 +50,7 @@ namespace TrackingDevices.Velmefen
             else
             {
                 // An unknown type throws and leaves startIndex unchanged.
-                throw new NotVelmefenMessageException(string.Format("Terminal message of type 0x{0} could not be processed, because no appropriate TerminalMessageParser could be found.", type.ToString("X")));
+                throw new NotTelicMessageException(string.Format("Terminal message of type 0x{0} could not be processed, because no appropriate TerminalMessageParser could be found.", type.ToString("X")));
             }
 
             startIndex = idx;
@@ -87,7 +87,7 @@ namespace TrackingDevices.Velmefen
             // low byte 0x03.
             if (!ushort.TryParse(intStr, NumberStyles.HexNumber, null, out type))
             {
-                throw new NotVelmefenMessageException("TerminalMessage detected, but Terminal/InterfaceID is not a number.");
+                throw new NotTelicMessageException("TerminalMessage detected, but Terminal/InterfaceID is not a number.");
             }
             
             idx += 4;

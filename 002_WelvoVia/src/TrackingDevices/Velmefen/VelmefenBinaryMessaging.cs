@@ -54,13 +54,13 @@ namespace TrackingDevices.Velmefen
             try
             {
                 // Substring throws if fewer than identifierLen characters remain. That exception
-                // is rethrown as NotVelmefenMessageException so callers see a protocol error.
+                // is rethrown as NotTelicMessageException so callers see a protocol error.
                 deviceIdentifier = msg.Substring(startIndex, identifierLen);
                 bytesRead += identifierLen;
             }
             catch (ArgumentOutOfRangeException ex)
             {
-                throw new NotVelmefenMessageException(String.Format("Message {0} is not a Velmefen header: MsgIdentifier could not be parsed.", msg), msg, ex);
+                throw new NotTelicMessageException(String.Format("Message {0} is not a Velmefen header: MsgIdentifier could not be parsed.", msg), msg, ex);
             }
             return bytesRead;
         }
@@ -81,7 +81,7 @@ namespace TrackingDevices.Velmefen
             byte msgCode;
             // Only the part after startIndex is passed, so the count that comes back is relative
             // to that offset.
-            bytesRead += VelmefenMessaging.ParseHeaderNumbers(msg.Substring(startIndex + bytesRead), out msgID, out msgCode);
+            bytesRead += TelicMessaging.ParseHeaderNumbers(msg.Substring(startIndex + bytesRead), out msgID, out msgCode);
             string deviceIdentifier;
             bytesRead += ParseHeaderDeviceIdentifier(msg, startIndex + bytesRead, out deviceIdentifier);
             header = new MessageHeader();
@@ -93,7 +93,7 @@ namespace TrackingDevices.Velmefen
 
         public static int ParseHeaderBinLen(DeviceMessage devmsg, out uint binLen)
         {
-			return VelmefenMessaging.ParseHeaderBinLen(devmsg, out binLen);
+			return TelicMessaging.ParseHeaderBinLen(devmsg, out binLen);
         }
  
         /// <returns>
@@ -116,7 +116,7 @@ namespace TrackingDevices.Velmefen
         }
 
         /// <summary>
-        /// Splits a raw device message into header and payload. Throws NotVelmefenMessageException
+        /// Splits a raw device message into header and payload. Throws NotTelicMessageException
         /// when the payload is absent and the message is not an acknowledge, or when the payload
         /// cannot be parsed.
         /// </summary>
@@ -149,8 +149,8 @@ namespace TrackingDevices.Velmefen
             //No payload-> Ack. Response
             if (msgbytelength == 0 || devmsg.MessageBytes[counter] == 0)
 			{
-				if (!VelmefenMessaging.IsSet(header.MsgCodeMotivation, VelmefenMsgMotivation.AckResponse))
-				    throw new NotVelmefenMessageException("Message has no payload, but it is no acknowledge response.");
+				if (!TelicMessaging.IsSet(header.MsgCodeMotivation, TelicMsgMotivation.AckResponse))
+				    throw new NotTelicMessageException("Message has no payload, but it is no acknowledge response.");
 			}
             else
             {
@@ -163,11 +163,11 @@ namespace TrackingDevices.Velmefen
 
                 try
                 {
-                    velmefenMsg.Payload = VelmefenMessaging.ParsePayload(payload, header.MsgCodeContent);
+                    velmefenMsg.Payload = TelicMessaging.ParsePayload(payload, header.MsgCodeContent);
                 }
                 catch (ArgumentException e)
                 {
-                    throw new NotVelmefenMessageException("Message payload could not be parsed (header: "+velmefenMsg.Header+").", payload, e);
+                    throw new NotTelicMessageException("Message payload could not be parsed (header: "+velmefenMsg.Header+").", payload, e);
                 }
             }
         }
@@ -177,21 +177,21 @@ namespace TrackingDevices.Velmefen
         /// LoggingData and EventData are both decoded as EventMessage. IOConfigStatusResp uses the
         /// same layout, repackaged as a StatusMessage. Any other type throws ArgumentException.
         /// </summary>
-        public static MessagePayload ParseBinPayload(byte[] payload, VelmefenMsgContentType msgtype)
+        public static MessagePayload ParseBinPayload(byte[] payload, TelicMsgContentType msgtype)
         {
             MessagePayload rstat;
 
             // ParseBinary has an intersection. Payloadcontent of velmefen stat can be extracted from log
             switch (msgtype)
             {
-                case VelmefenMsgContentType.LoggingData:
-                case VelmefenMsgContentType.EventData:
+                case TelicMsgContentType.LoggingData:
+                case TelicMsgContentType.EventData:
                     EventMessage evmsg;
                     VelmefenBinaryMessaging.ParseBinPayload(payload, out evmsg);
                     rstat = evmsg;
                     break;
 
-                case VelmefenMsgContentType.IOConfigStatusResp:
+                case TelicMsgContentType.IOConfigStatusResp:
                     StatusMessage statmsg;
                     VelmefenBinaryMessaging.ParseBinPayload(payload, out statmsg);
                     rstat = statmsg;
@@ -257,7 +257,7 @@ namespace TrackingDevices.Velmefen
             // The first byte must be 1. Any other value is treated as a damaged message or a wrong
             // password.
             if (b != 1)
-                throw new NotVelmefenMessageException("Message could not be parsed (wrong protocol version): Damaged message or wrong password.");
+                throw new NotTelicMessageException("Message could not be parsed (wrong protocol version): Damaged message or wrong password.");
             i++;
 
             // message code

@@ -13,10 +13,10 @@ namespace TrackingDevices.Velmefen
     public class VelmefenProtocol : DeviceProtocol
     {
         /// <summary>
-        /// Holds the payload parser for each <see cref="VelmefenMsgContentType"/> if a seperate payload parser is specified for a <see cref="VelmefenMsgContentType"/>.
+        /// Holds the payload parser for each <see cref="TelicMsgContentType"/> if a seperate payload parser is specified for a <see cref="TelicMsgContentType"/>.
         /// If a content type has no special payload parser associated, a general Velmefen payload parser is used.
         /// </summary>
-        public Dictionary<VelmefenMsgContentType, PayloadParser> MsgPayloadParser { get; set; }
+        public Dictionary<TelicMsgContentType, PayloadParser> MsgPayloadParser { get; set; }
 
         /// <summary>
         /// Creates a new instance of the <see cref="VelmefenProtocol"/>.
@@ -24,7 +24,7 @@ namespace TrackingDevices.Velmefen
         public VelmefenProtocol()
         {
             // Register special payload parser.
-            MsgPayloadParser = new Dictionary<VelmefenMsgContentType, PayloadParser>();
+            MsgPayloadParser = new Dictionary<TelicMsgContentType, PayloadParser>();
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace TrackingDevices.Velmefen
 
             // Only the AckRequest motivation bit decides this; any other bits set alongside it do
             // not change the result.
-            if (VelmefenMessaging.IsSet(header.MsgCodeMotivation, VelmefenMsgMotivation.AckRequest))
+            if (TelicMessaging.IsSet(header.MsgCodeMotivation, TelicMsgMotivation.AckRequest))
             {
                 return true;
             }
@@ -54,7 +54,7 @@ namespace TrackingDevices.Velmefen
         {
             // Splitting is delegated entirely to the shared binary splitter, so this protocol
             // keeps no buffer of its own between calls.
-            var result = VelmefenMessaging.SplitRecBinaryPackage(devmsg);
+            var result = TelicMessaging.SplitRecBinaryPackage(devmsg);
             return result;
         }
 
@@ -113,7 +113,7 @@ namespace TrackingDevices.Velmefen
 
             // When no acknowledge is requested, the returned skeleton has only Medium set and a
             // null Header, so callers must check Header before using it.
-            if (VelmefenMessaging.IsSet(msg.Header.MsgCodeMotivation, VelmefenMsgMotivation.AckRequest))
+            if (TelicMessaging.IsSet(msg.Header.MsgCodeMotivation, TelicMsgMotivation.AckRequest))
             {
                 // The header is cloned so that changing the motivation bits below leaves the
                 // incoming message's header untouched.
@@ -121,8 +121,8 @@ namespace TrackingDevices.Velmefen
                 response.Header.MsgCodeMotivation = msg.Header.MsgCodeMotivation;
                 // The AckRequest bit is cleared before AckResponse is set, so the reply never asks
                 // for an acknowledge in return; other motivation bits carry over unchanged.
-                response.Header.MsgCodeMotivation &= ~VelmefenMsgMotivation.AckRequest;
-                response.Header.MsgCodeMotivation |= VelmefenMsgMotivation.AckResponse;
+                response.Header.MsgCodeMotivation &= ~TelicMsgMotivation.AckRequest;
+                response.Header.MsgCodeMotivation |= TelicMsgMotivation.AckResponse;
                 
                 // An acknowledge carries only the header, so any payload is dropped.
                 response.Payload = null;
@@ -162,12 +162,12 @@ namespace TrackingDevices.Velmefen
             if (data is VelmefenMessage)
             {
                 var msg = (VelmefenMessage)data;
-                result = VelmefenMessaging.MakeMessage(msg);
+                result = TelicMessaging.MakeMessage(msg);
             }
             else if (data is InitSequence)
             {
                 var msg = (InitSequence)data;
-                result = VelmefenMessaging.MakeMessage(msg);
+                result = TelicMessaging.MakeMessage(msg);
             }
             else
             {
@@ -202,7 +202,7 @@ namespace TrackingDevices.Velmefen
                 case MessageType.Ignore:
                     break;
                 default:
-                    throw new NotVelmefenMessageException("Message is not a VelmefenProtocol message.", devmsg);
+                    throw new NotTelicMessageException("Message is not a VelmefenProtocol message.", devmsg);
             }
 
             return result;
@@ -220,8 +220,8 @@ namespace TrackingDevices.Velmefen
                 return true;
             }
 
-            if (VelmefenMessaging.IsBeginningOfProtocolMsg(str) ||
-                VelmefenMessaging.IsBeginningOfInitSequence(str))
+            if (TelicMessaging.IsBeginningOfProtocolMsg(str) ||
+                TelicMessaging.IsBeginningOfInitSequence(str))
             {
                 return true;
             }
@@ -249,7 +249,7 @@ namespace TrackingDevices.Velmefen
         /// <returns>The message type or <see cref="MessageType.Unknown"/> if not valid message type.</returns>
         protected MessageType GetMessageType(DeviceMessage devmsg)
         {
-            return VelmefenMessaging.GetMessageType(devmsg);
+            return TelicMessaging.GetMessageType(devmsg);
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace TrackingDevices.Velmefen
             InitSequence initSeq;
             // The generic parser fills initSeq; its DeviceIdentifier becomes the container key, so
             // a parse that leaves initSeq null fails on the next line.
-            VelmefenMessaging.ParseMessage(devmsg.GetMessage(), out initSeq);
+            TelicMessaging.ParseMessage(devmsg.GetMessage(), out initSeq);
             return new DeviceMsgContainer(devmsg, initSeq.DeviceIdentifier, initSeq);
         }
 
@@ -281,7 +281,7 @@ namespace TrackingDevices.Velmefen
             uint binLen;
             // The header is parsed first because its size moves startIndex to the first payload
             // byte, and binLen is needed for the length check that follows.
-            var headerSize = VelmefenMessaging.ParseHeader(devmsg, out var header, out binLen);
+            var headerSize = TelicMessaging.ParseHeader(devmsg, out var header, out binLen);
 
             devmsgLen -= headerSize;
             startIndex += headerSize;
@@ -292,7 +292,7 @@ namespace TrackingDevices.Velmefen
             velmefenMsg.Medium = devmsg.Medium;
 
             // Check bin length
-            VelmefenMessaging.ValidateBinLen(devmsg, binLen);
+            TelicMessaging.ValidateBinLen(devmsg, binLen);
 
             // Content types without an entry in MsgPayloadParser fall back to the generic parser
             // below, which parses the whole message again, header included.
@@ -307,7 +307,7 @@ namespace TrackingDevices.Velmefen
             else
             {
                 // Use the generic payload parser for velmefen protocol messages..
-                VelmefenMessaging.ParseMessage(devmsg, out velmefenMsg);
+                TelicMessaging.ParseMessage(devmsg, out velmefenMsg);
             }
 
             return new DeviceMsgContainer(devmsg, velmefenMsg.Header.DeviceIdentifier, velmefenMsg);

@@ -394,11 +394,11 @@ namespace TrackingDevices.Velmefen.Configuration
             string subCmdStr = payload.Substring(0, index);
             uint subCmdUInt;
             if (!uint.TryParse(subCmdStr, out subCmdUInt))
-                throw new NotVelmefenMessageException("XConfig SubCommand '" + subCmdStr + "' is not a decimal number.", payload);
+                throw new NotTelicMessageException("XConfig SubCommand '" + subCmdStr + "' is not a decimal number.", payload);
             XConfigID xCfgID = (XConfigID)subCmdUInt;
             // Casting accepts any number, so values outside the enum must be rejected here.
             if (!Enum.IsDefined(typeof(XConfigID), xCfgID))
-                throw new NotVelmefenMessageException("XConfig SubCommand " + subCmdUInt + " is not a valid or sub command or not supported.", payload);
+                throw new NotTelicMessageException("XConfig SubCommand " + subCmdUInt + " is not a valid or sub command or not supported.", payload);
             xConfig = new XpertConfig(xCfgID);
             ConfigPayloadBase cfg = xConfig;
             // With no text after the comma, or no comma at all, only the sub command request entry

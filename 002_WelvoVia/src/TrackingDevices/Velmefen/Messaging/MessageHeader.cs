@@ -100,6 +100,15 @@ namespace TrackingDevices.Velmefen.Messaging
         /// <summary>
         /// Message payload is encrypted.
         /// </summary>
-        Encrypted = 0x08
+        Encrypted = 0x08,
+        /// <summary>
+        /// A command (or request) from the server that the device is to acknowledge; the same
+        /// bit as <see cref="AckRequest"/>, which the acknowledge clears again.
+        /// </summary>
+        Comand = AckRequest,
+        /// <summary>
+        /// See <see cref="Comand"/>.
+        /// </summary>
+        Request = AckRequest
     }
 }

@@ -11,13 +11,13 @@ namespace TrackingDevices.Velmefen.Picotrack
     /// Decides whether the latest inbound message acknowledges the latest outbound one, or the
     /// other way round. Content type, message ID and medium must all match.
     /// </summary>
-    public static bool CheckAcknowledgeMatch(TelicInboxState inbox, TelicOutboxState outbox)
+    public static bool CheckAcknowledgeMatch(VelmefenInboxState inbox, TelicOutboxState outbox)
     {
       if (inbox == null) return false;
       if (outbox == null) return false;
 
-      TelicMessage outMsg = outbox.LastMessage;
-      TelicMessage inMsg = inbox.LastMessage;
+      VelmefenMessage outMsg = outbox.LastMessage;
+      VelmefenMessage inMsg = inbox.LastMessage;
 
       if (outMsg == null || outMsg.Header == null) return false;
       if (inMsg == null || inMsg.Header == null) return false;

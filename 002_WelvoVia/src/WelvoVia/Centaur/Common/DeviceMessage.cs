@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using WelvoVia.Centaur.Devices;
 
 namespace WelvoVia.Centaur.Common
 {
@@ -32,6 +31,11 @@ namespace WelvoVia.Centaur.Common
         /// <param name="message">a byte array containing the message bytes</param>
         /// <param name="medium">the transport medium used, e. g. TCP or Serial Port</param>
         /// <param name="socketID">a unique ID refering to the specific client that sent the message</param>
+        public DeviceMessage(byte[] message, TransportMedium medium)
+            : this(message, medium, 0)
+        {
+        }
+
         public DeviceMessage(byte[] message, TransportMedium medium, UInt32 socketID)
         {
             this.Medium = medium;

@@ -1,6 +1,5 @@
 namespace WelvoVia.Centaur.Common
 {
-    using WelvoVia.Centaur.CommunicationManagement;
 
     /// <summary>
     /// An exception class that gets thrown if a requests device cannot be accessed because it is reachable by the wrong medium.

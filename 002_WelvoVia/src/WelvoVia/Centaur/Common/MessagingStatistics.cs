@@ -97,16 +97,16 @@ namespace WelvoVia.Centaur.Common
         /// <param name="container">The container.</param>
         public void Incoming(DeviceMsgContainer container)
         {
-            // A null container, or one whose parsed message is not a TelicMessage, leaves every
+            // A null container, or one whose parsed message is not a VelmefenMessage, leaves every
             // counter unchanged.
             if (container == null)
             {
                 return;
             }
 
-            if (container.ParsedMessage is TelicMessage)
+            if (container.ParsedMessage is VelmefenMessage)
             {
-                Incoming((TelicMessage)container.ParsedMessage);
+                Incoming((VelmefenMessage)container.ParsedMessage);
             }
         }
 
@@ -114,7 +114,7 @@ namespace WelvoVia.Centaur.Common
         /// Updates incoming message statistics.
         /// </summary>
         /// <param name="telicMsg">The telic MSG.</param>
-        public void Incoming(TelicMessage telicMsg)
+        public void Incoming(VelmefenMessage telicMsg)
         {
             // A message without a header is not counted at all, not even in IncomingMessages.
             if (telicMsg == null || telicMsg.Header == null)
@@ -142,7 +142,7 @@ namespace WelvoVia.Centaur.Common
         /// Updates outgoing message statistics.
         /// </summary>
         /// <param name="telicMsg">The telic MSG.</param>
-        internal void Outgoing(TelicMessage telicMsg)
+        internal void Outgoing(VelmefenMessage telicMsg)
         {
             if (telicMsg == null || telicMsg.Header == null)
             {

@@ -101,7 +101,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 		/// Converts telic message data to <see cref="ExtTelicEventInfo"/> details description.
 		/// </summary>
 		/// <param name="data"></param>
-		public void ConvertFrom(TelicMessage data, DateTime receiveTime)
+		public void ConvertFrom(VelmefenMessage data, DateTime receiveTime)
 		{
 			if (data == null) throw new ArgumentNullException("data");
 			if (data.Payload == null) throw new ArgumentException("data.Payload==null");

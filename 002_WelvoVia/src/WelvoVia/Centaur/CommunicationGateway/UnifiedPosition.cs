@@ -61,9 +61,9 @@ namespace WelvoVia.Centaur.CommunicationGateway
             if (msgContainer.ParsedMessage == null)
                 return false;
 
-            if (msgContainer.ParsedMessage is TrackingDevices.Velmefen.TelicMessage)
+            if (msgContainer.ParsedMessage is TrackingDevices.Velmefen.VelmefenMessage)
             {
-                TrackingDevices.Velmefen.TelicMessage telicMsg = (TrackingDevices.Velmefen.TelicMessage)msgContainer.ParsedMessage;
+                TrackingDevices.Velmefen.VelmefenMessage telicMsg = (TrackingDevices.Velmefen.VelmefenMessage)msgContainer.ParsedMessage;
 
                 if (telicMsg.Header.MsgCodeContent == TrackingDevices.Velmefen.Messaging.TelicMsgContentType.EventData ||
                     telicMsg.Header.MsgCodeContent == TrackingDevices.Velmefen.Messaging.TelicMsgContentType.LoggingData ||
@@ -89,9 +89,9 @@ namespace WelvoVia.Centaur.CommunicationGateway
 
             if (this.CanConvert(msgContainer))
             {
-                if (msgContainer.ParsedMessage is TrackingDevices.Velmefen.TelicMessage)
+                if (msgContainer.ParsedMessage is TrackingDevices.Velmefen.VelmefenMessage)
                 {
-                    TrackingDevices.Velmefen.TelicMessage telicMsg = (TrackingDevices.Velmefen.TelicMessage)msgContainer.ParsedMessage;
+                    TrackingDevices.Velmefen.VelmefenMessage telicMsg = (TrackingDevices.Velmefen.VelmefenMessage)msgContainer.ParsedMessage;
                     unifiedFrame.DeviceID = msgContainer.ClientID;
                     // Receive time is local time while the extended payload is stamped with UTC;
                     // keep the two apart when comparing.
@@ -112,7 +112,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
                     }
 
                     ExtTelicEventInfo extPayload = new ExtTelicEventInfo();
-                    extPayload.ConvertFrom((TrackingDevices.Velmefen.TelicMessage)msgContainer.ParsedMessage, DateTime.UtcNow);
+                    extPayload.ConvertFrom((TrackingDevices.Velmefen.VelmefenMessage)msgContainer.ParsedMessage, DateTime.UtcNow);
                     unifiedFrame.UserPayload = extPayload;
                 }
             }

@@ -12,6 +12,8 @@ namespace WelvoVia.Centaur.DeviceProtocols
         /// No device message is attached with this constructor.
         /// </summary>
         public IncompleteMessageException(string message) : base(null, message) { }
+        public IncompleteMessageException(string message, string processedString)
+            : this(message, processedString, null) { }
         public IncompleteMessageException(string message, DeviceMessage deviceMsg, Exception innerException)
             : base(deviceMsg, message, innerException) { }
         public IncompleteMessageException(string message, string processedString, Exception innerException)

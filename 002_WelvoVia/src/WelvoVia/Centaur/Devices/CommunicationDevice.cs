@@ -4,9 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 
 using System.ComponentModel;
-using WelvoVia.Centaur.DeviceConfigurations;
-using WelvoVia.Centaur.DeviceConfigurations.Common;
-using WelvoVia.Centaur.PositionRecords;
 using System.Xml.Schema;
 using TrackingDevices.Positioning;
 

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using DeviceStatusInformationType = TrackingDevices.Velmefen.StatusType;
 
 namespace PribeRix.TrackingDevices.Velmefen.ParserHelper
 {

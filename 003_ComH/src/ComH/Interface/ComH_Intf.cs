@@ -41,7 +41,11 @@ namespace ComH.Interface
         /// <summary>
         /// read
         /// </summary>
-        read
+        read,
+        /// <summary>
+        /// delivered (SMS delivery report)
+        /// </summary>
+        delivered
     }
     /// <summary>
     /// Errors concerning the list functions

@@ -248,7 +248,7 @@ namespace WelvoVia.Centaur.ComHandler
         if (msgStatus.MessageElement.ComPath == ComPath.SMS)
         {
           // ignore any messages via SMS that are are not actually DELIVERED (but could also signal OTA notifications etc)
-          if (msgStatus.MessageElement.Flag != MsgFlags.DELIVERED)
+          if (msgStatus.MessageElement.Flag != MsgFlags.delivered)
             return;
         }
 
@@ -392,15 +392,15 @@ namespace WelvoVia.Centaur.ComHandler
       // SMS sending.
       Dictionary<ATDriverState, ComHModemStatus> comhMap = new Dictionary<ATDriverState, ComHModemStatus>()
       {
-        {ATDriverState.NoModemCommunication,  ComHModemStatus.NoModemCommunication},
-        {ATDriverState.FailedOpenComPort,  ComHModemStatus.FailedOpenComPort},
-        {ATDriverState.WaitForResponse,  ComHModemStatus.WaitForResponse},
-        {ATDriverState.SIMError,  ComHModemStatus.SIMError},
-        {ATDriverState.InvalidSIMPin,  ComHModemStatus.InvalidSIMPin},
-        {ATDriverState.Ready,  ComHModemStatus.ModemDetected},
-        {ATDriverState.Init,  ComHModemStatus.ModemInitialisation},
-        {ATDriverState.NW_Searching,  ComHModemStatus.SearchingNetwork},
-        {ATDriverState.NW_Registered,  ComHModemStatus.Registered}
+        {ATDriverState.HW_CommunicationError,  ComHModemStatus.NoModemCommunication},
+        {ATDriverState.HW_ComOpenError,  ComHModemStatus.FailedOpenComPort},
+        {ATDriverState.HW_ComOpenOK,  ComHModemStatus.WaitForResponse},
+        {ATDriverState.HW_SIMError,  ComHModemStatus.SIMError},
+        {ATDriverState.HW_SIMPinError,  ComHModemStatus.InvalidSIMPin},
+        {ATDriverState.SW_CommunicationOK,  ComHModemStatus.ModemDetected},
+        {ATDriverState.SW_InitInProgress,  ComHModemStatus.ModemInitialisation},
+        {ATDriverState.SW_NotRegistered,  ComHModemStatus.SearchingNetwork},
+        {ATDriverState.SW_Registered,  ComHModemStatus.Registered}
       };
 
       ComHModemStatus comhState = ComHModemStatus.Unknown;
@@ -458,10 +458,10 @@ namespace WelvoVia.Centaur.ComHandler
     {
       switch (msgFlags)
       {
-        case (MsgFlags.SENT):
+        case (MsgFlags.transmitted):
           return CommunicationManagement.MessageStatus.Transmitted;
 
-        case (MsgFlags.FAILED):
+        case (MsgFlags.failed):
           return CommunicationManagement.MessageStatus.SendingFailed; 
         
         default:

@@ -122,11 +122,11 @@ namespace WelvoVia.Centaur.CommunicationGateway
 				com = hardwareCommunicators[medium];
 			else
 			{
-				// The cast below assumes every Message reaching this point is a TelicMessage; any
+				// The cast below assumes every Message reaching this point is a VelmefenMessage; any
 				// other Message subclass throws InvalidCastException here instead of the intended
 				// exception.
 				string reason = "Message could not be sent, because no hardware communicator for the specified medium 'telicmsg.Medium' is available.";
-				TelicMessage devmsg = (TelicMessage)msg;
+				VelmefenMessage devmsg = (VelmefenMessage)msg;
 				throw new InvalidSendRequestException(deviceID, devmsg, reason);
 			}
 			// Not-ready, not-found, not-online and unsupported-medium failures are swallowed, so
@@ -135,7 +135,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 			{
 				com.SendMessage(deviceID, msg);
 			}
-			catch (TrackingDevices.DeviceNotReadyException) { }
+			catch (DeviceNotReadyException) { }
 			catch (DeviceNotFoundException) { }
 			catch (DeviceNotOnlineException) { }
 			catch (NotTelicMessageException)
@@ -172,7 +172,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 					throw new InvalidSendRequestException(deviceID, "Problems creating header for telic payload of type " + payload.GetType().ToString(), ex);
 				}
 
-				TelicMessage telicMsg = new TelicMessage();
+				VelmefenMessage telicMsg = new VelmefenMessage();
 				telicMsg.Header = msgHeader;
 				telicMsg.Medium = medium;
 				telicMsg.Payload = l_payload;
@@ -312,7 +312,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 		/// </summary>
 		private void Communicator_DeviceMsgReceived(object sender, DeviceMsgReceivedEventArgs e)
 		{
-			if ((e.Payload.ParsedMessage is TelicMessage))
+			if ((e.Payload.ParsedMessage is VelmefenMessage))
 			{
 				// check if message contains position
 				if (uniPosConverter.CanConvert(e.Payload))

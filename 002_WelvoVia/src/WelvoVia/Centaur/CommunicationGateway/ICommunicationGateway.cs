@@ -13,24 +13,6 @@ using WelvoVia.Centaur.Common;
 
 namespace WelvoVia.Centaur.CommunicationGateway
 {
-	#region Unified Position Message
-
-	public class UnifiedPositionReceivedEventArgs : EventArgs
-	{
-
-		public UnifiedPositionReceivedEventArgs(UnifiedPositionMessage msg)
-		{
-			this.UnifiedPosition = msg;
-		}
-
-		/// <summary>
-		/// Descriptive unified position message
-		/// </summary>
-		public UnifiedPositionMessage UnifiedPosition { get; set; }
-	}
-
-	#endregion
-
 	#region CommunicationGateway
 
 	/// <summary>
@@ -50,7 +32,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 
 		/// <summary>
 		/// <see cref="DeviceMsgReceivedEventArgs"/> event. May be used to receive
-		/// <see cref="TelicMessage"/>s or a <see cref="InitSequence"/>s.
+		/// <see cref="VelmefenMessage"/>s or a <see cref="InitSequence"/>s.
 		/// Use <see cref="EventHandler{DeviceMsgReceivedEventArgs}"/> as event handler.
 		/// </summary>
 		event EventHandler<DeviceMsgReceivedEventArgs> DeviceMsgReceived;
@@ -83,7 +65,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 		/// </summary>
 		/// <param name="deviceID">identifier of the device the message is to be sent.</param>
 		/// <param name="msg">the message object to be sent. The type of the object
-		/// must be a valid telic message object. At the moment however, only the <see cref="TelicMessage"/>
+		/// must be a valid telic message object. At the moment however, only the <see cref="VelmefenMessage"/>
 		/// type is supported.</param>
 		void SendMessage(uint deviceID, object msg);
 
@@ -111,18 +93,18 @@ namespace WelvoVia.Centaur.CommunicationGateway
 	public class InvalidSendRequestException : Exception
 	{
 		private uint DeviceID { get; set; }
-		private TelicMessage ErrorneousMessage { get; set; }
+		private VelmefenMessage ErrorneousMessage { get; set; }
 
 		public InvalidSendRequestException() { }
 
-		public InvalidSendRequestException(uint deviceID, TelicMessage devmsg, string message)
+		public InvalidSendRequestException(uint deviceID, VelmefenMessage devmsg, string message)
 			: base(message)
 		{
 			this.ErrorneousMessage = devmsg;
 			this.DeviceID = deviceID;
 		}
 
-		public InvalidSendRequestException(uint deviceID, TelicMessage devmsg, string message, Exception innerException)
+		public InvalidSendRequestException(uint deviceID, VelmefenMessage devmsg, string message, Exception innerException)
 			: base(message, innerException)
 		{
 			this.ErrorneousMessage = devmsg;
@@ -151,7 +133,7 @@ namespace WelvoVia.Centaur.CommunicationGateway
 	{
 		#region Properties
 		public uint DeviceID { get; set; }
-		public TelicMessage ErrorneousMessage { get; set; }
+		public VelmefenMessage ErrorneousMessage { get; set; }
 		#endregion
 
 		#region Constructors
@@ -160,14 +142,14 @@ namespace WelvoVia.Centaur.CommunicationGateway
 		{
 		}
 
-		public SendingProcessFailedException(uint deviceID, TelicMessage devmsg, string message)
+		public SendingProcessFailedException(uint deviceID, VelmefenMessage devmsg, string message)
 			: base(message)
 		{
 			this.ErrorneousMessage = devmsg;
 			this.DeviceID = deviceID;
 		}
 
-		public SendingProcessFailedException(uint deviceID, TelicMessage devmsg, string message, Exception innerException)
+		public SendingProcessFailedException(uint deviceID, VelmefenMessage devmsg, string message, Exception innerException)
 			: base(message, innerException)
 		{
 			this.DeviceID = deviceID;

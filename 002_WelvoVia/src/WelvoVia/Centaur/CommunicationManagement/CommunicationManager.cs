@@ -8,7 +8,6 @@ using WelvoVia.Centaur.Modules;
 using WelvoVia.Centaur.Common;
 using WelvoVia.Centaur.DeviceProtocols;
 using WelvoVia.Centaur.DeviceManagement;
-using WelvoVia.Centaur.Persistency;
 using TrackingDevices.Messaging.Buffers;
 
 namespace WelvoVia.Centaur.CommunicationManagement
@@ -135,9 +134,9 @@ namespace WelvoVia.Centaur.CommunicationManagement
             CommunicationDevice d = this.deviceFinder.GetDevice(deviceID);
            
             // Messages of any other type are silently ignored.
-            if (msg is TrackingDevices.Velmefen.TelicMessage)
+            if (msg is TrackingDevices.Velmefen.VelmefenMessage)
             {
-                TrackingDevices.Velmefen.TelicMessage telicMsg = (TrackingDevices.Velmefen.TelicMessage)msg;
+                TrackingDevices.Velmefen.VelmefenMessage telicMsg = (TrackingDevices.Velmefen.VelmefenMessage)msg;
                 DeviceMessage devmsg = protocolMan.GetProtocol(d, telicMsg.Medium).GenerateMessage(telicMsg, deviceID);
                 devmsg.ConnectionID = deviceID;
 
@@ -357,7 +356,7 @@ namespace WelvoVia.Centaur.CommunicationManagement
             {
                 state.ProcessIncoming(e.Message);
             }
-            catch (TrackingDevices.DeviceNotReadyException dnre)
+            catch (DeviceNotReadyException dnre)
             {
                 Trace.TraceWarning("Ignoring incoming message over '{0}', message processing of last message was not completed: {1}", e.Message.RawMessage.Medium, dnre.Message);
                 // Reset so the next message starts cleanly rather than stalling on the unfinished
@@ -379,7 +378,7 @@ namespace WelvoVia.Centaur.CommunicationManagement
             // pending.
             if (state.IsResponseRequested(e.UsedProtocol) && state.IsReadyToSend()) //send ACK, if requested                                               
             {
-                TrackingDevices.Velmefen.TelicMessage telicMsg = (TrackingDevices.Velmefen.TelicMessage)state.MakeResponseSkeleton(e.UsedProtocol);
+                TrackingDevices.Velmefen.VelmefenMessage telicMsg = (TrackingDevices.Velmefen.VelmefenMessage)state.MakeResponseSkeleton(e.UsedProtocol);
                 telicMsg.Medium = e.Message.RawMessage.Medium;
 
                 // ACK failures are swallowed so a failed ACK never aborts handling of a received
@@ -387,7 +386,7 @@ namespace WelvoVia.Centaur.CommunicationManagement
                 try { this.SendMessage(deviceID, telicMsg); }
                     catch (DeviceNotOnlineException) {}
                     catch (DeviceManagement.DeviceNotFoundException) { }
-                    catch (TrackingDevices.DeviceNotReadyException tndr) { Trace.TraceWarning("Could not send ACK: " + tndr.Message); }
+                    catch (DeviceNotReadyException tndr) { Trace.TraceWarning("Could not send ACK: " + tndr.Message); }
                     catch (MediumNotSupportedException medEx) { Trace.TraceWarning("Could not send ACK: " + medEx.Message); }
             }
         }

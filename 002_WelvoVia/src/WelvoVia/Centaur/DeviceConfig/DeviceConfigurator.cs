@@ -334,7 +334,7 @@ namespace WelvoVia.Centaur.DeviceConfig
             }
             // A null ParsedMessage already fails the type check above, so the null check below
             // never decides anything.
-            if (!(e.Payload.ParsedMessage is TelicMessage || e.Payload.ParsedMessage is Std3XMessage))
+            if (!(e.Payload.ParsedMessage is VelmefenMessage || e.Payload.ParsedMessage is Std3XMessage))
             {
                 return;
             }
@@ -344,15 +344,15 @@ namespace WelvoVia.Centaur.DeviceConfig
             }
             // Only Telic acknowledgements are handled; Std3X messages pass the filter and are then
             // ignored.
-            if (e.Payload.ParsedMessage is TelicMessage)
+            if (e.Payload.ParsedMessage is VelmefenMessage)
             {
-                TelicMessage tm = (TelicMessage)e.Payload.ParsedMessage;
+                VelmefenMessage tm = (VelmefenMessage)e.Payload.ParsedMessage;
                 if (!tm.Header.MsgCodeMotivation.IsSet(TelicMsgMotivation.AckResponse))
                 {
                     return;
                 }
 
-                Dictionary<ConfigID, string> ackCFGs = TelicConfig.GetConfigPairs(tm);
+                Dictionary<ConfigID, string> ackCFGs = VelmefenConfig.GetConfigPairs(tm);
 
                 if (ackCFGs.Count == 0)
                 {
@@ -477,7 +477,7 @@ namespace WelvoVia.Centaur.DeviceConfig
                 //try to get the largest set of config items which can be sent in on Telic Message
                 try
                 {
-                    set = TelicConfig.CreateBestClassicConfigSubset(cItems);
+                    set = VelmefenConfig.CreateBestClassicConfigSubset(cItems);
                 }
                 catch (ArgumentException)
                 {
@@ -522,7 +522,7 @@ namespace WelvoVia.Centaur.DeviceConfig
             if (bestCfgSet is ConfigurationSetBase)
             {
                 var set = (ConfigurationSetBase)bestCfgSet;
-                MessagePayload payload = TelicConfig.MakePayload(set);
+                MessagePayload payload = VelmefenConfig.MakePayload(set);
 
                 if (this.IsPasswordRequired(deviceID, medium, payload))
                 {

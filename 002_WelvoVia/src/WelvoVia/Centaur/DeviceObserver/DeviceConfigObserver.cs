@@ -67,7 +67,7 @@ namespace WelvoVia.Centaur.DeviceObserver
 
         private void RemoveCommandCIDs(ref Dictionary<ConfigID, string> configs)
         {
-            IDictionary<ConfigID, string> qq = TelicConfig.CommandCIDs.ToDictionary(u => u, u => "");
+            IDictionary<ConfigID, string> qq = VelmefenConfig.CommandCIDs.ToDictionary(u => u, u => "");
 
             // Except compares whole key/value pairs, so a command CID is dropped only when its
             // reported value equals the empty string used in qq; a command CID carrying any other
@@ -82,7 +82,7 @@ namespace WelvoVia.Centaur.DeviceObserver
         void comGateway_DeviceMsgReceived(object sender, DeviceMsgReceivedEventArgs e)
         {
             //Check if received message contains a config payload -> contains telic message
-            if (!(e.Payload.ParsedMessage is TelicMessage))
+            if (!(e.Payload.ParsedMessage is VelmefenMessage))
             {
                 return;
             }
@@ -94,7 +94,7 @@ namespace WelvoVia.Centaur.DeviceObserver
             }
 
             //Generate a telic message as reference to the parsed message
-            TelicMessage tm = (TelicMessage)e.Payload.ParsedMessage;
+            VelmefenMessage tm = (VelmefenMessage)e.Payload.ParsedMessage;
 
             //If payload type is not matching analysis should be skipped
             if (!(tm.Payload is ConfigPayloadBase))
@@ -104,7 +104,7 @@ namespace WelvoVia.Centaur.DeviceObserver
 
             // Only payloads derived from ConfigPayloadBase get here, so every pair comes from a
             // configuration message.
-            Dictionary<ConfigID, string> configs = TelicConfig.GetConfigPairs(tm);
+            Dictionary<ConfigID, string> configs = VelmefenConfig.GetConfigPairs(tm);
 
             //remove command cids from configuration
             RemoveCommandCIDs(ref configs);

@@ -616,7 +616,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     try
                     {
                         //make sure path exists
-                        Files.PathNaming.CreateIfNonExisting(dbFile);
+                        Toolbox.Files.PathNaming.CreateIfNonExisting(dbFile);
 
                         //create file
                         SQLiteConnection.CreateFile(dbFile);
@@ -1277,7 +1277,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                             TransportMedium temp = TransportMedium.Other;
                             // Medium is stored by name; an unknown or unparsable name falls back
                             // to TransportMedium.Other.
-                            Parser.EnumUtils.TryParse<TransportMedium>(sqlreader.GetString(idx), ref temp);
+                            Toolbox.Parser.EnumUtils.TryParse<TransportMedium>(sqlreader.GetString(idx), ref temp);
                             userInfo.Medium = temp;
                         }
                         else

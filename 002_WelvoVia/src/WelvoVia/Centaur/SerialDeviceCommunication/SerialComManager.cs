@@ -114,12 +114,12 @@ namespace WelvoVia.Centaur.SerialDeviceCommunication
             proto = this.protocolMan.GetProtocol(dev, TransportMedium.Serial);
             WelvoVia.Centaur.Common.DeviceMessage devmsg;
 
-            if (msg is TrackingDevices.Velmefen.TelicMessage)
+            if (msg is TrackingDevices.Velmefen.VelmefenMessage)
             {
                 //----------------------------------------------
                 // send telic message
                 //----------------------------------------------
-                TrackingDevices.Velmefen.TelicMessage telmsg = msg as TrackingDevices.Velmefen.TelicMessage;
+                TrackingDevices.Velmefen.VelmefenMessage telmsg = msg as TrackingDevices.Velmefen.VelmefenMessage;
                 devmsg = proto.GenerateMessage(telmsg, deviceID);
                 devmsg.ConnectionID = deviceID;
                 //----------------------------------------------

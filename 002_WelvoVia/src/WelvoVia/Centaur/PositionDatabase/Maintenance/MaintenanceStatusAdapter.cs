@@ -9,7 +9,6 @@ namespace WelvoVia.Centaur.PositionDatabase.Maintenance
     using WelvoVia.Centaur.DeviceProtocols;
     using Toolbox.Parser;
     using TrackingDevices.Velmefen.Maintenance;
-    using TrackingDevices.Velmefen.StatusReport;
 
     /// <summary>
     /// Class for accessing the maintenance status table of the database.

@@ -29,6 +29,14 @@ namespace SerialDeviceDetection
             Regex = FilterKeyWord_LineStartsWith | PrepareLine_RemoveAllBeforeKeyWord | FilterKeyWord_LineStartsWithVelmefenTrace,
             StartsWith = FilterKeyWord_LineStartsWith | PrepareLine_RemoveAllBeforeKeyWord,
             Standard = FilterKeyWord_Anywhere | PrepareLine_RemoveAllBeforeKeyWord,
+
+            // Combinations used by the single-device gateway's filter list: Allow passes a line
+            // that starts with the keyword, Ignore lets the keyword stand anywhere in the line,
+            // Terminator adds the newline again after the prepared line.
+            Allow = FilterKeyWord_LineStartsWith | PrepareLine_RemoveAllBeforeKeyWord,
+            AllowAndTerminator = Allow | PrepareLine_AddNewLine,
+            AllowIgnore = Allow | FilterKeyWord_Anywhere,
+            AllowIgnoreAndTerminator = AllowIgnore | PrepareLine_AddNewLine,
         }
 
         internal string DetectString { get; set; }

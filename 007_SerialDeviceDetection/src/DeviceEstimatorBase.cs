@@ -7,7 +7,7 @@ namespace SerialDeviceDetection
     /// </summary>
     public abstract class DeviceEstimatorBase
     {
-        public enum EstimatorType { AnyVelmefen, StDx, Ipx, Any };
+        public enum EstimatorType { AnyVelmefen, StDx, Ipx, Any, Periodic };
 
         /// <summary>
         /// Called once per received line, without its trailing newline. Must return true only for
@@ -40,6 +40,10 @@ namespace SerialDeviceDetection
                     return new DeviceEstimatorIPX();
                 case EstimatorType.Any:
                     return new DeviceEstimatorAny();
+                // The periodic trace lines (D:MAIN, C:MAIN, S:MAIN, D:GPS) that the STDx estimator
+                // checks for.
+                case EstimatorType.Periodic:
+                    return new DeviceEstimatorSTDx();
             }
             // Reached for enum values that have no case above, such as values cast from integers.
             throw new NotSupportedException("The estimator type " + estimatorType + " is not recognized.");

@@ -242,7 +242,7 @@ namespace ConfigToolGUI
                                  {
                                      {
                                          (ConfigID)0x0C047003,
-                                         this.textBoxCanTabBaudRate.Text
+                                         this.textBoxCanTabUserID.Text
                                      },
                                      {
                                          (ConfigID)0x0C047001,
@@ -256,7 +256,7 @@ namespace ConfigToolGUI
 
             // Only the first allowed bearer is used to render the preview, so a request with
             // several bearers shows messages for one of them only.
-            var req = this.GetConfigRequest(configList);
+            var req = GetConfigRequest(configList);
             var preview = this._configCommunicator.GetDeviceMessages(req.ConfigList, req.AllowedBearers[0]);
 
             // The selected CAN profile is re-read from the list box here, so the preview always
@@ -266,8 +266,8 @@ namespace ConfigToolGUI
             {
                 // configList and req are reused per parameter; each parameter yields its own
                 // request, and its messages are appended in list order after the bus settings.
-                configList = this.createSingleCanParamConfigList(item);
-                req = this.GetConfigRequest(configList);
+                configList = createSingleCanParamConfigList(item);
+                req = GetConfigRequest(configList);
                 preview.AddRange(this._configCommunicator.GetDeviceMessages(req.ConfigList, req.AllowedBearers[0]));
             }
 

@@ -37,34 +37,34 @@ namespace ConfigToolGUI
             }
             if (GeneralTabVM.UseIpConfig)
             {
-                basicConfigDictionary.Add(ConfigID.WELVOVIA, ipde.WelvoVia);
+                basicConfigDictionary.Add(ConfigID.phoneWelvoVia, ipde.WelvoVia);
             }
             if (GeneralTabVM.UseCommonConfig)
             {
                 var interval = Convert.ToString(cDDe.Interval);
-                basicConfigDictionary.Add(ConfigID.REPORTING_TIME, interval);
+                basicConfigDictionary.Add(ConfigID.trackInterval, interval);
                 var distance = Convert.ToString(cDDe.Distance);
-                basicConfigDictionary.Add(ConfigID.REPORTING_DISTANCE, distance);
+                basicConfigDictionary.Add(ConfigID.trackDistance, distance);
                 StringBuilder verificationMask = BuildDataLogingControlMaskField(cDDe);
-                basicConfigDictionary.Add(ConfigID.DATA_LOGING_CONTROL, verificationMask.ToString());
-                basicConfigDictionary.Add(ConfigID.OPERATING_MODE, cDDe.OperatingMode);
-                basicConfigDictionary.Add(ConfigID.EVENT_MASK, cDDe.EventMask);
+                basicConfigDictionary.Add(ConfigID.eventLogCtrlMask, verificationMask.ToString());
+                basicConfigDictionary.Add(ConfigID.sysOpmode, cDDe.OperatingMode);
+                basicConfigDictionary.Add(ConfigID.eventMask, cDDe.EventMask);
 
                 // Mileage is only sent when the extended config is on and overwriting is
                 // requested. Otherwise the unit keeps its own count.
                 if (cDDe.UseExtendedConfig && cDDe.OverWriteMileage)
-                    basicConfigDictionary.Add(ConfigID.CURRENT_MILEAGE, Convert.ToString(cDDe.Mileage));
+                    basicConfigDictionary.Add(ConfigID.trackMilage, Convert.ToString(cDDe.Mileage));
 
-                basicConfigDictionary.Add(ConfigID.ROUTINE_MESSAGE_TIME_1, Convert.ToString(cDDe.DailyMessageTime1));
-                basicConfigDictionary.Add(ConfigID.ROUTINE_MESSAGE_TIME_2, Convert.ToString(cDDe.DailyMessageTime2));
-                basicConfigDictionary.Add(ConfigID.ROUTINE_MESSAGE_TIME_3, Convert.ToString(cDDe.DailyMessageTime3));
-                basicConfigDictionary.Add(ConfigID.ROUTINE_MESSAGE_INTERVAL, Convert.ToString(cDDe.routineMessageHoursInterval));
+                basicConfigDictionary.Add(ConfigID.eventFixedMsgTime1, Convert.ToString(cDDe.DailyMessageTime1));
+                basicConfigDictionary.Add(ConfigID.eventFixedMsgTime2, Convert.ToString(cDDe.DailyMessageTime2));
+                basicConfigDictionary.Add(ConfigID.eventFixedMsgTime3, Convert.ToString(cDDe.DailyMessageTime3));
+                basicConfigDictionary.Add(ConfigID.eventRoutineInterval, Convert.ToString(cDDe.routineMessageHoursInterval));
                 var motionSensitivity = Convert.ToString(cDDe.MotionSensitivity);
-                basicConfigDictionary.Add(ConfigID.MOTION_SENSITIVITY, motionSensitivity);
+                basicConfigDictionary.Add(ConfigID.sysSensivityLvl, motionSensitivity);
                 var stationaryDetectionTime = Convert.ToString(cDDe.StationaryDetectionTime);
-                basicConfigDictionary.Add(ConfigID.STATIONARY_DETECTION_TIME, stationaryDetectionTime);
-                basicConfigDictionary.Add(ConfigID.DIRECTION_SENSITIVITY, Convert.ToString(cDDe.Direction));
-                basicConfigDictionary.Add(ConfigID.JOURNEY_START_PREDICTION_SPEED, Convert.ToString(cDDe.MinimumSpeed));
+                basicConfigDictionary.Add(ConfigID.sysStationaryDctTime, stationaryDetectionTime);
+                basicConfigDictionary.Add(ConfigID.eventDirChgAngle, Convert.ToString(cDDe.Direction));
+                basicConfigDictionary.Add(ConfigID.eventMinSpeedDirChg, Convert.ToString(cDDe.MinimumSpeed));
             }
 
 
@@ -134,15 +134,15 @@ namespace ConfigToolGUI
         {
             Dictionary<ConfigID, string> configToSend = new Dictionary<ConfigID, string>
             {
-                {ConfigID.LIST_INDEX_CAN_PARAMETERS_CONFIG, canParameter.ListIndex},
-                {ConfigID.CAN_MESSAGE_ID_CAN_PARAMETERS_CONFIG, canParameter.CanMessageId},
-                {ConfigID.POSITION_IN_BYTES_CAN_PARAMETERS_CONFIG, canParameter.PosInBts},
-                {ConfigID.LENGTH_IN_BYTES_CAN_PARAMETERS_CONFIG, canParameter.LenInBts},
-                {ConfigID.VALID_TH_CAN_PARAMETERS_CONFIG, canParameter.ValidTh},
-                {ConfigID.VALIDITY_TYPE_CAN_PARAMETERS_CONFIG, canParameter.ValidityType},
-                {ConfigID.MATCH_VAL_CAN_PARAMETERS_CONFIG, canParameter.MatchVal},
-                {ConfigID.MATCH_POS_IN_BTS_CAN_PARAMETERS_CONFIG, canParameter.MatchPosInBts},
-                {ConfigID.MATCH_LEN_IN_BTS_CAN_PARAMETERS_CONFIG, canParameter.MatchLenInBts}
+                {ConfigID.cmdParamListCANListIdx, canParameter.ListIndex},
+                {ConfigID.cmdParamListCANMsgID, canParameter.CanMessageId},
+                {ConfigID.cmdParamListCANPosInBts, canParameter.PosInBts},
+                {ConfigID.cmdParamListCANLngtInBts, canParameter.LenInBts},
+                {ConfigID.cmdParamListCANValidTH, canParameter.ValidTh},
+                {ConfigID.cmdParamListCANValidityType, canParameter.ValidityType},
+                {ConfigID.cmdParamListCANMatchVal, canParameter.MatchVal},
+                {ConfigID.cmdParamListCANMatchPosInBts, canParameter.MatchPosInBts},
+                {ConfigID.cmdParamListCANMatchLnthInBts, canParameter.MatchLenInBts}
             };
             return configToSend;
         }
@@ -156,11 +156,11 @@ namespace ConfigToolGUI
         {
             return list.Select(aDe => new Dictionary<ConfigID, string>
             {
-                {ConfigID.FENCE_NUMBER, Convert.ToString(aDe.AreaIdentifier)},
-                {ConfigID.CENTER_LONGITUDE, Convert.ToString(aDe.CenterLongitude)},
-                {ConfigID.CENTER_LATITUDE, Convert.ToString(aDe.CenterLatitude)},
-                {ConfigID.FENCE_B_HALF_SIDE, Convert.ToString(aDe.BHalfSideLength)},
-                {ConfigID.FENCE_A_HALF_SIDE, Convert.ToString(aDe.AHalfSideLength)}
+                {ConfigID.AreaIdentifier, Convert.ToString(aDe.AreaIdentifier)},
+                {ConfigID.AreaCenterLongitude, Convert.ToString(aDe.CenterLongitude)},
+                {ConfigID.AreaCenterLatitude, Convert.ToString(aDe.CenterLatitude)},
+                {ConfigID.AreaBHalfSideLenght, Convert.ToString(aDe.BHalfSideLength)},
+                {ConfigID.AreaAHalfSideLength, Convert.ToString(aDe.AHalfSideLength)}
             }).ToList();
         }
 
@@ -169,15 +169,15 @@ namespace ConfigToolGUI
             var ipConfigDictionary = new Dictionary<ConfigID, string>();
             if (GeneralTabVM.UseApnConfig)
             {
-                ipConfigDictionary.Add(ConfigID.ACCESS_POINT_NAME, aPnDe.APN);
-                ipConfigDictionary.Add(ConfigID.APN_PASSWORD, aPnDe.APNPassword);
-                ipConfigDictionary.Add(ConfigID.APN_USERNAME, aPnDe.APNUser);
+                ipConfigDictionary.Add(ConfigID.comAPNIP, aPnDe.APN);
+                ipConfigDictionary.Add(ConfigID.comAPNPassword, aPnDe.APNPassword);
+                ipConfigDictionary.Add(ConfigID.comAPNUsername, aPnDe.APNUser);
             }
             if (GeneralTabVM.UseIpConfig)
             {
-                ipConfigDictionary.Add(ConfigID.SERVER_IP_ADDRESS, iPDe.IPAddress);
-                ipConfigDictionary.Add(ConfigID.SERVER_PORT, Convert.ToString(iPDe.port));
-                ipConfigDictionary.Add(ConfigID.DATA_CONNECT_MODE, Convert.ToString(iPDe.mode));
+                ipConfigDictionary.Add(ConfigID.comServerAdress, iPDe.IPAddress);
+                ipConfigDictionary.Add(ConfigID.comServerPort, Convert.ToString(iPDe.port));
+                ipConfigDictionary.Add(ConfigID.comIPMode, Convert.ToString(iPDe.mode));
             }
             if (GeneralTabVM.UseCommonConfig)
             {
@@ -200,7 +200,7 @@ namespace ConfigToolGUI
                         break;
 
                 }
-                ipConfigDictionary.Add(ConfigID.TCP_CONNECTION_TIMEOUT, timeout);
+                ipConfigDictionary.Add(ConfigID.comTCPConnTimeout, timeout);
             }
 
 
@@ -498,7 +498,7 @@ namespace ConfigToolGUI
             Thread.Sleep(2000);
             // Fence number 0 with DELETE 8 is registered before any area is sent. The longer wait
             // after it comes before the new fences are registered.
-            var fenceConfig = new Dictionary<ConfigID, string> { { ConfigID.FENCE_NUMBER, "0" }, { ConfigID.DELETE, "8" } };
+            var fenceConfig = new Dictionary<ConfigID, string> { { ConfigID.AreaIdentifier, "0" }, { ConfigID.AreaFlags, "8" } };
 
             RegisterConfig(fenceConfig);
 
@@ -774,8 +774,8 @@ namespace ConfigToolGUI
             _CanParameterList = new List<CanParameterList>();
             var readconfig = new Dictionary<ConfigID, string>
             {
-                { ConfigID.DUMMY, "" },
-                { ConfigID.LIST_INDEX_CAN_PARAMETERS_CONFIG, (_currentCaNrequest++).ToString(CultureInfo.InvariantCulture) }
+                { ConfigID.cmdParamListCANReq, "" },
+                { ConfigID.cmdParamListCANListIdx, (_currentCaNrequest++).ToString(CultureInfo.InvariantCulture) }
             };
             RegisterConfig(readconfig);
             dataGridCanTabParamList.IsEnabled = false;
@@ -796,9 +796,9 @@ namespace ConfigToolGUI
             _selectedCanProfile = (SingleCanDescription)listBoxCanTabCanProfiles.SelectedItem;
             var fenceConfig = new Dictionary<ConfigID, string>
             {
-                { ConfigID.CAN_BUS_USER_ID, _selectedCanProfile.AedUserId },
-                { ConfigID.CAN_BUS_BAUD_RATE, _selectedCanProfile.CanbusBaudRate },
-                { ConfigID.CAN_BUS_PROTOCOL_HEADER_TEMPLATE, _selectedCanProfile.MessageIdMask }
+                { ConfigID.cmdGeneralConfCANAEDUserID, _selectedCanProfile.AedUserId },
+                { ConfigID.cmdGeneralConfCANBaudeRate, _selectedCanProfile.CanbusBaudRate },
+                { ConfigID.cmdGeneralConfCANMsgIDMask, _selectedCanProfile.MessageIdMask }
             };
             RegisterConfig(fenceConfig);
             // The bus settings are registered on the UI thread. The per-parameter list then goes

@@ -75,7 +75,7 @@ namespace ConfigToolGUI
                             DeviceID = 1
                         };
 
-                        configRequest.AllowedBearers.Add(WelvoVia.Centaur.Common.TransportMedium.GPRS);
+                        configRequest.AllowedBearers.Add(WelvoVia.Centaur.Common.TransportMedium.Serial);
 
 
                         foreach (var pairKeyValue in job.Settings)

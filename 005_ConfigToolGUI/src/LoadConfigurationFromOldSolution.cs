@@ -4,6 +4,7 @@ using System.Linq;
 using ConfigToolGUI.ProfilesDescriptions;
 using ConfigToolGUI.Tabs;
 using TrackingDevices.Velmefen.Configuration;
+using WelvoVia.Centaur;
 
 namespace ConfigToolGUI
 {
@@ -102,15 +103,15 @@ namespace ConfigToolGUI
                     var descriptions = new SerializableDictionary<ConfigID, string>();
 
                     // Invariant culture keeps the ID free of locale digit grouping or symbols.
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_ID] = matchParameterUniquenessCounter++.ToString(CultureInfo.InvariantCulture);
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_NumBits] = canParameterList.LenInBts;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_MatchLength] = canParameterList.MatchLenInBts;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_MatchPos] = canParameterList.MatchPosInBts;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_MessageID] = canParameterList.CanMessageId;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_FirstBitPos] = canParameterList.PosInBts;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_ValidityThreshold] = canParameterList.ValidTh;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_ValidityType] = canParameterList.ValidityType;
-                    descriptions[ConfigID.REC_ExtConf_CAN_FilterParam_x_MatchVal] = canParameterList.MatchVal;
+                    descriptions[ConfigID.cmdParamListCANListIdx] = matchParameterUniquenessCounter++.ToString(CultureInfo.InvariantCulture);
+                    descriptions[ConfigID.cmdParamListCANLngtInBts] = canParameterList.LenInBts;
+                    descriptions[ConfigID.cmdParamListCANMatchLnthInBts] = canParameterList.MatchLenInBts;
+                    descriptions[ConfigID.cmdParamListCANMatchPosInBts] = canParameterList.MatchPosInBts;
+                    descriptions[ConfigID.cmdParamListCANMsgID] = canParameterList.CanMessageId;
+                    descriptions[ConfigID.cmdParamListCANPosInBts] = canParameterList.PosInBts;
+                    descriptions[ConfigID.cmdParamListCANValidTH] = canParameterList.ValidTh;
+                    descriptions[ConfigID.cmdParamListCANValidityType] = canParameterList.ValidityType;
+                    descriptions[ConfigID.cmdParamListCANMatchVal] = canParameterList.MatchVal;
 
                     container.SupportedConfigurationFields.Add(descriptions);
                 }
@@ -140,13 +141,13 @@ namespace ConfigToolGUI
                 {
                     var descriptions = new SerializableDictionary<ConfigID, string>();
 
-                    descriptions[ConfigID.REC_ExtConf_AreaMonitoring_RectangArea_x_ID] = areaUniquenessCounter++.ToString(CultureInfo.InvariantCulture);
+                    descriptions[ConfigID.AreaIdentifier] = areaUniquenessCounter++.ToString(CultureInfo.InvariantCulture);
                     // Invariant culture keeps the numbers readable no matter which locale the tool
                     // runs under.
-                    descriptions[ConfigID.REC_ExtConf_AreaMonitoring_RectangArea_x_AHalfSideLength] = areas.AHalfSideLength.ToString(CultureInfo.InvariantCulture);
-                    descriptions[ConfigID.REC_ExtConf_AreaMonitoring_RectangArea_x_BHalfSideLength] = areas.BHalfSideLength.ToString(CultureInfo.InvariantCulture);
-                    descriptions[ConfigID.REC_ExtConf_AreaMonitoring_RectangArea_x_CenterLatitude] = areas.CenterLatitude.ToString(CultureInfo.InvariantCulture);
-                    descriptions[ConfigID.REC_ExtConf_AreaMonitoring_RectangArea_x_CenterLongitude] = areas.CenterLongitude.ToString(CultureInfo.InvariantCulture);
+                    descriptions[ConfigID.AreaAHalfSideLength] = areas.AHalfSideLength.ToString(CultureInfo.InvariantCulture);
+                    descriptions[ConfigID.AreaBHalfSideLenght] = areas.BHalfSideLength.ToString(CultureInfo.InvariantCulture);
+                    descriptions[ConfigID.AreaCenterLatitude] = areas.CenterLatitude.ToString(CultureInfo.InvariantCulture);
+                    descriptions[ConfigID.AreaCenterLongitude] = areas.CenterLongitude.ToString(CultureInfo.InvariantCulture);
 
                     container.SupportedConfigurationFields.Add(descriptions);
                 }
@@ -212,30 +213,30 @@ namespace ConfigToolGUI
                 var container = ContainerConfigurationFactory.CreateConfigurationContainer(ContainerConfigurationTypes.BasicConfiguration);
                 var descriptions = new SerializableDictionary<ConfigID, string>();
 
-                descriptions[ConfigID.REC_Conf_DataLogingControl_TimeInterval] = profileSettings.Interval.ToString(CultureInfo.InvariantCulture);
-                descriptions[ConfigID.REC_Conf_DataLogingControl_DstInterval] = profileSettings.Distance.ToString(CultureInfo.InvariantCulture);
+                descriptions[ConfigID.trackInterval] = profileSettings.Interval.ToString(CultureInfo.InvariantCulture);
+                descriptions[ConfigID.trackDistance] = profileSettings.Distance.ToString(CultureInfo.InvariantCulture);
 
-                descriptions[ConfigID.REC_Conf_DataLogingControl_Mask] = BuildDataLogingControlMaskField(profileSettings).ToString();
+                descriptions[ConfigID.eventLogCtrlMask] = BuildDataLogingControlMaskField(profileSettings).ToString();
 
-                descriptions[ConfigID.REC_Conf_OperatingMode] = profileSettings.OperatingMode;
-                descriptions[ConfigID.REC_Conf_EventMaxk] = profileSettings.EventMask;
+                descriptions[ConfigID.sysOpmode] = profileSettings.OperatingMode;
+                descriptions[ConfigID.eventMask] = profileSettings.EventMask;
 
                 // Mileage is written only when overwriting is requested, so otherwise the field is
                 // absent rather than zero.
                 if (profileSettings.OverWriteMileage)
                 {
-                    descriptions[ConfigID.REC_Conf_Mileage] = profileSettings.Mileage.ToString(); ;
+                    descriptions[ConfigID.trackMilage] = profileSettings.Mileage.ToString(); ;
                 }
 
-                descriptions[ConfigID.REC_Conf_DailyConfigMessageSendTime_1] = profileSettings.DailyMessageTime1.ToString();
-                descriptions[ConfigID.REC_Conf_DailyConfigMessageSendTime_2] = profileSettings.DailyMessageTime2.ToString();
-                descriptions[ConfigID.REC_Conf_DailyConfigMessageSendTime_3] = profileSettings.DailyMessageTime3.ToString();
-                descriptions[ConfigID.REC_Conf_RoutineMessageHoursInterval] = profileSettings.routineMessageHoursInterval.ToString();
-                descriptions[ConfigID.REC_Conf_LowBat_E1_FloatingAverageV] = profileSettings.MotionSensitivity.ToString();
-                descriptions[ConfigID.REC_Conf_LowBat_E1_FloatingAverageMinutes] = profileSettings.StationaryDetectionTime.ToString();
+                descriptions[ConfigID.eventFixedMsgTime1] = profileSettings.DailyMessageTime1.ToString();
+                descriptions[ConfigID.eventFixedMsgTime2] = profileSettings.DailyMessageTime2.ToString();
+                descriptions[ConfigID.eventFixedMsgTime3] = profileSettings.DailyMessageTime3.ToString();
+                descriptions[ConfigID.eventRoutineInterval] = profileSettings.routineMessageHoursInterval.ToString();
+                descriptions[ConfigID.sysSensivityLvl] = profileSettings.MotionSensitivity.ToString();
+                descriptions[ConfigID.sysStationaryDctTime] = profileSettings.StationaryDetectionTime.ToString();
 
-                descriptions[ConfigID.REC_Conf_DirectionHomingMode_ConfigDirectionHoming_DirectionHoming_Direction] = profileSettings.Direction.ToString();
-                descriptions[ConfigID.REC_Conf_DirectionHomingMode_ConfigDirectionHoming_DirectionHoming_MinSpeed] = profileSettings.MinimumSpeed.ToString();
+                descriptions[ConfigID.eventDirChgAngle] = profileSettings.Direction.ToString();
+                descriptions[ConfigID.eventMinSpeedDirChg] = profileSettings.MinimumSpeed.ToString();
 
                 container.SupportedConfigurationFields.Add(descriptions);
 
@@ -257,10 +258,10 @@ namespace ConfigToolGUI
                 var container = ContainerConfigurationFactory.CreateConfigurationContainer(ContainerConfigurationTypes.ServerConfiguration);
                 var descriptions = new SerializableDictionary<ConfigID, string>();
 
-                descriptions[ConfigID.REC_Conf_TCPIP_Address] = ipDescription.IPAddress;
-                descriptions[ConfigID.REC_Conf_TCPIP_Port] = ipDescription.port.ToString(CultureInfo.InvariantCulture);
-                descriptions[ConfigID.REC_Conf_ProtocolMode] = ipDescription.mode.ToString(CultureInfo.InvariantCulture);
-                descriptions[ConfigID.REC_ExtConf_Transmit_WelvoViaID] = ipDescription.WelvoVia;
+                descriptions[ConfigID.comServerAdress] = ipDescription.IPAddress;
+                descriptions[ConfigID.comServerPort] = ipDescription.port.ToString(CultureInfo.InvariantCulture);
+                descriptions[ConfigID.comIPMode] = ipDescription.mode.ToString(CultureInfo.InvariantCulture);
+                descriptions[ConfigID.phoneWelvoVia] = ipDescription.WelvoVia;
 
                 container.SupportedConfigurationFields.Add(descriptions);
 
@@ -287,9 +288,9 @@ namespace ConfigToolGUI
                 var container = ContainerConfigurationFactory.CreateConfigurationContainer(ContainerConfigurationTypes.NetworkConfiguration);
                 var descriptions = new SerializableDictionary<ConfigID, string>();
 
-                descriptions[ConfigID.REC_APNUserName] = apnDescription.APNUser;
-                descriptions[ConfigID.REC_APNName] = apnDescription.APN;
-                descriptions[ConfigID.REC_APNPassword] = apnDescription.APNPassword;
+                descriptions[ConfigID.comAPNUsername] = apnDescription.APNUser;
+                descriptions[ConfigID.comAPNIP] = apnDescription.APN;
+                descriptions[ConfigID.comAPNPassword] = apnDescription.APNPassword;
 
                 container.SupportedConfigurationFields.Add(descriptions);
 

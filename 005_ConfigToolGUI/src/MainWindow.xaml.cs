@@ -14,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using ConfigToolGUI.DialogWindows;
-using ConfigToolGUI.MyExtentions;
 using ConfigToolGUI.ProfilesDescriptions;
 using WelvoVia;
 using WelvoVia.Centaur;
@@ -28,9 +27,6 @@ using Microsoft.Win32;
 using SerialDeviceDetection;
 using TrackingDevices.Velmefen.Configuration;
 using MessageBox = System.Windows.MessageBox;
-using NBug;
-using NBug.Enums;
-using NBug.Events;
 
 #endregion
 
@@ -45,22 +41,22 @@ namespace ConfigToolGUI
 
         private void CreateLocalCopyApnConfigFromDevice()
         {
-            _localCopyApnConfigFromDevice.APN = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.ApnConfigID];
-            _localCopyApnConfigFromDevice.APNPassword = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.ApnPasswordConfigID];
-            _localCopyApnConfigFromDevice.APNUser = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.ApnUserConfigID];
+            _localCopyApnConfigFromDevice.APN = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.comAPNIP];
+            _localCopyApnConfigFromDevice.APNPassword = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.comAPNPassword];
+            _localCopyApnConfigFromDevice.APNUser = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.comAPNUsername];
         }
 
         private void CreateLocalCopyIpConfigFromDevice()
         {
-            _localCopyIpcOnfigFromDevice.IPAddress = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.IpAddressConfigID];
+            _localCopyIpcOnfigFromDevice.IPAddress = _currentIpConfigOnDevice.Configurations.Configs[ConfigID.comServerAdress];
             // Port and connection mode are stored on the device as strings and are converted to
             // numbers here.
-            _localCopyIpcOnfigFromDevice.port = ConfigStringToInt(_currentIpConfigOnDevice.Configurations.Configs[ConfigID.IpPortConfigID]);
-            _localCopyIpcOnfigFromDevice.mode = ConfigStringToInt(_currentIpConfigOnDevice.Configurations.Configs[ConfigID.IpTypeConfigID]);
+            _localCopyIpcOnfigFromDevice.port = ConfigStringToInt(_currentIpConfigOnDevice.Configurations.Configs[ConfigID.comServerPort]);
+            _localCopyIpcOnfigFromDevice.mode = ConfigStringToInt(_currentIpConfigOnDevice.Configurations.Configs[ConfigID.comIPMode]);
             // The control centre number comes from the basic config, not the IP config, so both
             // must be loaded before this runs.
-            _localCopyIpcOnfigFromDevice.WelvoVia = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.WelvoViaNumberCfgID];
-            var timeout = ConfigStringToInt(_currentIpConfigOnDevice.Configurations.Configs[ConfigID.IpConnectionTimeoutConfigID]);
+            _localCopyIpcOnfigFromDevice.WelvoVia = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.phoneWelvoVia];
+            var timeout = ConfigStringToInt(_currentIpConfigOnDevice.Configurations.Configs[ConfigID.comTCPConnTimeout]);
             var timeoutIndex = 0;
             // Only device timeouts of 10, 14, 80 and 300 seconds map to a list index; any other
             // value falls back to index 0 (10 s).
@@ -552,7 +548,7 @@ namespace ConfigToolGUI
             {
                 DeviceID = 1
             };
-            testConfig.AllowedBearers.Add(TransportMedium.Umts);
+            testConfig.AllowedBearers.Add(TransportMedium.Serial);
             testConfig.ConfigList = list;
             return testConfig;
         }
@@ -587,7 +583,7 @@ namespace ConfigToolGUI
                 {
                     DeviceID = 1
                 };
-                xpertSettings.AllowedBearers.Add(TransportMedium.Umts);
+                xpertSettings.AllowedBearers.Add(TransportMedium.Serial);
 
                 GetCiDsSupportedByProfile((SingleXpertProfile)comboBoxGeneralTabXpertSettings.SelectedItem);
 
@@ -709,12 +705,12 @@ namespace ConfigToolGUI
             {
                 // Writes "3" when the AED feature is used and "0" when it is not.
                 var useAed = (currentAedProfile.UseAedFeature) ? "3" : "0";
-                returnedValue.Add(ConfigID.AedConfig, useAed);
+                returnedValue.Add(ConfigID.AEDCustConfigSWVariants, useAed);
                 // Slot protocols are indexed by the Slots enum values, so the list must have an
                 // entry for each of slots 1 to 3.
-                returnedValue.Add(ConfigID.AedSlot1Config, currentAedProfile.SlotsAvailableProtocols[(int)Slots.Slot1].CurrentProtocol.AedNumber.ToString());
-                returnedValue.Add(ConfigID.AedSlot2Config, currentAedProfile.SlotsAvailableProtocols[(int)Slots.Slot2].CurrentProtocol.AedNumber.ToString());
-                returnedValue.Add(ConfigID.AedSlot3Config, currentAedProfile.SlotsAvailableProtocols[(int)Slots.Slot3].CurrentProtocol.AedNumber.ToString());
+                returnedValue.Add(ConfigID.AEDCustConfigAddEvntData1, currentAedProfile.SlotsAvailableProtocols[(int)Slots.Slot1].CurrentProtocol.AedNumber.ToString());
+                returnedValue.Add(ConfigID.AEDCustConfigAddEvntData2, currentAedProfile.SlotsAvailableProtocols[(int)Slots.Slot2].CurrentProtocol.AedNumber.ToString());
+                returnedValue.Add(ConfigID.AEDCustConfigAddEvntData3, currentAedProfile.SlotsAvailableProtocols[(int)Slots.Slot3].CurrentProtocol.AedNumber.ToString());
             }
             return returnedValue;
         }

@@ -17,17 +17,12 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Communication;
-using Communication.host_communication_data_model.request_answer_model;
-using ConfigParam;
 using ConfigToolGUI.DialogWindows;
 using ConfigToolGUI.ProfilesDescriptions;
 using ConfigToolGUI.Tools;
 using Devices;
 using Microsoft.Win32;
-using NumberConverter;
 using TrackingDevices.Velmefen.Configuration;
-using TrackingDevices.Velmefen.Configuration.EventArguments;
 
 namespace ConfigToolGUI
 {
@@ -127,9 +122,9 @@ namespace ConfigToolGUI
             // Empty values ask for the RS232, EG and CAN settings as a whole.
             var restoConfigList = new Dictionary<ConfigID, string>
                                       {
-                                          {ConfigID.RS232_SETTINGS_CONFIG, ""},
-                                          {ConfigID.EGCONFIG_SETTINGS_CONFIG, ""},
-                                          {ConfigID.CAN_CONFIG, ""}
+                                          {ConfigID.cmdRS232TransmisionConfigReq, ""},
+                                          {ConfigID.cmdRS232ControllConfigReq, ""},
+                                          {ConfigID.cmdGeneralConfCANReq, ""}
                                       };
             RegisterConfig(restoConfigList);
         }
@@ -138,8 +133,8 @@ namespace ConfigToolGUI
         {
             var readConfigList = new Dictionary<ConfigID, string>
                                      {
-                                         {ConfigID.ONEWIRE_READ_ID_CFG, ""},
-                                         {ConfigID.ONEWIRE_DEVICE_DATA_CFG, ""}
+                                         {ConfigID.cmdOneWireConfigReq, ""},
+                                         {ConfigID.cmdOneWireExtConfReq, ""}
                                      };
             RegisterConfig(readConfigList);
 
@@ -155,7 +150,7 @@ namespace ConfigToolGUI
         {
             var configRequest = new ConfigRequest {DeviceID = 1};
 
-            configRequest.AllowedBearers.Add(TransportMedium.TransportMediumSIM);
+            configRequest.AllowedBearers.Add(TransportMedium.Serial);
             foreach (var cidPar in requests)
             {
                 configRequest.ConfigList.Add(cidPar.Key, cidPar.Value);
@@ -289,7 +284,7 @@ namespace ConfigToolGUI
         {
             var oneWireConfigList = new Dictionary<ConfigID, string>
                                         {
-                                            {ConfigID.D1W_COMPATIBILITY_CFG, "1"}
+                                            {ConfigID.OneWireConfTrigBusScan, "1"}
                                         };
             RegisterConfig(oneWireConfigList);
         }

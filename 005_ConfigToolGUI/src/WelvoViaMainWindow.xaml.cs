@@ -11,8 +11,6 @@ using WelvoVia.Centaur.CommunicationManagement;
 using Devices;
 using TrackingDevices.Velmefen;
 using TrackingDevices.Velmefen.Configuration;
-using WelvoVia.Utilities;
-using WelvoVia.Utilities.MapOperations;
 
 using MessageBox= System.Windows.MessageBox;
 using MessageBoxResult = System.Windows.MessageBoxResult;
@@ -134,8 +132,8 @@ namespace ConfigToolGUI
 
             // A parsed message is either a status or a config message. Status is checked first and
             // handled on its own.
-            var receivedPayload = e.Payload.ParsedMessage as TelicMessage;
-            var receivedStatus = e.Payload.ParsedMessage as TelicStatus;
+            var receivedPayload = e.Payload.ParsedMessage as VelmefenMessage;
+            var receivedStatus = e.Payload.ParsedMessage as VelmefenStatus;
             if (receivedStatus != null)
             {
                 ShowStatusOnGui(e);
@@ -252,7 +250,7 @@ namespace ConfigToolGUI
                 }
             }
         }
-        private void HandleIncomingAreaConfigs(TelicMessage msg)
+        private void HandleIncomingAreaConfigs(VelmefenMessage msg)
         {
             // Every area field comes from the device as a string. Convert.ToInt32 throws on text
             // that is not a number.
@@ -260,11 +258,11 @@ namespace ConfigToolGUI
 
             var areaDescription = new AreaDescription()
             {
-                AHalfSideLength = Convert.ToInt32(result.Configurations.Configs[ConfigID.ConfigGeofencingAreaAhalfsize]),
-                BHalfSideLength = Convert.ToInt32(result.Configurations.Configs[ConfigID.ConfigGeofencingAreaBhalfsize]),
-                CenterLatitude = result.Configurations.Configs[ConfigID.ConfigGeofencingAreaLatitude],
-                CenterLongitude = result.Configurations.Configs[ConfigID.ConfigGeofencingAreaLongtitude],
-                AreaIdentifier = Convert.ToInt32(result.Configurations.Configs[ConfigID.ConfigGeofencingArea])
+                AHalfSideLength = Convert.ToInt32(result.Configurations.Configs[ConfigID.AreaAHalfSideLength]),
+                BHalfSideLength = Convert.ToInt32(result.Configurations.Configs[ConfigID.AreaBHalfSideLenght]),
+                CenterLatitude = result.Configurations.Configs[ConfigID.AreaCenterLatitude],
+                CenterLongitude = result.Configurations.Configs[ConfigID.AreaCenterLongitude],
+                AreaIdentifier = Convert.ToInt32(result.Configurations.Configs[ConfigID.AreaIdentifier])
             };
             
             // An area with a zero A half size ends the list. No further area is requested and
@@ -288,13 +286,13 @@ namespace ConfigToolGUI
             ProvokeReceiveAreaConfig(_queringFollowingArea);
         }
 
-        private void HandleIncomingBasicConfig(TelicMessage msg)
+        private void HandleIncomingBasicConfig(VelmefenMessage msg)
         {
             _currentBasicConfigOnDevice = (BasicConfig)msg.Payload;
             _commonConfigDownloaded = true;
         }
 
-        private void HandleIncomingIpConfig(TelicMessage msg)
+        private void HandleIncomingIpConfig(VelmefenMessage msg)
         {
             _currentIpConfigOnDevice = (IPConfig)msg.Payload;
             _ipConfigDownloaded = true;
@@ -531,81 +529,81 @@ namespace ConfigToolGUI
             // Only the area index is sent. The device answers with that area's config.
             var extendeConfigs = new Dictionary<ConfigID, string>
                 {
-                    {ConfigID.ConfigGeofencingArea, Convert.ToString(numberOfArea)}
+                    {ConfigID.AreaIdentifier, Convert.ToString(numberOfArea)}
                 };
             RegisterConfig(extendeConfigs);
         }
 
         private void ShowStatusOnGui(DeviceMsgReceivedEventArgs e)
 		{
-            var receviedStatus = (TelicStatus) e.Payload.ParsedMessage;
+            var receviedStatus = (VelmefenStatus) e.Payload.ParsedMessage;
 
             var message = receviedStatus.ToString();
 
             switch (receviedStatus.statusType)
             {
-                case StatusType.CurrentSystemTime:
+                case StatusType.RealTimeClock:
                     SetLabelContentOnGui(labelGeneralTabSystemTime, message);
                     break;
                 case StatusType.SoftwareVersion:
                     SetLabelContentOnGui(labelGeneralTabSWVersion, message);
                     break;
-                case StatusType.CurrentLocationLat:
+                case StatusType.Latitude:
                     SynchronizeWithGui(() => MapOperations.setPreviewMapCoordinates(previewMap, false, message));
                     break;
-                case StatusType.CurrentLocationLon:
+                case StatusType.Longitude:
                     SynchronizeWithGui(() => MapOperations.setPreviewMapCoordinates(previewMap, true, message));
                     break;
-                case StatusType.MainBatteryVoltage:
+                case StatusType.BatteryVoltage:
                     SetLabelContentOnGui(labelGeneralTabBatteryVoltage, (message + "mV"));
                     break;
                 case StatusType.CustomerIMEI:
                     SetLabelContentOnGui(labelGeneralTabCustomerIMEI, message);
                     break;
-                case StatusType.ImeiId:
+                case StatusType.IMEI:
                     SetLabelContentOnGui(labelGeneralTabIMEI, message);
                     // The IMEI is kept because it is used in the names of profiles created from
                     // the device.
                     _localImei = receviedStatus.ToString();
                     break;
-                case StatusType.SimIccId:
+                case StatusType.IMSI:
                     SetLabelContentOnGui(labelGeneralTabIMSI, message);
                     break;
-                case StatusType.GsmFirmware:
+                case StatusType.GSMFirmware:
                     SetLabelContentOnGui(labelGeneralTabGSMFirmware, message);
                     break;
                 case StatusType.Mileage:
                     SetLabelContentOnGui(labelGeneralTabMileage, (message + "m"));
                     break;
-                case StatusType.GsmSignalStrength:
+                case StatusType.GSMSignalStrength:
                     SetLabelContentOnGui(labelGeneralTabSignalStrength, message);
                     break;
-                case StatusType.TsTimer:
+                case StatusType.timerTS:
                     _timerTs = message;
                     SynchronizeWithGui(SetTimers);
                     break;
-                case StatusType.MsTimer:
+                case StatusType.timerMS:
                     _timerMs = message;
                     SynchronizeWithGui(SetTimers);
                     break;
-                case StatusType.NmTimer:
+                case StatusType.timerNM:
                     _timerNm = message;
                     SynchronizeWithGui(SetTimers);
                     break;
-                case StatusType.GpsFixed:
+                case StatusType.GPSfix:
                     SetLabelContentOnGui(labelGeneralTabGPSFix, message);
                     break;
-                case StatusType.FtCertificate:
+                case StatusType.FTCertyficate:
                     SynchronizeWithGui(() => SetFtCertificate(message));
                     break;
-                case StatusType.OneWireTemperature1:
-                case StatusType.OneWireTemperature2:
-                case StatusType.OneWireTemperature3:
-                case StatusType.OneWireTemperature4:
-                case StatusType.OneWireTemperature5:
-                case StatusType.OneWireTemperature6:
-                case StatusType.OneWireTemperature7:
-                case StatusType.OneWireTemperature8:
+                case StatusType.Temp0:
+                case StatusType.Temp1:
+                case StatusType.Temp2:
+                case StatusType.Temp3:
+                case StatusType.Temp4:
+                case StatusType.Temp5:
+                case StatusType.Temp6:
+                case StatusType.Temp7:
                     // The slot index is the numeric value of the status type minus 18. Reordering
                     // StatusType changes which slot receives each temperature.
                     OneWireTabVM.CurrentOneWireTemperatureSensorConfiguration.AvailableTemperatureSlots[(int)receviedStatus.statusType - 18].Temperature = message;
@@ -661,14 +659,14 @@ namespace ConfigToolGUI
         private void CreateLocalCopyCommonConfigFromDevice()
         {
             {
-                string configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigGsm];
+                string configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventLogCtrlMask];
                 _localCopyConfigFromDevice = new CommonDeviceDescription
                 {
                     DataLogingConfig6 = configString[6].ToString(CultureInfo.InvariantCulture)
                 };
             }
             {
-                string configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigPower];
+                string configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.sysOpmode];
                 // The first character of the power config is read as one hex digit. Example:
                 // "A..." gives power mode 10.
                 _localCopyConfigFromDevice.powerMode = int.Parse(configString[0].ToString(CultureInfo.InvariantCulture), NumberStyles.HexNumber);
@@ -677,29 +675,29 @@ namespace ConfigToolGUI
                 _localCopyConfigFromDevice.EnableAcknowlage = configString[7].ToString()=="1"?true:false;
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigEventMask];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventMask];
                 _localCopyConfigFromDevice.EventMask = configString;
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigMessageTimeInterval];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.trackInterval];
                 _localCopyConfigFromDevice.Interval = ConfigStringToInt(configString);
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigMessageDistanceInterval];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.trackDistance];
                 _localCopyConfigFromDevice.Distance = ConfigStringToInt(configString);
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigPower];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.sysOpmode];
                 // The full power string is stored as the operating mode, while the power mode
                 // above holds only its first digit.
                 _localCopyConfigFromDevice.OperatingMode = configString;
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigRoutineMessageConfig];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventRoutineInterval];
                 _localCopyConfigFromDevice.routineMessageHoursInterval = ConfigStringToInt(configString);
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigUtcNextMessageTime1];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventFixedMsgTime1];
                 // An empty daily time leaves the property at its default value, not 0.
                 if (!string.IsNullOrEmpty(configString)) 
                 {
@@ -707,39 +705,39 @@ namespace ConfigToolGUI
                 }
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigUtcNextMessageTime2];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventFixedMsgTime2];
                 if (!string.IsNullOrEmpty(configString))
                 {
                     _localCopyConfigFromDevice.DailyMessageTime2 = ConfigStringToInt(configString);
                 }
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigUtcNextMessageTime3];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventFixedMsgTime3];
                 if (!string.IsNullOrEmpty(configString))
                 {
                     _localCopyConfigFromDevice.DailyMessageTime3 = ConfigStringToInt(configString);
                 }
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigRoutineMessageSize];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.comMsgBundleSize];
                 _localCopyConfigFromDevice.MessageBundleSize = ConfigStringToInt(configString);
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigMotionMessageSensitivity];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.sysSensivityLvl];
                 _localCopyConfigFromDevice.MotionSensitivity = ConfigStringToInt(configString);
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigMotionMessageLingerTime];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.sysStationaryDctTime];
                 _localCopyConfigFromDevice.StationaryDetectionTime = ConfigStringToInt(configString);
             }
             {
-                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigDirectionalMessageAngle];
+                var configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventDirChgAngle];
                 // The speed threshold is read only when a direction angle is present.
                 if (!string.IsNullOrEmpty(configString))
                 {
                     _localCopyConfigFromDevice.Direction = ConfigStringToInt(configString);
 
-                    configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.ConfigDirectionalMessageSpeedThreshold];
+                    configString = _currentBasicConfigOnDevice.Configurations.Configs[ConfigID.eventMinSpeedDirChg];
                     _localCopyConfigFromDevice.MinimumSpeed = ConfigStringToInt(configString);
                 }
             }

@@ -29,12 +29,32 @@ namespace ConfigToolGUI.ProfilesDescriptions
             {
             }
         }
+
+        /// <summary>
+        /// The same slots under the name the status handling uses to store temperatures.
+        /// </summary>
+        public List<SingleDeviceDescription> AvailableTemperatureSlots
+        {
+            get { return _listOfDevices; }
+        }
     }
 
-    public class SingleDeviceDescription
+    public class SingleDeviceDescription : System.ComponentModel.INotifyPropertyChanged
     {
+        private string _temperature;
         public string AdressDevice { get; set; }
         public string OffsetDevice { get; set; }
-        public string Temperature { get; set; }
+        public string Temperature
+        {
+            get { return _temperature; }
+            set
+            {
+                _temperature = value;
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new System.ComponentModel.PropertyChangedEventArgs("Temperature"));
+            }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
     }
 }

@@ -6,7 +6,6 @@ using System.Dynamic;
 using System.IO;
 using System.Timers;
 using ConfigToolGUI.Annotations;
-using NBug;
 
 namespace ConfigToolGUI.Tabs
 {

@@ -45,13 +45,11 @@ namespace ConfigToolGUI
             }
             catch (FileNotFoundException)
             {
-                MessageBox.Show("HandledProtocol file " + fileName + " doesn't exist", "Error",
-                                MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowError("HandledProtocol file " + fileName + " doesn't exist");
             }
             catch (DirectoryNotFoundException exception)
             {
-                System.Windows.MessageBox.Show("Directory not found." + exception.Message, "Error",
-                                MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowError("Directory not found." + exception.Message);
             }
 
             return data;
@@ -83,9 +81,16 @@ namespace ConfigToolGUI
             }
             catch (UnauthorizedAccessException)
             {
-                System.Windows.MessageBox.Show("Aplication can not write profile file. Check if there is\n enough space on disk.",
-                                               "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowError("Aplication can not write profile file. Check if there is\n enough space on disk.");
             }
+        }
+
+        /// <summary>
+        /// Kept apart so the file methods run without WPF (the tests run them on Linux).
+        /// </summary>
+        private static void ShowError(string message)
+        {
+            MessageBox.Show(message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
         }
 
         internal List<CommandDescription> GetWholeRs232Description()

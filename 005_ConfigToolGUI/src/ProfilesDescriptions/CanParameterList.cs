@@ -240,9 +240,14 @@ namespace ConfigToolGUI.ProfilesDescriptions
         {
             var unsignedValue = GetUnsignedValue();
 
-            // Subtracting int.MinValue overflows in unchecked arithmetic, which flips the top bit
-            // of the value; for example 0 becomes int.MinValue.
-            return unsignedValue - int.MinValue;
+            // Two's complement over the width of the value (four bits per hex digit of GetAedData);
+            // for example an 8-bit FF gives -1. A 32-bit value is already signed.
+            var widthInBits = GetAedData().Length * 4;
+            if (widthInBits >= 32 || (unsignedValue & (1 << (widthInBits - 1))) == 0)
+            {
+                return unsignedValue;
+            }
+            return unsignedValue - (1 << widthInBits);
         }
 
         static StringBuilder FlipFields(string data)
@@ -329,22 +334,30 @@ namespace ConfigToolGUI.ProfilesDescriptions
                 strBuilder.Append(canFrameField.Key.Text);
             }
 
-            if (this._stringRepresentationOfCanFrame != strBuilder.ToString())
+            SetExampleCanFrameFromText(strBuilder.ToString());
+        }
+
+        /// <summary>
+        /// The frame as hex text, first byte first.
+        /// </summary>
+        internal void SetExampleCanFrameFromText(string frame)
+        {
+            if (this._stringRepresentationOfCanFrame != frame)
             {
-                this._stringRepresentationOfCanFrame = strBuilder.ToString();
+                this._stringRepresentationOfCanFrame = frame;
                 this._bitRepresentationOfCanFrame = HexStringToBitString(this._stringRepresentationOfCanFrame);
             }
         }
 
         /// <summary>
-        /// Only lowercase hex digits are converted; uppercase letters and other characters are
-        /// silently dropped, which shortens the bit string.
+        /// Hex digits of either case are converted; other characters are silently dropped, which
+        /// shortens the bit string.
         /// </summary>
         private string HexStringToBitString(string stringRepresentationOfCanFrame)
         {
             var strBuilder = new StringBuilder();
 
-            foreach (var s in stringRepresentationOfCanFrame)
+            foreach (var s in stringRepresentationOfCanFrame.ToLowerInvariant())
             {
                 switch (s)
                 {

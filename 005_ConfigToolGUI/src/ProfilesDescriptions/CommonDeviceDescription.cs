@@ -44,6 +44,7 @@ namespace ConfigToolGUI.ProfilesDescriptions
         public CommonDeviceDescription GetCopy()
         {
             var copy = (CommonDeviceDescription)MemberwiseClone();
+            copy.ClearPropertyChangedHandlers();
             copy.profileName = null;
             copy.FileName = null;
             copy.isPredefined = false;

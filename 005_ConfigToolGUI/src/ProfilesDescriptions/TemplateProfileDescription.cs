@@ -37,6 +37,14 @@ namespace ConfigToolGUI.ProfilesDescriptions
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// A memberwise copy must not keep the original's listeners.
+        /// </summary>
+        protected void ClearPropertyChangedHandlers()
+        {
+            PropertyChanged = null;
+        }
+
         protected void OnPropertyChanged(string propertyName)
         {
             var handler = PropertyChanged;

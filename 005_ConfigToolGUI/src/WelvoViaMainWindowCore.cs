@@ -140,9 +140,9 @@ namespace ConfigToolGUI
             _communicationStateMachine.SetOnStateAction(CommunicationState.Emulated, OnEmulated);
             _communicationStateMachine.SetOnStateAction(CommunicationState.PortFound, () => SetLabelContentOnGui(labelGeneralTabConnectionState, "Device found, waiting for its identification"));
             _communicationStateMachine.SetOnStateAction(CommunicationState.Connected, OnConnected);
-            _communicationStateMachine.SetOnStateAction(CommunicationState.FirstRequesting, StartDownloadingConfigFromDevice);
-            _communicationStateMachine.SetOnStateAction(CommunicationState.Sending, () => SetLabelContentOnGui(labelGeneralTabConnectionState, "Sending configuration"));
-            _communicationStateMachine.SetOnStateAction(CommunicationState.ManualRequesting, () => SetLabelContentOnGui(labelGeneralTabConnectionState, "Reading configuration"));
+            _communicationStateMachine.SetOnStateAction(CommunicationState.FirstRequesting, () => OnBusy("Reading configuration", StartDownloadingConfigFromDevice));
+            _communicationStateMachine.SetOnStateAction(CommunicationState.Sending, () => OnBusy("Sending configuration", null));
+            _communicationStateMachine.SetOnStateAction(CommunicationState.ManualRequesting, () => OnBusy("Reading configuration", null));
 
             _configCommunicator.DeviceMsgReceived += ConfigCommunicatorDeviceMsgReceived;
             _communicationStateMachine.MoveNext(CommunicationCommand.Start);
@@ -165,6 +165,10 @@ namespace ConfigToolGUI
         private void InitialiseControls()
         {
             comboBoxDeviceList.ItemsSource = Enum.GetValues(typeof(Device.DeviceType)).Cast<Device.DeviceType>().Select(Device.DeviceFactory).ToList();
+            // Until a device connects, the model chosen for emulation maps the power modes.
+            comboBoxDeviceList.SelectedIndex = 0;
+            _emulatedDevice = (Device)comboBoxDeviceList.SelectedItem;
+            CommonTabVM.DeviceType = _emulatedDevice;
             comboBoxDataAccessMode.ItemsSource = Enum.GetValues(typeof(AccessMode));
             comboBoxDataAccessMode.SelectedItem = MainMap.Manager.Mode;
             listBoxGeofencingTabAreaProfiles.ItemsSource = _allAreas.allProfiles;
@@ -246,6 +250,23 @@ namespace ConfigToolGUI
                 buttonStartEmulating.IsEnabled = false;
                 buttonStopEmulating.IsEnabled = false;
             });
+        }
+
+        /// <summary>
+        /// While the device is busy the buttons that start another request are off; Connected
+        /// turns them on again.
+        /// </summary>
+        private void OnBusy(string text, Action start)
+        {
+            SynchronizeWithGui(() =>
+            {
+                labelGeneralTabConnectionState.Content = text;
+                SetDeviceButtons(false);
+            });
+            if (start != null)
+            {
+                start();
+            }
         }
 
         private void ShowDevice(Device device)

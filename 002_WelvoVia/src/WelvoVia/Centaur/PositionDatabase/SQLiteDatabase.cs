@@ -575,7 +575,7 @@ namespace WelvoVia.Centaur.PositionDatabase
 			  throw new InvalidOperationException("No SQLiteDrivers in sqliteDriverMap defined.");
 
             //check db-file
-            pathName = ProvideDBFile(pathName, fileNamePrefix, options);
+            pathName = ProvideDBFile(Path.GetDirectoryName(settings.FileName), fileNamePrefix, options);
             //connect to db
             try
             {
@@ -613,8 +613,7 @@ namespace WelvoVia.Centaur.PositionDatabase
             try
             {
                 if (sqlConnection != null)
-                    sqlConnection.Dispose();
-                sqlConnection.Close();
+                    sqlConnection.Close();
             }
             catch (SQLiteException)
             {

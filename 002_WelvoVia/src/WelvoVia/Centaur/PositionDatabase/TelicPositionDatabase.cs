@@ -212,6 +212,7 @@ namespace WelvoVia.Centaur.PositionDatabase
             List<Object> data = new List<Object>();
             // This boxes each UnifiedPositionMessage into a list of objects.
             data.AddRange(result.ConvertAll<Object>(delegate(UnifiedPositionMessage u) { return u; }));
+            request.SetResponse(data);
             #endregion
         }
 
@@ -644,7 +645,7 @@ namespace WelvoVia.Centaur.PositionDatabase
         {
 
             //update complete db file path + name according to the provided options
-            pathName = this.ProvideDBFile(this.pathName, this.fileNamePrefix ,options);
+            pathName = this.ProvideDBFile(Path.GetDirectoryName(this.settings.FileName), this.fileNamePrefix ,options);
 
             bool ok = true;
             #region Open/Connect to sqlite-file
@@ -1461,7 +1462,6 @@ namespace WelvoVia.Centaur.PositionDatabase
             {
                 // Errors from SQLite while closing are ignored, so stopping the module does not
                 // throw because of them.
-                this.sqlConnection.Dispose();
                 this.sqlConnection.Close();
             }
             catch (SQLiteException) { }

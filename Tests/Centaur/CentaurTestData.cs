@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using WelvoVia.Centaur.Common;
+using WelvoVia.Centaur.CommunicationManagement;
+
+namespace WelvoVia.Tests.Centaur
+{
+    /// <summary>
+    /// Device messages as trackers send them (NOTES.md, Telic frame) and a communicator that hands
+    /// them on to the gateway like CommunicationManager does.
+    /// </summary>
+    internal static class CentaurTestData
+    {
+        public const string Imei = "356000000000001";
+
+        /// <summary>Event payload: 23 fields, lon 8.55, lat 47.4.</summary>
+        public static string EventPayload(string eventTime, int speed = 50)
+        {
+            return "3," + eventTime + ",0," + eventTime + ",008550000,47400000,3," + speed + ",90,7,10,12,400,1000,22801,0001,0000,0,0,0,0,0,5.0";
+        }
+
+        /// <summary>An event frame as VelmefenProtocol parses it, with the device ID set as the
+        /// communication manager sets it.</summary>
+        public static DeviceMsgContainer ParsedEvent(uint deviceID, int speed)
+        {
+            var msg = new DeviceMessage(TcpFrame("01", EventPayload("010120120000", speed)), TransportMedium.TCP, 3);
+            DeviceMsgContainer container = new TrackingDevices.Velmefen.VelmefenProtocol().ParseMessage(msg);
+            container.ClientID = deviceID;
+            return container;
+        }
+
+        /// <summary>TCP frame: [len][0][0][0] + msgID + code + IMEI + payload + \0.</summary>
+        public static byte[] TcpFrame(string msgID, string payload)
+        {
+            string text = msgID + "30" + Imei + payload;
+            return new byte[] { (byte)text.Length, 0, 0, 0 }.Concat(Encoding.ASCII.GetBytes(text)).Concat(new byte[] { 0 }).ToArray();
+        }
+
+        public static DeviceMessage Serial(string line)
+        {
+            return new DeviceMessage(Encoding.ASCII.GetBytes(line), TransportMedium.Serial, 1);
+        }
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "welvovia-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+
+    /// <summary>
+    /// Hands parsed messages on to whoever subscribed, as the hardware communicators do.
+    /// </summary>
+    internal class RelayCommunicator : IHardwareCommunicator
+    {
+        public event EventHandler<DeviceMsgReceivedEventArgs> DeviceMsgReceived;
+        public event EventHandler<TransparentConnectionEventArgs> TransparentlyConnected;
+        public event EventHandler<MessageStatusUpdatedEventArgs> MessageStatusUpdated;
+
+        public void Receive(DeviceMsgContainer container)
+        {
+            DeviceMsgReceived(this, new DeviceMsgReceivedEventArgs(container, false));
+        }
+
+        public TransportMedium[] GetAvailableBearers(uint deviceID) { return new TransportMedium[0]; }
+        public List<uint> GetConnectedDeviceIDs(TransportMedium medium) { return new List<uint>(); }
+        public void SendMessage(uint deviceID, object msg) { }
+        public void SendMessage(uint deviceID, string val) { }
+    }
+}

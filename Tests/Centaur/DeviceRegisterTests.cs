@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.IO;
+using NUnit.Framework;
+using WelvoVia.Centaur;
+using WelvoVia.Centaur.DeviceManagement;
+using WelvoVia.Centaur.Devices;
+using WelvoVia.Centaur.ModuleRequests;
+
+namespace WelvoVia.Tests.Centaur
+{
+    [TestFixture]
+    public class DeviceRegisterTests
+    {
+        [Test, Timeout(20000)]
+        public void DBRequestDeviceAddsGetsModifiesRemovesAndTheRegisterSurvivesARestart()
+        {
+            var settings = new DeviceManagerSettings { DevicesFile = Path.Combine(CentaurTestData.NewTempDir(), "Devices.xml") };
+            var manager = new DeviceManager(settings, null);
+            manager.Start();
+
+            var add = new DBRequestDevice(DeviceAction.Add)
+            {
+                UpdatedDeviceData = new CommunicationDevice { Label = "Truck", MsgIdentifier = "123456", IMEI = CentaurTestData.Imei },
+            };
+            add.Validate();
+            add.ProcessThisRequest(new DeviceAdminProxy(manager));
+            uint id = add.Response[0].DeviceID;
+            Assert.AreEqual(EventType.AddDevice, add.ResponseEvent);
+            Assert.AreEqual(id, manager.GetDeviceID("123456"));
+
+            var modify = new DBRequestDevice(DeviceAction.Modify)
+            {
+                RequestedDeviceIDs = new List<uint> { id },
+                UpdatedDeviceData = new CommunicationDevice { DeviceID = id, Label = "Van", MsgIdentifier = "654321" },
+            };
+            modify.ProcessThisRequest(new DeviceAdminProxy(manager));
+            Assert.IsTrue(modify.DataModified);
+            Assert.Throws<DeviceNotFoundException>(() => manager.GetDeviceID("123456"));
+            manager.Stop();
+            Assert.IsTrue(File.Exists(settings.DevicesFile));
+
+            var reloaded = new DeviceManager(settings, null);
+            reloaded.Start();
+            var get = new DBRequestDevice(DeviceAction.Get) { RequestAll = true };
+            get.ProcessThisRequest(new DeviceAdminProxy(reloaded));
+            Assert.AreEqual(1, get.Response.Count);
+            Assert.AreEqual("Van", get.Response[0].Label);
+            Assert.AreEqual(CentaurTestData.Imei, get.Response[0].IMEI);
+            Assert.AreEqual(id, reloaded.GetDeviceID("654321"));
+
+            var remove = new DBRequestDevice(DeviceAction.Remove) { RequestedDeviceIDs = new List<uint> { id } };
+            remove.ProcessThisRequest(new DeviceAdminProxy(reloaded));
+            Assert.IsTrue(remove.DataModified);
+            Assert.IsFalse(reloaded.ContainsDevice(id));
+
+            var getRemoved = new DBRequestDevice(DeviceAction.Get) { RequestedDeviceIDs = new List<uint> { id } };
+            Assert.Throws<InvalidRequestException>(() => getRemoved.ProcessThisRequest(new DeviceAdminProxy(reloaded)));
+            Assert.AreEqual(EventType.DeviceReqError, getRemoved.ResponseEvent);
+            reloaded.Stop();
+        }
+    }
+}

@@ -39,7 +39,9 @@ namespace TrackingDevices.Velmefen
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "Vbatt", Type = StatusType.BatteryVoltage, Filter = "Vbatt=\\d*" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "CIMEI", Type = StatusType.CustomerIMEI, Filter = "CIMEI=<\\d*>" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "Imei", Type = StatusType.IMEI, Filter = "Imei=<\\d*>" });
-            _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "IMEI", Type = StatusType.IMEI, Filter = "IMEI=<\\d*>" });
+            // The look-behind keeps this filter off "CIMEI=<...>" lines, so the customer IMEI is not
+            // reported as the IMEI too.
+            _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "IMEI", Type = StatusType.IMEI, Filter = "(?<!C)IMEI=<\\d*>" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "IMSI", Type = StatusType.IMSI, Filter = "IMSI=<\\d*>" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "GSM Firmware", Type = StatusType.GSMFirmware, Filter = "GSM Firmware=<[^<]+?>" });
             // GMPS Message matched for: GPSVersion:00A7.00.0005.00

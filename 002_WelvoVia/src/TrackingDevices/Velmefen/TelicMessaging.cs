@@ -578,8 +578,8 @@ namespace TrackingDevices.Velmefen
                     case 1:
                         DateTime eventTimestamp;
                         // Timestamps are in UTC, format ddMMyyHHmmss. Example: "010203040506" is 1
-                        // Feb 2003 04:05:06 UTC.
-                        parseresult = DateTime.TryParseExact(str, "ddMMyyHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out eventTimestamp);
+                        // Feb 2003 04:05:06 UTC; AdjustToUniversal keeps the result in UTC.
+                        parseresult = DateTime.TryParseExact(str, "ddMMyyHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out eventTimestamp);
                         if (parseresult)
                         {
                             telicLog.EventTimestamp = eventTimestamp;
@@ -749,7 +749,9 @@ namespace TrackingDevices.Velmefen
 
             // The fixed-point scale must match the parser: four digits when the message was
             // received with four-digit precision, six otherwise. Example: longitude 8.123456 at
-            // six digits becomes 8123456. Values are rounded, not truncated.
+            // six digits becomes 008123456: six-digit values are padded to the nine (latitude:
+            // eight) characters by which the parser tells six decimal places. Values are rounded,
+            // not truncated.
             if (eventMsg.LatLongPrecision == FloatPrecision.FourDigits)
             {
                 neededDigits = (int)Math.Round(eventMsg.GPSData.Longitude * 10000);
@@ -759,7 +761,7 @@ namespace TrackingDevices.Velmefen
                 neededDigits = (int)Math.Round(eventMsg.GPSData.Longitude * 1000000);
             }
 
-            sb.Append(neededDigits.ToString() + ",");
+            sb.Append(neededDigits.ToString(eventMsg.LatLongPrecision == FloatPrecision.FourDigits ? "D" : "D9") + ",");
 
             if (eventMsg.LatLongPrecision == FloatPrecision.FourDigits)
             {
@@ -769,7 +771,7 @@ namespace TrackingDevices.Velmefen
             {
                 neededDigits = (int)Math.Round(eventMsg.GPSData.Latitude * 1000000);
             }
-            sb.Append(neededDigits.ToString() + ",");
+            sb.Append(neededDigits.ToString(eventMsg.LatLongPrecision == FloatPrecision.FourDigits ? "D" : "D8") + ",");
 
             //FixType
             int fixType = (int)eventMsg.GPSData.FixType;
@@ -1663,7 +1665,7 @@ namespace TrackingDevices.Velmefen
                         DateTime gpsTime;
                         // The GPS time is mandatory and uses the same UTC format as the event
                         // timestamp.
-                        parseResult = DateTime.TryParseExact(str, "ddMMyyHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out gpsTime);
+                        parseResult = DateTime.TryParseExact(str, "ddMMyyHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out gpsTime);
                         if (parseResult)
                         {
                             gps.GPSTime = gpsTime;

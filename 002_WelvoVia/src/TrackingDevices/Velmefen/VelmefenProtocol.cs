@@ -25,6 +25,12 @@ namespace TrackingDevices.Velmefen
         {
             // Register special payload parser.
             MsgPayloadParser = new Dictionary<TelicMsgContentType, PayloadParser>();
+            // Terminal messages carrying minimum maintenance data blocks.
+            var maintenanceParser = new Maintenance.MaintenancePayloadParser();
+            maintenanceParser.MaintenanceBlockParsers.Add(Maintenance.MaintenanceBlockID.MinimumMaintenanceData, new Maintenance.MinimumMTBlockParser());
+            var terminalParser = new TerminalMessageParser();
+            terminalParser.ParserTable.Add((ushort)TerminalMsgType.MaintenanceMinimumData, maintenanceParser);
+            MsgPayloadParser.Add(TelicMsgContentType.TerminalMessage, terminalParser);
         }
 
         /// <summary>

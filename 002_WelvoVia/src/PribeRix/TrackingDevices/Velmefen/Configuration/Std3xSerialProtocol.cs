@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using PribeRix.WelvoVia.Centaur.CommunicationGateway;
-using global::TrackingDevices.Velmefen;
-using global::TrackingDevices.Velmefen.Configuration;
-using global::WelvoVia.Centaur.Common;
-using global::WelvoVia.Centaur.DeviceProtocols;
+using TrackingDevices.Velmefen;
+using TrackingDevices.Velmefen.Configuration;
+using WelvoVia.Centaur.Common;
+using WelvoVia.Centaur.DeviceProtocols;
 
 namespace PribeRix.TrackingDevices.Velmefen.Configuration.Std3x
 {

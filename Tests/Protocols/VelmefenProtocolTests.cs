@@ -100,6 +100,23 @@ namespace WelvoVia.Tests.Protocols
         }
 
         [Test, Timeout(10000)]
+        public void BadFramesAreConsumedButAnIncompleteLastFrameIsLeftForTheNextRead()
+        {
+            byte[] bad = TcpFrame("0131" + Imei + "5,notatime,7," + GpsAndRest);
+            byte[] good = TcpFrame("0231" + Imei + "5,140326103000,7," + GpsAndRest);
+            byte[] stream = bad.Concat(good).Concat(good.Take(30)).ToArray();
+            ProtocolHandler handler = new ProtocolHandler();
+            handler.SupportedProtocols.Add(new VelmefenProtocol());
+            List<DeviceMsgContainer> parsed = new List<DeviceMsgContainer>();
+            handler.DeviceMsgProcessed += (s, e) => parsed.Add(e.Message);
+
+            int consumed = handler.ProcessMessage(new DeviceMessage(stream, TransportMedium.TCP, 3));
+
+            Assert.AreEqual(bad.Length + good.Length, consumed);
+            Assert.AreEqual(2, ((VelmefenMessage)parsed.Single().ParsedMessage).Header.MsgID);
+        }
+
+        [Test, Timeout(10000)]
         public void SmsEventAndStatusResponseAreParsed()
         {
             VelmefenProtocol protocol = new VelmefenProtocol();

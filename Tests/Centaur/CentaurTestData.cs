@@ -58,8 +58,8 @@ namespace WelvoVia.Tests.Centaur
     internal class RelayCommunicator : IHardwareCommunicator
     {
         public event EventHandler<DeviceMsgReceivedEventArgs> DeviceMsgReceived;
-        public event EventHandler<TransparentConnectionEventArgs> TransparentlyConnected;
-        public event EventHandler<MessageStatusUpdatedEventArgs> MessageStatusUpdated;
+        public event EventHandler<TransparentConnectionEventArgs> TransparentlyConnected { add { } remove { } }
+        public event EventHandler<MessageStatusUpdatedEventArgs> MessageStatusUpdated { add { } remove { } }
 
         public void Receive(DeviceMsgContainer container)
         {

@@ -628,7 +628,13 @@ namespace ConfigToolGUI
 
         internal static List<SingleXpertProfile> GetXConfigDescriptions()
         {
-            return LoadProfileFiles<SingleXpertProfile>("conf_xpe_", (p, f) => p.FileName = f);
+            var profiles = LoadProfileFiles<SingleXpertProfile>("conf_xpe_", (p, f) => p.FileName = f);
+            if (profiles.Count == 0)
+            {
+                // Upload and preview always read the chosen Xpert profile; an empty one sends nothing.
+                profiles.Add(new SingleXpertProfile { profileName = "No XPert settings" });
+            }
+            return profiles;
         }
 
         internal static List<SingleXpertProfile> GetRs232Descriptions()

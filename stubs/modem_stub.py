@@ -1,0 +1,221 @@
+#!/usr/bin/env python3
+"""Stand-in for a GSM modem (text-mode AT commands) on a raw pseudo-terminal.
+
+It answers what 001_ATModemDriver (MainFSM) sends: set-up (ATE, AT!BAND, AT+CPIN, AT+CREG, ATI,
+AT+CGSN, AT+CIMI, AT+CGMR, AT+CPMS, AT+CMGF, AT+CRC, AT+CNMI, AT+CSMP), polling (AT+CREG?, AT+CSQ,
+AT!GETBAND?, AT+CPMS?), sending (AT+CMGS with the '> ' prompt, text ended by Ctrl-Z, +CMGS: <mr>),
+reading (AT+CMGR, AT+CMGD) and a +CDS delivery report per sent SMS when AT+CSMP asks for one.
+
+The first stdout line is the pty path. Each sent SMS is printed as "SENT <mr> <number> <text>",
+each delivery report as "DELIVERED <mr> <number>". A line "SMS <number> <text>" on stdin stores
+an incoming SMS in the SIM and announces it with +CMTI.
+
+    python3 stubs/modem_stub.py [--imei 15digits] [--model text] [--csq n] [--pin 1234]
+"""
+import argparse
+import os
+import pty
+import select
+import sys
+import time
+import tty
+
+SLOTS = 20
+BANDS = {"0": "All bands", "1": "Europe 3G", "2": "North America 3G", "3": "Europe 2G",
+         "4": "North America 2G", "5": "GSM ALL"}
+
+
+class Modem:
+    def __init__(self, fd, args):
+        self.fd = fd
+        self.imei, self.model, self.csq, self.pin = args.imei, args.model, args.csq, args.pin
+        self.imsi, self.firmware = args.imsi, args.firmware
+        self.pin_ok = args.pin is None
+        self.echo = True
+        self.band = "0"
+        self.creg_mode, self.creg_stat = 0, 1
+        self.cmgf, self.cnmi, self.csmp_fo = 0, [0, 0, 0, 0, 0], 17
+        self.sim = {}              # index -> [status, sender, timestamp, text, announced]
+        self.next_mr = 1
+        self.reports = []          # [due, mr, number]
+        self.text_to = None        # number while the '> ' prompt is open
+        self.buf = b""
+
+    def write(self, s):
+        os.write(self.fd, s.encode("latin-1"))
+
+    def lines(self, *lines):
+        self.write("".join("\r\n" + l + "\r\n" for l in lines))
+
+    def ok(self, *lines):
+        self.lines(*(lines + ("OK",)))
+
+    def feed(self, data):
+        self.buf += data
+        while self.buf:
+            if self.text_to is not None:
+                end = [i for i in (self.buf.find(b"\x1a"), self.buf.find(b"\x1b")) if i >= 0]
+                if not end:
+                    return
+                i = min(end)
+                text, key, self.buf = self.buf[:i], self.buf[i:i + 1], self.buf[i + 1:]
+                self.end_text(text.decode("latin-1"), key == b"\x1a")
+                continue
+            i = self.buf.find(b"\r")
+            if i < 0:
+                return
+            line, self.buf = self.buf[:i], self.buf[i + 1:]
+            line = line.decode("latin-1").strip("\n\0\x1a ")
+            if line:
+                if self.echo:
+                    self.write(line + "\r")
+                self.command(line)
+
+    def command(self, line):
+        c = "".join(line.split())
+        u = c.upper()
+        if u in ("AT", "ATZ"):
+            self.ok()
+        elif u in ("ATE0", "ATE1"):
+            self.echo = u == "ATE1"
+            self.ok()
+        elif u == "ATI":
+            self.ok(self.model)
+        elif u.startswith("AT!BAND="):
+            self.band = c[8:] or "0"
+            self.ok()
+        elif u == "AT!GETBAND?":
+            self.ok("!GETBAND: %02d, %s" % (int(self.band) if self.band.isdigit() else 0,
+                                             BANDS.get(self.band, "Custom")))
+        elif u == "AT+CPIN?":
+            self.ok("+CPIN: READY" if self.pin_ok else "+CPIN: SIM PIN")
+        elif u.startswith("AT+CPIN="):
+            self.pin_ok = self.pin_ok or c[8:].strip('"') == self.pin
+            self.ok() if self.pin_ok else self.lines("+CME ERROR: 16")
+        elif not self.pin_ok and u.startswith("AT+C"):
+            self.lines("+CME ERROR: 11")
+        elif u.startswith("AT+CREG="):
+            self.creg_mode = int(c[8:] or 0)
+            self.ok()
+        elif u == "AT+CREG?":
+            self.ok("+CREG: %d,%d" % (self.creg_mode, self.creg_stat))
+        elif u == "AT+CSQ":
+            self.ok("+CSQ: %d,99" % self.csq)
+        elif u == "AT+CGSN":
+            self.ok(self.imei)
+        elif u == "AT+CIMI":
+            self.ok(self.imsi)
+        elif u == "AT+CGMR":
+            self.ok(self.firmware)
+        elif u == "AT+CPMS?":
+            n = len(self.sim)
+            self.ok('+CPMS: "SM",%d,%d,"SM",%d,%d,"SM",%d,%d' % (n, SLOTS, n, SLOTS, n, SLOTS))
+        elif u.startswith("AT+CPMS="):
+            n = len(self.sim)
+            self.ok("+CPMS: %d,%d,%d,%d,%d,%d" % (n, SLOTS, n, SLOTS, n, SLOTS))
+        elif u.startswith("AT+CMGF="):
+            self.cmgf = int(c[8:])
+            self.ok()
+        elif u.startswith("AT+CRC="):
+            self.ok()
+        elif u.startswith("AT+CNMI="):
+            self.cnmi = [int(x) for x in c[8:].split(",")]
+            self.ok()
+        elif u.startswith("AT+CSMP="):
+            self.csmp_fo = int(c[8:].split(",")[0])
+            self.ok()
+        elif u.startswith("AT+CMGS="):
+            number = c[8:].split(",")[0].strip('"')
+            if self.creg_stat not in (1, 5):
+                self.lines("+CMS ERROR: 331")
+            elif self.cmgf != 1 or not number:
+                self.lines("+CMS ERROR: 304")
+            else:
+                self.text_to = number
+                self.write("\r\n> ")
+        elif u.startswith("AT+CMGR="):
+            msg = self.sim.get(int(c[8:]))
+            if msg is None:
+                self.lines("+CMS ERROR: 321")
+            else:
+                self.write('\r\n+CMGR: "%s","%s",,"%s"\r\n%s\r\n\r\nOK\r\n' % tuple(msg[:4]))
+                msg[4] = True
+                msg[0] = "REC READ"
+        elif u.startswith("AT+CMGD="):
+            i = int(c[8:].split(",")[0])
+            if 1 <= i <= SLOTS:
+                self.sim.pop(i, None)
+                self.ok()
+            else:
+                self.lines("+CMS ERROR: 321")
+        else:
+            self.lines("ERROR")
+
+    def end_text(self, text, send):
+        number, self.text_to = self.text_to, None
+        if not send:
+            self.ok()
+            return
+        mr, self.next_mr = self.next_mr, self.next_mr % 255 + 1
+        print("SENT %d %s %s" % (mr, number, text), flush=True)
+        self.ok("+CMGS: %d" % mr)
+        # Bit 5 of the first octet (AT+CSMP) asks for a status report, AT+CNMI <ds>=1 routes it.
+        if self.csmp_fo & 0x20 and len(self.cnmi) > 3 and self.cnmi[3] == 1:
+            self.reports.append([time.time() + 1.0, mr, number])
+
+    def tick(self):
+        if self.text_to is not None:
+            return
+        for i, msg in self.sim.items():
+            if not msg[4] and len(self.cnmi) > 1 and self.cnmi[1] == 1:
+                msg[4] = True
+                self.lines('+CMTI: "SM",%d' % i)
+        for rep in [r for r in self.reports if r[0] <= time.time()]:
+            self.reports.remove(rep)
+            stamp = time.strftime("%y/%m/%d,%H:%M:%S+00")
+            self.lines('+CDS: 6,%d,"%s",%d,"%s","%s",0'
+                       % (rep[1], rep[2], 145 if rep[2].startswith("+") else 129, stamp, stamp))
+            print("DELIVERED %d %s" % (rep[1], rep[2]), flush=True)
+
+    def incoming(self, line):
+        parts = line.strip().split(" ", 2)
+        if len(parts) < 2 or parts[0] != "SMS":
+            return
+        free = [i for i in range(1, SLOTS + 1) if i not in self.sim]
+        if not free:
+            print("FULL", flush=True)
+            return
+        self.sim[free[0]] = ["REC UNREAD", parts[1], time.strftime("%y/%m/%d,%H:%M:%S+00"),
+                             parts[2] if len(parts) > 2 else "", False]
+
+
+def main():
+    p = argparse.ArgumentParser(description="GSM modem stand-in on a pseudo-terminal")
+    p.add_argument("--imei", default="356938035643809")
+    p.add_argument("--imsi", default="228012345678901")
+    p.add_argument("--model", default="Telit GE864-QUAD")
+    p.add_argument("--firmware", default="07.02.504")
+    p.add_argument("--csq", type=int, default=17)
+    p.add_argument("--pin", default=None)
+    args = p.parse_args()
+
+    master, slave = pty.openpty()
+    tty.setraw(slave)
+    print(os.ttyname(slave), flush=True)
+    modem = Modem(master, args)
+    inputs = [master, sys.stdin]
+    while True:
+        ready, _, _ = select.select(inputs, [], [], 0.1)
+        if master in ready:
+            modem.feed(os.read(master, 4096))
+        if sys.stdin in ready:
+            line = sys.stdin.readline()
+            if line:
+                modem.incoming(line)
+            else:
+                inputs.remove(sys.stdin)
+        modem.tick()
+
+
+if __name__ == "__main__":
+    main()

@@ -2,7 +2,7 @@ namespace AT_ModemDriver
 {
   class GSM_SMSInbox
   {
-    internal string number;
+    internal string number = "";
     internal string time;
     /// <summary>
     /// Buffer of 161 chars for the message text.

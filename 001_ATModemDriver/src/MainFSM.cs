@@ -136,14 +136,12 @@ namespace AT_ModemDriver
         }
 
         /// <summary>
-        /// Start GSM Driver
-        /// Set internal state variable to running and start FSM thread
+        /// Create the GSM driver state machine; its thread is started by Start
         /// </summary>
         internal MainFSM(RS232 rs232ref, ModemDriverConfig modemDriverConfig)
         {
             modemConfig = modemDriverConfig;
             rs232 = rs232ref;
-            Start(modemConfig.logging);
         }
 
         /// <summary>
@@ -227,7 +225,7 @@ namespace AT_ModemDriver
                 // terminator.
                 gsm_SMSoutbox.data = System.Text.Encoding.ASCII.GetBytes(text + '\0');
                 // An empty number replies to the sender of the last message read by +CMGR. If none
-                // was read yet, this is whatever the new inbox holds.
+                // was read yet, the inbox number is empty and AT_PREPARE_CMGS refuses the send.
                 if (num == "")
                 {
                     gsm_SMSoutbox.number = gsm_SMSinbox.number;  //reply to sender of SMS

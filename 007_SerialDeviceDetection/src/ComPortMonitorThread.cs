@@ -67,6 +67,11 @@ namespace SerialDeviceDetection
         public int SleepTimeSeconds { get; set; }
 
         /// <summary>
+        /// Ports to scan; null scans SerialPort.GetPortNames() (which on Linux lists no pseudo-terminals).
+        /// </summary>
+        public string[] PortNames { get; set; }
+
+        /// <summary>
         /// Guards the swap and copy of _finalComPortList between the scan thread and callers of
         /// GetComPortList.
         /// </summary>
@@ -354,7 +359,7 @@ namespace SerialDeviceDetection
                     // the port-in-use branch below, to stay listed.
                     _temporaryComPortList.Clear();
 
-                    var portNames = SerialPort.GetPortNames();
+                    var portNames = PortNames ?? SerialPort.GetPortNames();
 
                     DebugPrintComPortList(portNames);
 

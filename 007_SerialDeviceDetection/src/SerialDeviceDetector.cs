@@ -58,6 +58,14 @@ namespace SerialDeviceDetection
             set { monitor.SleepTimeSeconds = value; }
         }
 
+        /// <summary>
+        /// Ports to scan (null: SerialPort.GetPortNames())
+        /// </summary>
+        public string[] MonitorPortNames
+        {
+            get { return monitor.PortNames; }
+            set { monitor.PortNames = value; }
+        }
 
         /// <summary>
         /// gets the current Scanning Monitor State

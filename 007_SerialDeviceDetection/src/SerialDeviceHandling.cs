@@ -46,6 +46,14 @@ namespace SerialDeviceDetection
                 return this.ComPortDetector.MonitorRunningState;
             }
         }
+        /// <summary>
+        /// Ports the scanner probes; null (default) scans SerialPort.GetPortNames().
+        /// </summary>
+        public string[] ScanPortNames
+        {
+            get { return ComPortDetector.MonitorPortNames; }
+            set { ComPortDetector.MonitorPortNames = value; }
+        }
         public int DevicesConnected
         {
             get

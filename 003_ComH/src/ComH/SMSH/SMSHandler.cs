@@ -72,6 +72,7 @@ namespace ComH.SMSH
                 // would find SMSH_ARE null.
                 SMSH_ARE = new AutoResetEvent(false);
 
+                ATDIF.Start(Settings.SettingsComIF.Instance.ModemConfig.logging);
             }
 		}
 

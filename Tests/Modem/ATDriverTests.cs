@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Concurrent;
+using AT_ModemDriver;
+using NUnit.Framework;
+
+namespace WelvoVia.Tests.Modem
+{
+    [TestFixture]
+    public class ATDriverTests
+    {
+        [Test, Timeout(90000)]
+        public void DriverRegistersSendsReceivesAndReportsDelivery()
+        {
+            using (var modem = new StandIn("modem_stub.py", "--imei 356938035640001 --model \"Telit GE864 stand-in\" --csq 20"))
+            {
+                var driver = new ATDriverIF(new ModemDriverConfig { portName = modem.PortName });
+                var states = new BlockingCollection<ATDriverState>();
+                var infos = new BlockingCollection<ATInfoEventArgs>();
+                var sms = new BlockingCollection<NewSMSEvArgs>();
+                driver.NewDriverState += (s, e) => states.Add(e.DriverState);
+                driver.EvATModem += (s, e) => { if (e is ATInfoEventArgs) infos.Add((ATInfoEventArgs)e); };
+                driver.EvNewSMS += (s, e) => sms.Add(e);
+                Func<ATDriverInfo, ATInfoEventArgs> nextInfo = info =>
+                {
+                    ATInfoEventArgs e;
+                    while (infos.TryTake(out e, 15000))
+                        if (e.Info == info)
+                            return e;
+                    return null;
+                };
+
+                Assert.AreEqual(ATDriverError.Ok, driver.Start(false));
+                try
+                {
+                    ATDriverState state = ATDriverState.HW_NotInitialized;
+                    Assert.IsTrue(StandIn.Until(() => states.TryTake(out state, 100) && state == ATDriverState.SW_Registered, 45000),
+                        "not registered");
+                    Assert.IsTrue(StandIn.Until(() => driver.GetSignalPower() == -70, 15000), "signal power " + driver.GetSignalPower());
+                    Assert.AreEqual("356938035640001", driver.GetAllGSMSettings().imei);
+                    Assert.AreEqual("Telit GE864 stand-in", driver.GetAllGSMSettings().modemtyp);
+
+                    // No number and no SMS read yet to reply to: refused, and the state machine goes on.
+                    Assert.AreEqual(ATDriverError.Ok, driver.SendSMS("", "nobody"));
+                    Assert.IsNotNull(nextInfo(ATDriverInfo.SMSwithoutPhoneNo), "empty number not refused");
+
+                    Assert.AreEqual(ATDriverError.Ok, driver.SendSMS("+41791234567", "Hello tracker"));
+                    Assert.IsNotNull(nextInfo(ATDriverInfo.MsgSent), "no MsgSent");
+                    Assert.IsNotNull(modem.NextLine(l => l == "SENT 1 +41791234567 Hello tracker", 5000), "modem holds no such SMS");
+                    ATInfoEventArgs delivered = nextInfo(ATDriverInfo.MsgDelivered);
+                    Assert.IsNotNull(delivered, "no MsgDelivered");
+                    Assert.AreEqual(1u, delivered.SMSId);
+                    Assert.AreEqual("+41791234567", delivered.clip);
+
+                    modem.Tell("SMS +41790001111 Position please");
+                    NewSMSEvArgs received;
+                    Assert.IsTrue(sms.TryTake(out received, 20000), "no EvNewSMS");
+                    Assert.AreEqual("+41790001111", received.No);
+                    Assert.AreEqual("Position please", new string(received.SMS));
+                }
+                finally
+                {
+                    driver.Shutdown();
+                }
+            }
+        }
+    }
+}

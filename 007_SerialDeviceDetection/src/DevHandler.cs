@@ -346,7 +346,8 @@ namespace SerialDeviceDetection
                     HandleComPFailure(ex);
                     break;
                 }
-                catch (IOException ex)
+                // On Linux, ReadExisting on a port whose device is gone throws OverflowException.
+                catch (Exception ex) when (ex is IOException || ex is OverflowException)
                 {
                     HandleComPFailure(ex);
                     break;

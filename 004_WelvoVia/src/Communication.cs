@@ -82,6 +82,12 @@ namespace WelvoVia
 
         private ConfigObserverSettingsBase DevconfObserverSettings;
 
+        /// <summary>
+        /// Ports the serial scanner probes, handed to the communicator that Start creates; null
+        /// scans SerialPort.GetPortNames() (which on Linux lists no pseudo-terminals).
+        /// </summary>
+        public string[] ScanPortNames { get; set; }
+
         private void CreateComponents()
         {
             DevManager = new SingleDeviceManager();
@@ -94,7 +100,7 @@ namespace WelvoVia
             this.SerialDeviceSetup = new SerialDeviceSetup();
             // The setup, estimators and filter list are handed over as live references. Filters
             // added later may reach the communicator, depending on how it stores them.
-            SerialTelicCommunicator = new SerialTelicCommunicator(this.SerialDeviceSetup, SerialEstimators, Filters);
+            SerialTelicCommunicator = new SerialTelicCommunicator(this.SerialDeviceSetup, SerialEstimators, Filters) { ScanPortNames = ScanPortNames };
             SerialCommunicationManager = new SerialComManager(SerialTelicCommunicator, (IDeviceCommunicationHelper)this.DevManager, this.ProtocolManager);
 
             ComGateway = new CommunicationGateway(this.DevManager, new UniPosConverter());
@@ -393,21 +399,21 @@ namespace WelvoVia
                 Dictionary<ConfigID, string> pair = (Dictionary<ConfigID, string>) obj;
                 List<ConfigurationSetBase> sets;
                 // Every supported set takes the entries it understands from the same dictionary.
-                TelicConfig.GetSupportedConfigSets(out sets);
+                VelmefenConfig.GetSupportedConfigSets(out sets);
                 foreach (var set in sets)
                 {
                     set.AddSupported(pair);
                 }
                 //go downwards to least important ones and deleting of all the configs that are supported
-                foreach (var set in sets.OrderByDescending(set => TelicConfig.ConfigSetImportanceComparer.GetValue(set)))
+                foreach (var set in sets.OrderByDescending(set => VelmefenConfig.ConfigSetImportanceComparer.GetValue(set)))
                 {
                     //escaping foreach on first max config set
                     if (set.Configs.Count == 0)
                         break;
-                    MessagePayload payload = TelicConfig.MakePayload(set);
+                    MessagePayload payload = VelmefenConfig.MakePayload(set);
                     header.MsgCodeContent = TelicMessaging.GetMsgCodeContentType(payload);
                     header.MsgCodeMotivation = TelicMsgMotivation.Request;
-                    TrackingDevices.Velmefen.TelicMessage message = new TrackingDevices.Velmefen.TelicMessage
+                    TrackingDevices.Velmefen.VelmefenMessage message = new TrackingDevices.Velmefen.VelmefenMessage
                     {
                         Header = header,
                         Medium = medium,

@@ -370,6 +370,18 @@ namespace SerialDeviceDetection
 
                         SerialPort sp = null;
 
+                        // A known device whose port this process holds open (the device handler's)
+                        // is carried over unprobed, as when opening it fails on Windows; on Linux a
+                        // second open succeeds and the probe would take the handler's lines.
+                        FoundSerialDevice held;
+                        lock (_syncPublicComPortList)
+                            held = _finalComPortList.Find(d => d.sp.PortName == portName && d.sp.IsOpen);
+                        if (held != null)
+                        {
+                            _temporaryComPortList.Add(held);
+                            continue;
+                        }
+
                         try
                         {
                             // Every port is probed at 115200 baud, so devices on other baud rates

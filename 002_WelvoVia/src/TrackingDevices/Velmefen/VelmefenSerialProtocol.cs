@@ -369,7 +369,9 @@ namespace TrackingDevices.Velmefen
         /// <see cref="DeviceProtocol.IsSupported(DeviceType,TransportMedium)" />
         public override bool IsSupported(DeviceType devType, TransportMedium medium)
         {
-            if (medium == TransportMedium.Serial)
+            // UDP takes the serial line form too: the configuration tool's FTP tab writes these
+            // lines into the configuration files it generates.
+            if (medium == TransportMedium.Serial || medium == TransportMedium.UDP)
             {
                 return true;
             }

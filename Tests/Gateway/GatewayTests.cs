@@ -46,8 +46,8 @@ namespace WelvoVia.Tests.Gateway
         [TearDown]
         public void StopGateway()
         {
-            com.Dispose();
-            tracker.Dispose();
+            com?.Dispose();
+            tracker?.Dispose();
         }
 
         private T Next<T>(Func<T, bool> match, int timeoutMs = 5000) where T : class
@@ -158,9 +158,11 @@ namespace WelvoVia.Tests.Gateway
         [Test, Timeout(90000)]
         public void StopReleasesPortAndStartFindsDeviceAgain()
         {
+            Func<bool> portOpen = () => Directory.GetFiles("/proc/self/fd").Any(fd => new FileInfo(fd).LinkTarget == tracker.PortName);
+            Assert.IsTrue(portOpen());
             com.Stop();
             Assert.IsFalse(com.IsRunning);
-            Assert.IsFalse(Directory.GetFiles("/proc/self/fd").Any(fd => new FileInfo(fd).LinkTarget == tracker.PortName), "port still open");
+            Assert.IsFalse(portOpen(), "port still open");
 
             Start();
             Assert.IsInstanceOf<Picotrack2DeviceImpl>(com.SerialDeviceSetup.GetDeviceType());

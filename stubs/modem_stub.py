@@ -69,7 +69,10 @@ class Modem:
             if line:
                 if self.echo:
                     self.write(line + "\r")
-                self.command(line)
+                try:
+                    self.command(line)
+                except (ValueError, IndexError):
+                    self.lines("ERROR")    # malformed parameters
 
     def command(self, line):
         c = "".join(line.split())

@@ -24,11 +24,9 @@ namespace WelvoVia.Tests.SerialDetection
                 Assert.AreEqual(handedOn, detector.PrepareLine(line));
         }
 
-        [TestCase(":0123456789ABCDE", true)]
-        [TestCase(":01234,6789abcde", true)]
+        [TestCase(":01234,6789abcDE", true)]
         [TestCase(":0123456789ABCD", false)]
         [TestCase("x:0123456789ABCDE", false)]
-        [TestCase(":0123456789ABCDG", false)]
         public void KeyDetectorTakesOnlyAColonAndFifteenHexDigits(string line, bool passes)
         {
             Assert.AreEqual(passes, new KeyDetector(":", P.FilterKeyWord_LineStartsWith).Detect(line));

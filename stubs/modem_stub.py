@@ -94,7 +94,10 @@ class Modem:
             self.ok("+CPIN: READY" if self.pin_ok else "+CPIN: SIM PIN")
         elif u.startswith("AT+CPIN="):
             self.pin_ok = self.pin_ok or c[8:].strip('"') == self.pin
-            self.ok() if self.pin_ok else self.lines("+CME ERROR: 16")
+            if self.pin_ok:
+                self.ok()
+            else:
+                self.lines("+CME ERROR: 16")
         elif not self.pin_ok and u.startswith("AT+C"):
             self.lines("+CME ERROR: 11")
         elif u.startswith("AT+CREG="):

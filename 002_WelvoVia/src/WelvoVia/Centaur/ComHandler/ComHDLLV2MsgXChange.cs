@@ -254,7 +254,7 @@ namespace WelvoVia.Centaur.ComHandler
 
 
         // A DELIVERED SMS reaching here maps to Unknown, because Convert(MsgFlags) only handles
-        // SENT and FAILED.
+        // transmitted and failed.
         var args = Convert(msgStatus);
         OnMessageStatusUpdated(args);
       }

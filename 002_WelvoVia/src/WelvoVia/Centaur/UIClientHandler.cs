@@ -1,0 +1,171 @@
+namespace WelvoVia.Centaur
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.IO;
+    using System.Linq;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Text.Json;
+    using System.Text.Json.Serialization;
+    using System.Text.Json.Serialization.Metadata;
+    using WelvoVia.Centaur.ModuleRequests;
+    using WelvoVia.TCPServer;
+
+    /// <summary>
+    /// Serves one UI client. Wire format, UTF-8, one line each: a request is its type name, a space
+    /// and its JSON; a response or broadcast is the event name, a space and its JSON.
+    /// </summary>
+    public class UIClientHandler : TCPClientHandlerBase
+    {
+        /// <summary>
+        /// JSON of the wire: enums by name; a class without a parameterless constructor is made
+        /// with default arguments and then filled from its properties.
+        /// </summary>
+        public static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
+        {
+            Converters = { new JsonStringEnumConverter() },
+            ReferenceHandler = ReferenceHandler.IgnoreCycles,
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { CreateWithDefaultArguments } },
+        };
+
+        private readonly IUIRequestHandler requestHandler;
+
+        private readonly ConcurrentQueue<BroadCastData> broadCasts = new ConcurrentQueue<BroadCastData>();
+
+        private readonly Decoder decoder = Encoding.UTF8.GetDecoder();
+
+        private readonly StringBuilder received = new StringBuilder();
+
+        private readonly TimeSpan timeout;
+
+        private DateTime lastActivity = DateTime.Now;
+
+        public UIClientHandler(TcpClient clientSocket, uint clientID, TimeSpan timeout)
+            : base(clientSocket, clientID)
+        {
+            this.timeout = timeout;
+            this.requestHandler = InterfaceFactory.GetUserInterface(this);
+        }
+
+        public void QueueBroadCast(BroadCastData data)
+        {
+            this.broadCasts.Enqueue(data);
+        }
+
+        public override void SendBroadCastData()
+        {
+            BroadCastData data;
+            while (this.Alive && this.broadCasts.TryDequeue(out data))
+            {
+                this.Send(data.OccuredEvent, data.Data);
+            }
+        }
+
+        /// <summary>
+        /// Reads one request line: the type name of a <see cref="ClientRequestBase"/> subclass,
+        /// then its JSON (may be left out).
+        /// </summary>
+        public static ClientRequestBase ParseRequest(string line)
+        {
+            int space = line.IndexOf(' ');
+            string typeName = space < 0 ? line : line.Substring(0, space);
+            string json = space < 0 ? "{}" : line.Substring(space + 1);
+            Type type = typeof(ClientRequestBase).Assembly.GetTypes()
+                .FirstOrDefault(t => t.Name == typeName && !t.IsAbstract && typeof(ClientRequestBase).IsAssignableFrom(t));
+            if (type == null)
+            {
+                throw new InvalidRequestException(RequestErrorType.OperationNotSupported, "Unknown request '" + typeName + "'.");
+            }
+
+            return (ClientRequestBase)JsonSerializer.Deserialize(json, type, JsonOptions);
+        }
+
+        protected override bool IsClientTimedOut()
+        {
+            return DateTime.Now - this.lastActivity > this.timeout;
+        }
+
+        protected override bool ProcessDataReceived(byte[] rxBytes, int rxByteCount)
+        {
+            this.lastActivity = DateTime.Now;
+            char[] chars = new char[this.decoder.GetCharCount(rxBytes, 0, rxByteCount)];
+            this.decoder.GetChars(rxBytes, 0, rxByteCount, chars, 0);
+            this.received.Append(chars);
+
+            string text = this.received.ToString();
+            int newLine;
+            while ((newLine = text.IndexOf('\n')) >= 0 && this.Alive)
+            {
+                string line = text.Substring(0, newLine).TrimEnd('\r');
+                text = text.Substring(newLine + 1);
+                if (line.Length > 0)
+                {
+                    this.HandleLine(line);
+                }
+            }
+
+            this.received.Clear().Append(text);
+            return true;
+        }
+
+        private static void CreateWithDefaultArguments(JsonTypeInfo info)
+        {
+            if (info.Kind == JsonTypeInfoKind.Object && !info.Type.IsAbstract && info.Type.GetConstructor(Type.EmptyTypes) == null && info.Type.GetConstructors().Length > 0)
+            {
+                System.Reflection.ConstructorInfo constructor = info.Type.GetConstructors()[0];
+                object[] arguments = constructor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+                info.CreateObject = () => constructor.Invoke(arguments);
+            }
+        }
+
+        private void HandleLine(string line)
+        {
+            ClientRequestBase request = null;
+            try
+            {
+                request = ParseRequest(line);
+                request.RequesterID = this.ClientID;
+                request.Requester = this;
+                request.Validate();
+                this.requestHandler.HandleClientRequest(ref request);
+                this.Send(request.ResponseEvent, request.GetResponse());
+            }
+            catch (Exception ex)
+            {
+                // Also a line that is not a request, or a module's own failure, is answered.
+                InvalidRequestException invalid = ex as InvalidRequestException;
+                EventType errorEvent = EventType.NoResponse;
+                if (request != null)
+                {
+                    request.SetErrorResponseType();
+                    errorEvent = request.ResponseEvent;
+                }
+
+                this.Send(errorEvent, new { ErrorType = invalid != null ? invalid.ErrorType : RequestErrorType.OtherError, ex.Message });
+            }
+
+            if (request is ExitRequest)
+            {
+                this.Close();
+            }
+        }
+
+        private void Send(EventType eventType, object data)
+        {
+            string json = JsonSerializer.Serialize(data, data == null ? typeof(object) : data.GetType(), JsonOptions);
+            try
+            {
+                this.WriteLineToClient(eventType + " " + json);
+            }
+            catch (IOException)
+            {
+                this.Close();
+            }
+            catch (ObjectDisposedException)
+            {
+                this.Close();
+            }
+        }
+    }
+}

@@ -28,7 +28,6 @@ namespace WelvoVia.Server
             Console.WriteLine("Centaur server running (settings: " + settingsFile + "). Ctrl+C or end of input stops it.");
             quit.WaitOne();
             server.Stop();
-            Console.WriteLine("Centaur server stopped.");
             return 0;
         }
     }

@@ -139,20 +139,6 @@ namespace WelvoVia.Centaur
     }
 
     /// <summary>
-    /// Settings of the device register.
-    /// </summary>
-    public class DeviceManagerSettings : DeviceManagerSettingsBase
-    {
-    }
-
-    /// <summary>
-    /// Login and rights settings of the UI clients.
-    /// </summary>
-    public class UserAuthenticationSettings : UserAuthenticationSettingsBase
-    {
-    }
-
-    /// <summary>
     /// Settings of the TCP server for UI clients.
     /// </summary>
     public class ClientTCPServerSettings : ClientTCPServerSettingsBase

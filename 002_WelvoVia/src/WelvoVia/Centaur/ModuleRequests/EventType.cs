@@ -71,6 +71,8 @@ namespace WelvoVia.Centaur.ModuleRequests
     public enum StatusGroups
     {
         None = 0,
+        ConnectedDevices = 1,
+        Modem = 2,
     }
 
     /// <summary>

@@ -1460,8 +1460,8 @@ namespace WelvoVia.Centaur.PositionDatabase
             try
             {
                 // Errors from SQLite while closing are ignored, so stopping the module does not
-                // throw because of them.
-                this.sqlConnection.Dispose();
+                // throw because of them. The connection is closed, not disposed, so a later start
+                // can open it again.
                 this.sqlConnection.Close();
             }
             catch (SQLiteException) { }

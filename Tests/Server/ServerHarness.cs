@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using NUnit.Framework;
+using WelvoVia.Centaur;
+using WelvoVia.Centaur.Devices;
+
+namespace WelvoVia.Tests.Server
+{
+    /// <summary>
+    /// A CentaurServer on free ports in a temporary folder, with the stand-ins a test starts.
+    /// </summary>
+    internal sealed class ServerHarness : IDisposable
+    {
+        public const string Imei = "351234567890123";
+
+        private readonly List<Process> stubs = new List<Process>();
+
+        public ServerHarness()
+        {
+            this.Folder = Path.Combine(Path.GetTempPath(), "centaur-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(this.Folder);
+            this.Settings = new ServerConfiguration();
+            this.Settings.DBSettings.FileName = Path.Combine(this.Folder, "Positions.sqlite");
+            this.Settings.DeviceManSettings.DevicesFile = Path.Combine(this.Folder, "Devices.xml");
+            this.Settings.DevconfObserverSettings.FileName = Path.Combine(this.Folder, "DeviceConfigs.xml");
+            this.Settings.ComHSettings.ListenerPort = FreePort();
+            this.Settings.ComHSettings.ModemCOMPort = string.Empty;
+            this.Settings.TCPClientSettings.Port = FreePort();
+            this.Settings.AuthenticationSettings.EnableRightsManagement = true;
+            this.Settings.SerialPorts.Add(Path.Combine(this.Folder, "no-tracker"));
+        }
+
+        public string Folder { get; private set; }
+
+        public ServerConfiguration Settings { get; private set; }
+
+        public CentaurServer Server { get; private set; }
+
+        public static string StubsFolder
+        {
+            get { return Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../../../stubs")); }
+        }
+
+        public CentaurServer Start()
+        {
+            this.Server = new CentaurServer(this.Settings);
+            this.Server.Start();
+            return this.Server;
+        }
+
+        public uint Register(string imei, string phone = null)
+        {
+            CommunicationDevice device = new CommunicationDevice { Label = "Tracker " + imei, MsgIdentifier = imei, IMEI = imei, Phonenumber = phone };
+            this.Server.DevManager.AddDevice(device);
+            return device.DeviceID;
+        }
+
+        /// <summary>
+        /// Starts a stand-in script; returns its first output line (a stand-in on a pseudo-terminal
+        /// prints the terminal's path first).
+        /// </summary>
+        public Process StartStub(string script, string arguments, out string firstLine)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("python3", Path.Combine(StubsFolder, script) + " " + arguments)
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true,
+                UseShellExecute = false,
+            };
+            Process stub = Process.Start(info);
+            this.stubs.Add(stub);
+            firstLine = stub.StandardOutput.ReadLine();
+            return stub;
+        }
+
+        public static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs)
+                {
+                    return false;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            return true;
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            if (this.Server != null)
+            {
+                this.Server.Stop();
+            }
+
+            foreach (Process stub in this.stubs)
+            {
+                if (!stub.HasExited)
+                {
+                    stub.Kill();
+                }
+
+                stub.WaitForExit(2000);
+            }
+
+            Directory.Delete(this.Folder, true);
+        }
+    }
+}

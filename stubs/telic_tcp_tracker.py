@@ -18,7 +18,7 @@ def event_payload(n):
     """The 23 fields of an event: code, time, info, GPS time, lon, lat, fix, speed, course, sats,
     HDOP, VDOP, altitude, mileage, MCCMNC, DIN, DOUT, AIN x3, AOUT, motion time, accuracy."""
     stamp = time.strftime("%d%m%y%H%M%S", time.gmtime(time.time() - 60 + n))
-    lon, lat = 8550000 + n * 100, 47370000 + n * 100
+    lon, lat = "%09d" % (8550000 + n * 100), "%09d" % (47370000 + n * 100)  # 6 decimals
     return ",".join(str(f) for f in [4, stamp, 0, stamp, lon, lat, 3, 12, 90, 7, 1, 2, 410,
                                       1000 + n, 22801, "00", "00", 0, 0, 0, 0, 0, 5])
 

@@ -369,10 +369,6 @@ namespace WelvoVia.Centaur.CommunicationManagement
             // Subscribers run before InboxProcessed, so state still treats the inbox as busy
             // during their handlers.
             OnDeviceMsgReceived(e.Message, newConnectionOpened);
-            state.InboxProcessed();
-
-            if (state.IsTransparent())            
-                OnTransparentlyConnected(deviceID, e.Message.RawMessage.Medium);
 
             // An ACK is sent only when the protocol asks for one and no outgoing message is
             // pending.
@@ -389,6 +385,14 @@ namespace WelvoVia.Centaur.CommunicationManagement
                     catch (DeviceNotReadyException tndr) { Trace.TraceWarning("Could not send ACK: " + tndr.Message); }
                     catch (MediumNotSupportedException medEx) { Trace.TraceWarning("Could not send ACK: " + medEx.Message); }
             }
+
+            // The ACK is decided above, before the inbox counts as processed (after that no
+            // response is requested) and before transparent callbacks switch to the
+            // server-initiated exchange.
+            state.InboxProcessed();
+
+            if (state.IsTransparent())            
+                OnTransparentlyConnected(deviceID, e.Message.RawMessage.Medium);
         }
 
         private bool IsTransparentResponseRequested(uint deviceID)

@@ -48,7 +48,9 @@ namespace WelvoVia.Centaur
             this.Protocols = new ProtocolHandler();
             this.Protocols.SupportedProtocols.AddRange(new DeviceProtocol[] { new VelmefenProtocol(), new VelmefenSerialProtocol(), new PicoTrac2StatusProtocol() });
             this.ComManager = new CommunicationManager(settings.ComHSettings, this.Protocols);
-            this.SerialManager = new SerialComManager(new SerialTelicCommunicator(new SerialTelicDeviceSetup()), this.DevManager, this.Protocols);
+            SerialTelicCommunicator serialCommunicator = new SerialTelicCommunicator(new SerialTelicDeviceSetup());
+            serialCommunicator.ScanPortNames = settings.SerialPorts.Count > 0 ? settings.SerialPorts.ToArray() : null;
+            this.SerialManager = new SerialComManager(serialCommunicator, this.DevManager, this.Protocols);
             this.Gateway = new CommunicationGateway.CommunicationGateway(this.DevManager, new UniPosConverter());
             this.Gateway.AddCommunicator(TransportMedium.TCP, this.ComManager);
             this.Gateway.AddCommunicator(TransportMedium.SMS, this.ComManager);

@@ -376,6 +376,11 @@ namespace SerialDeviceDetection
                             // will not produce matching text.
                             sp = new SerialPort(portName, 115200) { ReadTimeout = COMReadTimeout };
 
+                            // Opening is not exclusive on Linux (as root), so a port the handler
+                            // holds open counts as in use, as on Windows.
+                            if (_finalComPortList.Exists(f => f.sp.PortName == portName && f.sp.IsOpen))
+                                throw new UnauthorizedAccessException();
+
                             sp.Open();
                         }
                         catch (ArgumentException) { }

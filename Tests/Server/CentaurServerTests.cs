@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -5,6 +6,13 @@ using NUnit.Framework;
 using WelvoVia.Centaur;
 using WelvoVia.Centaur.CommunicationGateway;
 using WelvoVia.Centaur.PositionDatabase;
+using WelvoVia.Centaur.Common;
+using ConfigToolGUI;
+using TrackingDevices.Velmefen;
+using TrackingDevices.Velmefen.Configuration;
+using WelvoVia.Centaur.ComHandler;
+using WelvoVia.Centaur.DeviceConfig;
+using WelvoVia.Centaur.ModuleRequests;
 
 namespace WelvoVia.Tests.Server
 {
@@ -33,8 +41,8 @@ namespace WelvoVia.Tests.Server
                 Trace.Listeners.Add(listener);
                 try
                 {
-                    CentaurServer server = harness.Start();
                     uint id = harness.Register(ServerHarness.Imei);
+                    CentaurServer server = harness.Start();
                     string port = harness.Settings.ComHSettings.ListenerPort.ToString();
 
                     string line;
@@ -59,6 +67,119 @@ namespace WelvoVia.Tests.Server
                     Trace.Listeners.Remove(listener);
                 }
             }
+        }
+    
+        [Test]
+        [Timeout(90000)]
+        public void SmsPositionThroughTheModemIsStored()
+        {
+            using (ServerHarness harness = new ServerHarness())
+            {
+                string pty, sms;
+                Process modem = harness.StartStub("modem_stub.py", string.Empty, out pty);
+                harness.StartStub("telic_tcp_tracker.py", "- 0 " + ServerHarness.Imei + " --sms", out sms);
+                harness.Settings.ComHSettings.ModemCOMPort = pty;
+                uint id = harness.Register(ServerHarness.Imei, "+41790001122");
+                CentaurServer server = harness.Start();
+
+                Assert.IsTrue(ServerHarness.WaitFor(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 60000), "modem not registered");
+                modem.StandardInput.WriteLine("SMS +41790001122 " + sms);
+                modem.StandardInput.Flush();
+                Assert.IsTrue(ServerHarness.WaitFor(() => Positions(server, id).Count == 1, 20000));
+                Assert.AreEqual(TransportMedium.SMS, ((ExtTelicEventInfo)Positions(server, id)[0].UserPayload).Medium);
+                Assert.IsNotNull(server.DevManager.GetDevice(id).DevicePosition);
+            }
+        }
+
+        [Test]
+        [Timeout(60000)]
+        public void SerialTrackerIsDetectedAndItsStatusAndConfigReachTheGateway()
+        {
+            using (ServerHarness harness = new ServerHarness())
+            {
+                harness.StartTracker();
+                uint id = harness.Register(ServerHarness.SerialImei, serial: true);
+                CentaurServer server = harness.Start();
+                List<object> statuses = new List<object>(), messages = new List<object>();
+                server.ComManager.DeviceMsgReceived += (s, e) => { lock (statuses) { if (e.Payload.ClientID == id) statuses.Add(e.Payload.ParsedMessage); } };
+                server.Gateway.DeviceMsgReceived += (s, e) => { lock (messages) { if (e.Payload.ClientID == id) messages.Add(e.Payload.ParsedMessage); } };
+
+                Assert.IsTrue(ServerHarness.WaitFor(() => server.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial).Contains(id), 20000), "not detected");
+                Assert.IsTrue(ServerHarness.WaitFor(() => { lock (statuses) return statuses.Exists(m => m is VelmefenStatus); }), "no status");
+                server.Gateway.SendMessage(id, new RawMessage("CONFIG=\r"));
+                Assert.IsTrue(ServerHarness.WaitFor(() => { lock (messages) return messages.Exists(m => m is VelmefenMessage && ((VelmefenMessage)m).Payload is ConfigPayloadBase); }), "no config");
+            }
+        }
+
+        [Test]
+        [Timeout(90000)]
+        public void ConfigJobsStatusAndSettingsThroughTheRequestProcessor()
+        {
+            using (ServerHarness harness = new ServerHarness())
+            {
+                harness.StartTracker();
+                uint serialID = harness.Register(ServerHarness.SerialImei, serial: true);
+                uint tcpID = harness.Register(ServerHarness.Imei);
+                harness.Settings.AuthenticationSettings.EnableRightsManagement = false;
+                CentaurServer server = harness.Start();
+                List<ConfigJob> changes = new List<ConfigJob>();
+                server.Configurator.ConfigRequestStatesChanged += (s, e) => { lock (changes) changes.Add(e.UpdatedJob); };
+                Func<uint, ConfigStatus, bool> reported = (device, state) => { lock (changes) return changes.Exists(j => j.DeviceID == device && j.ConfigList[ConfigID.phonePrivate].State == state); };
+                Assert.IsTrue(ServerHarness.WaitFor(() => server.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial).Contains(serialID), 20000));
+
+                Handle(server, SetJob(serialID, TransportMedium.Serial));
+                Assert.IsTrue(ServerHarness.WaitFor(() => reported(serialID, ConfigStatus.Acknowledged)), "serial job not acknowledged");
+
+                DeviceConfigRequest waiting = Handle(server, SetJob(tcpID, TransportMedium.TCP));
+                Assert.AreEqual(ConfigStatus.Pending, waiting.Response.ConfigList[ConfigID.phonePrivate].State);
+                string line;
+                harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + harness.Settings.ComHSettings.ListenerPort + " " + ServerHarness.Imei, out line);
+                Assert.IsTrue(ServerHarness.WaitFor(() => reported(tcpID, ConfigStatus.Sent)), "waiting job not sent on connect");
+
+                StatusRequest status = Handle(server, new StatusRequest { RequestedStatusGroups = StatusGroups.ConnectedDevices | StatusGroups.Modem });
+                CollectionAssert.Contains((List<uint>)status.Response["ConnectedDevicesSerial"], serialID);
+                Assert.AreEqual(ComHModemStatus.Unknown, ((ModemConnectivity)status.Response["Modem"]).ReadyState);
+
+                Handle(server, new SystemSettingsRequest { Action = SystemSettingsAction.Set, ReqSettings = new Dictionary<string, string> { { "ComHSettings.ClientKickTimeSeconds", "90" } } });
+                Assert.AreEqual(90, harness.Settings.ComHSettings.ClientKickTimeSeconds);
+                SystemSettingsRequest get = Handle(server, new SystemSettingsRequest { ReqSettings = new Dictionary<string, string> { { "ComHSettings.ClientKickTimeSeconds", null } } });
+                CollectionAssert.AreEqual(new Dictionary<string, string> { { "ComHSettings.ClientKickTimeSeconds", "90" } }, get.ResponseSettings);
+            }
+        }
+
+        [Test]
+        [Timeout(60000)]
+        public void StopThenStartAgainServesTrackers()
+        {
+            using (ServerHarness harness = new ServerHarness())
+            {
+                uint id = harness.Register(ServerHarness.Imei);
+                CentaurServer server = harness.Start();
+                server.Stop();
+                Assert.IsTrue(File.Exists(harness.Settings.DeviceManSettings.DevicesFile));
+                Assert.IsTrue(File.Exists(harness.Settings.DevconfObserverSettings.FileName));
+                server.Start();
+
+                string line;
+                Process tracker = harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + harness.Settings.ComHSettings.ListenerPort + " " + ServerHarness.Imei, out line);
+                Assert.IsTrue(tracker.WaitForExit(15000));
+                Assert.AreEqual(0, tracker.ExitCode, "no ack after restart");
+                Assert.AreEqual(1, Positions(server, id).Count);
+            }
+        }
+
+        private static DeviceConfigRequest SetJob(uint deviceID, TransportMedium medium)
+        {
+            ConfigRequest config = new ConfigRequest { DeviceID = deviceID, AllowedBearers = new List<TransportMedium> { medium } };
+            config.ConfigList.Add(ConfigID.phonePrivate, "+41791112233");
+            return new DeviceConfigRequest { ConfigAction = ConfigRequestType.SetConfigRequest, DeviceIDs = new List<uint> { deviceID }, Configuration = config };
+        }
+
+        private static T Handle<T>(CentaurServer server, T request) where T : ClientRequestBase
+        {
+            ClientRequestBase handled = request;
+            server.RequestProcessor.HandleClientRequest(ref handled);
+            return (T)handled;
         }
     }
 }

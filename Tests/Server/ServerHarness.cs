@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Xml.Serialization;
 using NUnit.Framework;
 using WelvoVia.Centaur;
 using WelvoVia.Centaur.Devices;
@@ -18,7 +19,14 @@ namespace WelvoVia.Tests.Server
     {
         public const string Imei = "351234567890123";
 
+        /// <summary>
+        /// The IMEI tracker_stub.py reports by default.
+        /// </summary>
+        public const string SerialImei = "353270040112233";
+
         private readonly List<Process> stubs = new List<Process>();
+
+        private readonly List<CommunicationDevice> devices = new List<CommunicationDevice>();
 
         public ServerHarness()
         {
@@ -46,6 +54,18 @@ namespace WelvoVia.Tests.Server
             get { return Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../../../stubs")); }
         }
 
+        /// <summary>
+        /// Starts the serial tracker stand-in and has the server scan its port.
+        /// </summary>
+        public Process StartTracker()
+        {
+            string pty;
+            Process tracker = this.StartStub("tracker_stub.py", string.Empty, out pty);
+            this.Settings.SerialPorts.Clear();
+            this.Settings.SerialPorts.Add(pty);
+            return tracker;
+        }
+
         public CentaurServer Start()
         {
             this.Server = new CentaurServer(this.Settings);
@@ -53,11 +73,19 @@ namespace WelvoVia.Tests.Server
             return this.Server;
         }
 
-        public uint Register(string imei, string phone = null)
+        /// <summary>
+        /// Registers a tracker in the register file the server reads at start; a serial tracker is
+        /// found by the last six digits of its IMEI. Returns its device ID.
+        /// </summary>
+        public uint Register(string imei, string phone = null, bool serial = false)
         {
-            CommunicationDevice device = new CommunicationDevice { Label = "Tracker " + imei, MsgIdentifier = imei, IMEI = imei, Phonenumber = phone };
-            this.Server.DevManager.AddDevice(device);
-            return device.DeviceID;
+            this.devices.Add(new CommunicationDevice { DeviceID = (uint)this.devices.Count + 1, Label = "Tracker " + imei, MsgIdentifier = serial ? imei.Substring(9) : imei, IMEI = imei, Phonenumber = phone });
+            using (FileStream file = File.Create(this.Settings.DeviceManSettings.DevicesFile))
+            {
+                new XmlSerializer(typeof(List<CommunicationDevice>)).Serialize(file, this.devices);
+            }
+
+            return (uint)this.devices.Count;
         }
 
         /// <summary>

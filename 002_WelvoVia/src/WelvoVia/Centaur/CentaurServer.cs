@@ -46,7 +46,9 @@ namespace WelvoVia.Centaur
 
             this.DevManager = new DeviceManager(settings.DeviceManSettings, null);
             this.Protocols = new ProtocolHandler();
-            this.Protocols.SupportedProtocols.AddRange(new DeviceProtocol[] { new VelmefenProtocol(), new VelmefenSerialProtocol(), new PicoTrac2StatusProtocol() });
+            // The first protocol that accepts a message wins; the serial protocol accepts every
+            // serial line, so the status lines' protocol comes before it.
+            this.Protocols.SupportedProtocols.AddRange(new DeviceProtocol[] { new VelmefenProtocol(), new PicoTrac2StatusProtocol(), new VelmefenSerialProtocol() });
             this.ComManager = new CommunicationManager(settings.ComHSettings, this.Protocols);
             SerialTelicCommunicator serialCommunicator = new SerialTelicCommunicator(new SerialTelicDeviceSetup());
             serialCommunicator.ScanPortNames = settings.SerialPorts.Count > 0 ? settings.SerialPorts.ToArray() : null;

@@ -143,6 +143,8 @@ namespace WelvoVia.TCPServer
             ClientTask.ClientDisconnected += ClientTask_ClientDisconnected;
             ClientTask.Start();
 
+            // Set before the thread runs, so a Stop right after Start is not overwritten.
+            keepAlive = true;
             listenerThread = new Thread(new ParameterizedThreadStart(StartListening));
             listenerThread.Name = ThreadName;
             listenerThread.Start(listener);
@@ -178,10 +180,6 @@ namespace WelvoVia.TCPServer
                 uint uniqueClientID = 0;
 
                 System.Diagnostics.Trace.WriteLine("'" + ThreadName + "' is waiting for clients on port " + settings.Port + ".");
-                // keepAlive is set here, not in Start, so a Stop that races ahead of this line can
-                // be overwritten.
-                keepAlive = true;
-                
                 while (keepAlive)
                 {
                     // Pending is polled so the blocking accept is called only when a connection is

@@ -26,14 +26,15 @@ namespace WelvoVia.Tests.Gateway
         private const string Imei = "353270040556677";
         private StandIn tracker;
         private Communication com;
-        private readonly BlockingCollection<DeviceMsgReceivedEventArgs> received = new BlockingCollection<DeviceMsgReceivedEventArgs>();
+        private BlockingCollection<DeviceMsgReceivedEventArgs> received;
 
         [SetUp]
         public void StartGateway()
         {
             tracker = new StandIn("tracker_stub.py", "--model \"SW-V: pit2 1.00 180809\" --imei " + Imei);
             com = new Communication { ScanPortNames = new[] { tracker.PortName } };
-            com.DeviceMsgReceived += (s, e) => received.Add(e);
+            var messages = received = new BlockingCollection<DeviceMsgReceivedEventArgs>();
+            com.DeviceMsgReceived += (s, e) => messages.Add(e);
             Start();
         }
 
@@ -48,6 +49,8 @@ namespace WelvoVia.Tests.Gateway
         {
             com?.Dispose();
             tracker?.Dispose();
+            com = null;
+            tracker = null;
         }
 
         private T Next<T>(Func<T, bool> match, int timeoutMs = 5000) where T : class

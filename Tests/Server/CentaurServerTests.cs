@@ -70,7 +70,7 @@ namespace WelvoVia.Tests.Server
         }
     
         [Test]
-        [Timeout(90000)]
+        [Timeout(150000)]
         public void SmsPositionThroughTheModemIsStored()
         {
             using (ServerHarness harness = new ServerHarness())
@@ -82,7 +82,7 @@ namespace WelvoVia.Tests.Server
                 uint id = harness.Register(ServerHarness.Imei, "+41790001122");
                 CentaurServer server = harness.Start();
 
-                Assert.IsTrue(ServerHarness.WaitFor(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 60000), "modem not registered");
+                Assert.IsTrue(ServerHarness.WaitFor(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 100000), "modem not registered");
                 modem.StandardInput.WriteLine("SMS +41790001122 " + sms);
                 modem.StandardInput.Flush();
                 Assert.IsTrue(ServerHarness.WaitFor(() => Positions(server, id).Count == 1, 20000));

@@ -128,14 +128,18 @@ namespace WelvoVia.Centaur
                 request.RequesterID = this.ClientID;
                 request.Requester = this;
                 request.Validate();
-                this.requestHandler.HandleClientRequest(ref request);
+                if (!(request is ExitRequest))
+                {
+                    this.requestHandler.HandleClientRequest(ref request);
+                }
+
                 this.Send(request.ResponseEvent, request.GetResponse());
             }
             catch (Exception ex)
             {
                 // Also a line that is not a request, or a module's own failure, is answered.
                 InvalidRequestException invalid = ex as InvalidRequestException;
-                EventType errorEvent = EventType.NoResponse;
+                EventType errorEvent = EventType.RequestError;
                 if (request != null)
                 {
                     request.SetErrorResponseType();

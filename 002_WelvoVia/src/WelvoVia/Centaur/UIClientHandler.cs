@@ -19,19 +19,21 @@ namespace WelvoVia.Centaur
     public class UIClientHandler : TCPClientHandlerBase
     {
         /// <summary>
-        /// JSON of the wire: enums by name; a class without a parameterless constructor is made
+        /// JSON of the wire: enums by name, text unescaped but for quotes, backslashes and control
+        /// characters (so one message stays one line); a class without a parameterless constructor is made
         /// with default arguments and then filled from its properties.
         /// </summary>
         public static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
         {
             Converters = { new JsonStringEnumConverter() },
+            Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
             ReferenceHandler = ReferenceHandler.IgnoreCycles,
             TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { CreateWithDefaultArguments } },
         };
 
         private readonly IUIRequestHandler requestHandler;
 
-        private readonly ConcurrentQueue<BroadCastData> broadCasts = new ConcurrentQueue<BroadCastData>();
+        private readonly ConcurrentQueue<string> broadCasts = new ConcurrentQueue<string>();
 
         private readonly Decoder decoder = Encoding.UTF8.GetDecoder();
 
@@ -48,18 +50,29 @@ namespace WelvoVia.Centaur
             this.requestHandler = InterfaceFactory.GetUserInterface(this);
         }
 
-        public void QueueBroadCast(BroadCastData data)
+        /// <summary>
+        /// Queues a broadcast line (see <see cref="Format"/>) for this client.
+        /// </summary>
+        public void QueueBroadCast(string line)
         {
-            this.broadCasts.Enqueue(data);
+            this.broadCasts.Enqueue(line);
         }
 
         public override void SendBroadCastData()
         {
-            BroadCastData data;
-            while (this.Alive && this.broadCasts.TryDequeue(out data))
+            string line;
+            while (this.Alive && this.broadCasts.TryDequeue(out line))
             {
-                this.Send(data.OccuredEvent, data.Data);
+                this.Send(line);
             }
+        }
+
+        /// <summary>
+        /// Makes the line of a response or broadcast: the event name, a space and the data's JSON.
+        /// </summary>
+        public static string Format(EventType eventType, object data)
+        {
+            return eventType + " " + JsonSerializer.Serialize(data, data == null ? typeof(object) : data.GetType(), JsonOptions);
         }
 
         /// <summary>
@@ -133,7 +146,7 @@ namespace WelvoVia.Centaur
                     this.requestHandler.HandleClientRequest(ref request);
                 }
 
-                this.Send(request.ResponseEvent, request.GetResponse());
+                this.Send(Format(request.ResponseEvent, request.GetResponse()));
             }
             catch (Exception ex)
             {
@@ -146,7 +159,7 @@ namespace WelvoVia.Centaur
                     errorEvent = request.ResponseEvent;
                 }
 
-                this.Send(errorEvent, new { ErrorType = invalid != null ? invalid.ErrorType : RequestErrorType.OtherError, ex.Message });
+                this.Send(Format(errorEvent, new { ErrorType = invalid != null ? invalid.ErrorType : RequestErrorType.OtherError, ex.Message }));
             }
 
             if (request is ExitRequest)
@@ -155,12 +168,11 @@ namespace WelvoVia.Centaur
             }
         }
 
-        private void Send(EventType eventType, object data)
+        private void Send(string line)
         {
-            string json = JsonSerializer.Serialize(data, data == null ? typeof(object) : data.GetType(), JsonOptions);
             try
             {
-                this.WriteLineToClient(eventType + " " + json);
+                this.WriteLineToClient(line);
             }
             catch (IOException)
             {

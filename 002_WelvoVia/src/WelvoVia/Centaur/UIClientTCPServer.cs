@@ -20,15 +20,17 @@ namespace WelvoVia.Centaur
         }
 
         /// <summary>
-        /// Queues the data for every connected client that is not on its black list.
+        /// Queues the data for every connected client that is not on its black list; the data is
+        /// written out now, as it is at the time of the event.
         /// </summary>
         public void Broadcast(BroadCastData data)
         {
+            string line = UIClientHandler.Format(data.OccuredEvent, data.Data);
             foreach (TCPClientHandlerBase client in this.AllClients.GetCurrentClients())
             {
                 if (!data.ClientBlackList.Contains(client.ClientID))
                 {
-                    ((UIClientHandler)client).QueueBroadCast(data);
+                    ((UIClientHandler)client).QueueBroadCast(line);
                 }
             }
         }

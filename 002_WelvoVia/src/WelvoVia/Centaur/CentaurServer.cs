@@ -106,18 +106,14 @@ namespace WelvoVia.Centaur
 
         public UIClientTCPServer UIServer { get; private set; }
 
-        public bool IsStarted { get; private set; }
-
         public void Start()
         {
-            new InterfaceFactory(this);
             foreach (IModuleBase module in this.modules)
             {
                 module.Start();
             }
 
             this.UIServer.Start();
-            this.IsStarted = true;
             Trace.WriteLine("Centaur server started.");
         }
 
@@ -129,7 +125,6 @@ namespace WelvoVia.Centaur
                 module.Stop();
             }
 
-            this.IsStarted = false;
             Trace.WriteLine("Centaur server stopped.");
         }
 
@@ -171,11 +166,8 @@ namespace WelvoVia.Centaur
                 status.Response = new Dictionary<string, object>();
                 if ((status.RequestedStatusGroups & StatusGroups.ConnectedDevices) != 0)
                 {
-                    foreach (TransportMedium medium in new[] { TransportMedium.TCP, TransportMedium.Serial })
-                    {
-                        List<uint> ids = this.Gateway.IsStarted ? ((IHardwareCommunicator)(medium == TransportMedium.Serial ? (object)this.SerialManager : this.ComManager)).GetConnectedDeviceIDs(medium) : new List<uint>();
-                        status.Response.Add("ConnectedDevices" + medium, ids);
-                    }
+                    status.Response.Add("ConnectedDevicesTCP", this.ComManager.IsStarted ? this.ComManager.GetConnectedDeviceIDs(TransportMedium.TCP) : new List<uint>());
+                    status.Response.Add("ConnectedDevicesSerial", this.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial));
                 }
 
                 if ((status.RequestedStatusGroups & StatusGroups.Modem) != 0)
@@ -188,9 +180,17 @@ namespace WelvoVia.Centaur
                 SystemSettingsRequest settingsRequest = (SystemSettingsRequest)request;
                 if (settingsRequest.Action == SystemSettingsAction.Set)
                 {
-                    foreach (KeyValuePair<string, string> setting in settingsRequest.ReqSettings)
+                    try
                     {
-                        this.Settings.SetValue(setting.Key, setting.Value);
+                        foreach (KeyValuePair<string, string> setting in settingsRequest.ReqSettings)
+                        {
+                            this.Settings.SetValue(setting.Key, setting.Value);
+                        }
+                    }
+                    catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is OverflowException)
+                    {
+                        settingsRequest.SetErrorResponseType();
+                        throw new InvalidRequestException(RequestErrorType.InvalidParameters, ex.Message, ex);
                     }
                 }
 

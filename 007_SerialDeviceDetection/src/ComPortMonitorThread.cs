@@ -67,6 +67,11 @@ namespace SerialDeviceDetection
         public int SleepTimeSeconds { get; set; }
 
         /// <summary>
+        /// Ports to scan; null scans SerialPort.GetPortNames() (which on Linux lists no pseudo-terminals).
+        /// </summary>
+        public string[] PortNames { get; set; }
+
+        /// <summary>
         /// Guards the swap and copy of _finalComPortList between the scan thread and callers of
         /// GetComPortList.
         /// </summary>
@@ -354,7 +359,7 @@ namespace SerialDeviceDetection
                     // the port-in-use branch below, to stay listed.
                     _temporaryComPortList.Clear();
 
-                    var portNames = SerialPort.GetPortNames();
+                    var portNames = PortNames ?? SerialPort.GetPortNames();
 
                     DebugPrintComPortList(portNames);
 
@@ -370,6 +375,11 @@ namespace SerialDeviceDetection
                             // Every port is probed at 115200 baud, so devices on other baud rates
                             // will not produce matching text.
                             sp = new SerialPort(portName, 115200) { ReadTimeout = COMReadTimeout };
+
+                            // Opening is not exclusive on Linux (as root), so a port the handler
+                            // holds open counts as in use, as on Windows.
+                            if (_finalComPortList.Exists(f => f.sp.PortName == portName && f.sp.IsOpen))
+                                throw new UnauthorizedAccessException();
 
                             sp.Open();
                         }

@@ -220,7 +220,7 @@ namespace ConfigToolGUI.Tabs
                                 confIDstringDictionaryIndexed.Add(keyValuePair.Key, keyValuePair.Value);
                             }
 
-                            messages.AddRange(communication.GetDeviceMessages(confIDstringDictionaryIndexed, TransportMedium.Serial));
+                            messages.AddRange(communication.GetDeviceMessages(confIDstringDictionaryIndexed, TransportMedium.UDP));
                         }
                     }
                     else
@@ -262,7 +262,7 @@ namespace ConfigToolGUI.Tabs
                                 if (iterator == 10)
                                 {
                                     // Add configuration from up to 10 devices to file
-                                    messages.AddRange(communication.GetDeviceMessages(confIDstringDictionarySingular, TransportMedium.Serial));
+                                    messages.AddRange(communication.GetDeviceMessages(confIDstringDictionarySingular, TransportMedium.UDP));
 
                                     // Clear dictionary for next portion of devices
                                     confIDstringDictionarySingular.Clear();
@@ -273,13 +273,13 @@ namespace ConfigToolGUI.Tabs
 
                         // Flushes the remainder after each dictionary; this may be called with an
                         // empty dictionary when no company name ids are left.
-                        messages.AddRange(communication.GetDeviceMessages(confIDstringDictionarySingular, TransportMedium.Serial));
+                        messages.AddRange(communication.GetDeviceMessages(confIDstringDictionarySingular, TransportMedium.UDP));
                     }
                 }
             }
 
             // Generate messages for rest of confIDs
-            messages.AddRange(communication.GetDeviceMessages(confIDstringDictionary, TransportMedium.Serial));
+            messages.AddRange(communication.GetDeviceMessages(confIDstringDictionary, TransportMedium.UDP));
            
             // Reset so repeated clicks do not append to earlier output.
             _messages = string.Empty;

@@ -1,0 +1,67 @@
+using ConfigToolGUI.ProfilesDescriptions;
+using NUnit.Framework;
+
+namespace WelvoVia.Tests.ConfigTool
+{
+    /// <summary>
+    /// The CAN analyser: a parameter's bits are taken from the example frame counted from its
+    /// right end and read little endian.
+    /// </summary>
+    [TestFixture, Timeout(10000)]
+    public class CanParameterListTests
+    {
+        private static CanParameterList Parameter(string pos, string len)
+        {
+            return new CanParameterList { CanMessageId = "18FEF100", PosInBts = pos, LenInBts = len, MatchVal = "00000033", MatchPosInBts = "0", MatchLenInBts = "8" };
+        }
+
+        [Test]
+        public void FrameCheckMarksTheParameterBytesAndReadsItLittleEndian()
+        {
+            var parameter = Parameter("0", "16");
+            parameter.SetExampleCanFrameFromText("0000000000001234");
+            var position = parameter.GetAedPositionData();
+
+            CollectionAssert.AreEqual(new[] { CanParameterList.MatchType.NA, CanParameterList.MatchType.NA, CanParameterList.MatchType.NA, CanParameterList.MatchType.NA,
+                                              CanParameterList.MatchType.NA, CanParameterList.MatchType.NA, CanParameterList.MatchType.FullMatch, CanParameterList.MatchType.FullMatch }, position);
+            Assert.AreEqual("1234", parameter.GetAedData());
+            Assert.AreEqual(0x3412, parameter.GetUnsignedValue());
+        }
+
+        [Test]
+        public void NegativeEightBitFieldGivesANegativeSignedValue()
+        {
+            var parameter = Parameter("8", "8");
+            parameter.SetExampleCanFrameFromText("000000000000ff00");
+            parameter.GetAedPositionData();
+            Assert.AreEqual(255, parameter.GetUnsignedValue());
+            Assert.AreEqual(-1, parameter.GetSignedValue());
+
+            parameter.SetExampleCanFrameFromText("0000000000007f00");
+            parameter.GetAedPositionData();
+            Assert.AreEqual(127, parameter.GetSignedValue());
+        }
+
+        [Test]
+        public void UppercaseFrameReadsLikeLowercase()
+        {
+            var parameter = Parameter("0", "8");
+            parameter.SetExampleCanFrameFromText("00000000000000FF");
+            parameter.GetAedPositionData();
+            Assert.AreEqual(255, parameter.GetUnsignedValue());
+        }
+
+        [Test]
+        public void MatchValueIsComparedWithTheFrameBytes()
+        {
+            var parameter = Parameter("0", "8");
+            parameter.SetExampleCanFrameFromText("0000000000000033");
+            var mask = parameter.GetAedMatchMask();
+            Assert.AreEqual(CanParameterList.MatchType.FullMatch, mask[7]);
+            Assert.AreEqual(CanParameterList.MatchType.NA, mask[6]);
+
+            parameter.SetExampleCanFrameFromText("0000000000000031");
+            Assert.AreEqual(CanParameterList.MatchType.NoMatch, parameter.GetAedMatchMask()[7]);
+        }
+    }
+}

@@ -75,6 +75,8 @@ namespace WelvoVia.Tests.Server
                 using (UIClient other = Connect(server))
                 {
                     client.Send(Login("7777"));
+                    // A round trip, so the server holds the other client before the broadcast.
+                    other.Send(Login("7777"));
                     CommunicationDevice device = new CommunicationDevice { Label = "T1", MsgIdentifier = ServerHarness.Imei, IMEI = ServerHarness.Imei };
                     KeyValuePair<string, JsonElement> added = client.Send(new DBRequestDevice(DeviceAction.Add) { UpdatedDeviceData = device });
                     Assert.AreEqual("AddDevice", added.Key);

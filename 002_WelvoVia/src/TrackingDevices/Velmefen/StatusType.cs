@@ -111,30 +111,7 @@ namespace TrackingDevices.Velmefen
         /// <summary>
         /// GPS temperature (valid only for TP01).
         /// </summary>
-        Temp7,
+        Temp7
         //Temp0 + index is used in the code (which does not have to be Telic-specific) - i.e. to make these values consecutive
-
-        // The names the configuration tool uses for the same values.
-        CurrentSystemTime = RealTimeClock,
-        CurrentLocationLat = Latitude,
-        CurrentLocationLon = Longitude,
-        MainBatteryVoltage = BatteryVoltage,
-        ImeiId = IMEI,
-        SimIccId = IMSI,
-        GsmFirmware = GSMFirmware,
-        GsmSignalStrength = GSMSignalStrength,
-        TsTimer = timerTS,
-        MsTimer = timerMS,
-        NmTimer = timerNM,
-        GpsFixed = GPSfix,
-        FtCertificate = FTCertyficate,
-        OneWireTemperature1 = Temp0,
-        OneWireTemperature2 = Temp1,
-        OneWireTemperature3 = Temp2,
-        OneWireTemperature4 = Temp3,
-        OneWireTemperature5 = Temp4,
-        OneWireTemperature6 = Temp5,
-        OneWireTemperature7 = Temp6,
-        OneWireTemperature8 = Temp7
     }
 }

@@ -84,10 +84,11 @@ namespace ConfigToolGUI
 			    XMLDescriptionHandler.SetDataToXml(xprofile, xprofile.FileName);
 			}
 
-            // The RS232 and CAN settings are each kept in one shared file that is written whole on
+            // The RS232, CAN and AED settings are each kept in one shared file that is written whole on
             // every save, with no per-profile files.
             XMLDescriptionHandler.SetDataToXml(_allRS232XpertSettings, XMLDescriptionHandler.Rs232XpertProfilesName);
             XMLDescriptionHandler.SetDataToXml(_allCanDescriptions, XMLDescriptionHandler.CanProfilesFileName);
+            XMLDescriptionHandler.SetDataToXml(AedTabVM.AedProfiles.ToList(), XMLDescriptionHandler.AedProfilesFileName);
 		}
 
 		private void DeleteRemovedProfilesFromDisk()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,6 +19,8 @@ using GMap.NET.WindowsPresentation;
 using SerialDeviceDetection;
 using TrackingDevices.Velmefen;
 using TrackingDevices.Velmefen.Configuration;
+using TrackingDevices.Velmefen.Configuration.XConfigs;
+using WelvoVia.Centaur.CommunicationManagement;
 using WelvoVia.Centaur.DeviceConfig;
 using WelvoVia.Centaur.DeviceProtocols;
 using MessageBox = System.Windows.MessageBox;
@@ -35,6 +38,7 @@ namespace ConfigToolGUI
 
         private readonly WelvoVia.Communication _configCommunicator = new WelvoVia.Communication();
         private readonly CommunicationStateMachine _communicationStateMachine = new CommunicationStateMachine();
+        private readonly ConfigurationJobConsumer _configurationJobConsumer = new ConfigurationJobConsumer();
         private readonly BackgroundWorker _backgroundWorkerDelayConfigsSender = new BackgroundWorker { WorkerReportsProgress = true };
         private readonly BackgroundWorker _backgroundWorkerCanParametersSender = new BackgroundWorker { WorkerReportsProgress = true };
         private readonly IdleStateAutoSaver _idleStateAutoSaver;
@@ -49,6 +53,9 @@ namespace ConfigToolGUI
         private SingleCanDescription _selectedCanProfile;
         private List<CanParameterList> _CanParameterList = new List<CanParameterList>();
         private int _currentCaNrequest = 1;
+        private const int MaxConfigurationJobRetries = 1;
+        private ConfigurationJob _answeredJob;
+        private readonly Dictionary<ConfigID, ConfigStatus> _answeredJobStates = new Dictionary<ConfigID, ConfigStatus>();
         private bool _readCaNsetting;
         private bool _readOnLineXpertConfig;
 
@@ -145,11 +152,13 @@ namespace ConfigToolGUI
             _communicationStateMachine.SetOnStateAction(CommunicationState.ManualRequesting, () => OnBusy("Reading configuration", null));
 
             _configCommunicator.DeviceMsgReceived += ConfigCommunicatorDeviceMsgReceived;
+            _configCommunicator.DeviceMsgReceived += ConfigCommunicatorXpertAnswerReceived;
             _communicationStateMachine.MoveNext(CommunicationCommand.Start);
             _configCommunicator.SerialCommunicationManager.DeviceConnected += (s, e) => SynchronizeWithGui(OnDevicePortFound);
             _configCommunicator.SerialCommunicationManager.DeviceDisconnected += (s, e) => SynchronizeWithGui(OnDeviceDisconnected);
             _configCommunicator.SerialDeviceSetup.ConnectionReady += (s, e) => SynchronizeWithGui(OnDeviceConnectionReady);
             _configCommunicator.DeviceConfig.ConfigRequestStatesChanged += DeviceConfigRequestStatesChanged;
+            _configurationJobConsumer.SetCommunicationModule(_configCommunicator);
 
             _configurationKeeper = new ConfigurationKeeper(new LoadConfigurationFromOldSolution());
             tabControlMainApp.Items.Add(new FTPFileConfGenTab(_configurationKeeper, _configCommunicator));
@@ -331,7 +340,87 @@ namespace ConfigToolGUI
         }
 
         /// <summary>
-        /// Collects the configuration items the device rejected while an upload runs.
+        /// Routes the device's XCONFIG answers into the tabs: the CAN parameter list while the CAN
+        /// tab reads it (an entry per answer, the next index asked up to the last of 40; default
+        /// entries are left out), any known Xpert values into the Xpert grid while "Read on line"
+        /// is checked, and the 1-Wire addresses, autoscan settings and offsets.
+        /// </summary>
+        private void ConfigCommunicatorXpertAnswerReceived(object sender, DeviceMsgReceivedEventArgs e)
+        {
+            var message = e.Payload.ParsedMessage as VelmefenMessage;
+            var answer = message == null ? null : message.Payload as XpertConfig;
+            if (answer == null)
+            {
+                return;
+            }
+            var configs = answer.Configurations.Configs;
+            if (_readCaNsetting && answer.SubCommand == XConfigID.ParamListCAN)
+            {
+                var parameter = CanParameterList.FromDeviceConfigs(configs);
+                if (!parameter.IsParameterListDefault())
+                {
+                    _CanParameterList.Add(parameter);
+                }
+                if (_currentCaNrequest <= 40)
+                {
+                    var progress = 100 * _currentCaNrequest / 40;
+                    SynchronizeWithGui(() => progressBarCANParamOperations.Value = progress);
+                    RegisterConfig(new Dictionary<ConfigID, string> { { ConfigID.cmdParamListCANReq, "" }, { ConfigID.cmdParamListCANListIdx, (_currentCaNrequest++).ToString(CultureInfo.InvariantCulture) } });
+                }
+                else
+                {
+                    _readCaNsetting = false;
+                    _currentCaNrequest = 1;
+                    SynchronizeWithGui(() =>
+                    {
+                        ShowParameterCanSettingOnGui();
+                        BackgroundWorkerCanParametersSenderCompleted(this, null);
+                    });
+                }
+            }
+            if (_readOnLineXpertConfig)
+            {
+                SynchronizeWithGui(() =>
+                {
+                    foreach (var property in _AllKnownXpertCiDs.Cast<CustomProperty>().Where(p => configs.ContainsKey((ConfigID)p.Cid)))
+                    {
+                        property.Value = configs[(ConfigID)property.Cid];
+                        if (!_CurrentProcesedXpertCiDs.Cast<CustomProperty>().Contains(property))
+                        {
+                            _CurrentProcesedXpertCiDs.Add(property);
+                        }
+                    }
+                    propertyGridExpertTabXpertConfig.SelectedObject = _CurrentProcesedXpertCiDs;
+                    propertyGridExpertTabXpertConfig.Refresh();
+                });
+            }
+            if (answer.SubCommand == XConfigID.OneWireConfig || answer.SubCommand == XConfigID.OneWireExtConfig)
+            {
+                SynchronizeWithGui(() => ShowOneWireConfig(configs));
+            }
+        }
+
+        private void ShowOneWireConfig(IDictionary<ConfigID, string> configs)
+        {
+            var sensors = OneWireTabVM.CurrentOneWireTemperatureSensorConfiguration;
+            string value;
+            for (var slot = 0; slot < sensors.ListOfDevices.Count; slot++)
+            {
+                if (configs.TryGetValue(ConfigID.OneWireConfAdrsDev1 + slot, out value)) sensors.ListOfDevices[slot].AdressDevice = value;
+                if (configs.TryGetValue(ConfigID.OneWireExtConfOffsetSens1 + slot, out value)) sensors.ListOfDevices[slot].OffsetDevice = value;
+            }
+            if (configs.TryGetValue(ConfigID.OneWireConfAutoScanMode, out value)) sensors.AutoscanMode = value;
+            if (configs.TryGetValue(ConfigID.OneWireConfAutoScanTmr, out value)) sensors.AutoscanTimeout = value;
+            // The bindings of the tab read the changed values again.
+            tabItemOneWire.DataContext = null;
+            tabItemOneWire.DataContext = OneWireTabVM;
+            button1WireTabRead.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Collects the configuration items the device rejected while an upload runs, and settles
+        /// the configuration job the consumer is sending once the device has answered all its
+        /// settings: acknowledged, it is done; else it is sent again, then given up as rejected.
         /// </summary>
         private void DeviceConfigRequestStatesChanged(object sender, ConfigStatesChangedEventArgs e)
         {
@@ -349,11 +438,75 @@ namespace ConfigToolGUI
                     }
                 }
             }
+            // A job's settings may go in several lines, so their answers are gathered per job.
+            var job = _configurationJobConsumer.GetAwaitingJob();
+            if (job == null || job.Status != ConfigurationSendingStatus.Sending)
+            {
+                return;
+            }
+            if (job != _answeredJob)
+            {
+                _answeredJob = job;
+                _answeredJobStates.Clear();
+            }
+            foreach (var cid in job.Settings.Keys.Where(e.UpdatedJob.ConfigList.ContainsKey))
+            {
+                _answeredJobStates[cid] = e.UpdatedJob.ConfigList[cid].State;
+            }
+            if (job.Settings.Keys.Any(cid => !_answeredJobStates.ContainsKey(cid) || _answeredJobStates[cid] == ConfigStatus.Pending || _answeredJobStates[cid] == ConfigStatus.Sent))
+            {
+                return;
+            }
+            _answeredJob = null;
+            if (_answeredJobStates.Values.All(state => state == ConfigStatus.Acknowledged))
+            {
+                _configurationJobConsumer.RemoveAwaitingJob();
+            }
+            else if (job.NumberOfRetries++ < MaxConfigurationJobRetries)
+            {
+                lock (_notSet)
+                {
+                    _notSet.RemoveAll(item => job.Settings.ContainsKey(item.CID));
+                }
+                job.Status = ConfigurationSendingStatus.ToSend;
+            }
+            else
+            {
+                _configurationJobConsumer.MoveAvaitingJobToRejectedList();
+            }
+            _configurationJobConsumer.SetConfigurationsReadyToProceed();
+        }
+
+        /// <summary>
+        /// Waits until the consumer has sent every queued job; a job the device leaves unanswered
+        /// for 10 s is reported as timed out and given up, so the next one is sent.
+        /// </summary>
+        private void WaitForConfigurationJobs()
+        {
+            ConfigurationJob current = null;
+            var waited = 0;
+            while (_configurationJobConsumer.IsAwaitingJobs())
+            {
+                System.Threading.Thread.Sleep(100);
+                var job = _configurationJobConsumer.GetAwaitingJob();
+                waited = job == current ? waited + 100 : 0;
+                current = job;
+                if (job != null && waited >= 10000)
+                {
+                    lock (_notSet)
+                    {
+                        _notSet.AddRange(job.Settings.Select(pair => new ConfigurationItem(pair.Key, pair.Value, ConfigStatus.TimeOuted)));
+                    }
+                    _configurationJobConsumer.MoveAvaitingJobToRejectedList();
+                    _configurationJobConsumer.SetConfigurationsReadyToProceed();
+                }
+            }
         }
 
         private void WindowClosing(object sender, CancelEventArgs e)
         {
             _idleStateAutoSaver.Stop();
+            _configurationJobConsumer.Stop();
             SaveProfilesToXml();
             OnDeviceDisconnected();
             _communicationStateMachine.MoveNext(CommunicationCommand.Stop);
@@ -364,7 +517,8 @@ namespace ConfigToolGUI
         #region background workers
 
         /// <summary>
-        /// Uploads the chosen profiles: basic, IP and AED settings, then the areas and the Xpert
+        /// Uploads the chosen profiles: basic, IP and AED settings as configuration jobs the
+        /// consumer sends one after the other as the device answers, then the areas and the Xpert
         /// settings, paced so the device can answer each.
         /// </summary>
         private void BackgroundWorkerDelayConfigsSenderDoWork(object sender, DoWorkEventArgs e)
@@ -379,9 +533,9 @@ namespace ConfigToolGUI
 
             foreach (var list in new[] { basicList, ipList, aedList }.Where(list => list.Count > 0))
             {
-                RegisterConfig(list);
-                System.Threading.Thread.Sleep(3000);
+                _configurationJobConsumer.ConfigureDevice(new ConfigurationJob { Settings = list, Status = ConfigurationSendingStatus.ToSend });
             }
+            WaitForConfigurationJobs();
             if (GeneralTabVM.UseAreaConfig)
             {
                 SendAreaConfig(worker, areaProfile);

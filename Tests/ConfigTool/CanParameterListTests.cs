@@ -1,5 +1,8 @@
+using System.Linq;
 using ConfigToolGUI.ProfilesDescriptions;
 using NUnit.Framework;
+using TrackingDevices.Velmefen;
+using TrackingDevices.Velmefen.Configuration.XConfigs;
 
 namespace WelvoVia.Tests.ConfigTool
 {
@@ -13,6 +16,22 @@ namespace WelvoVia.Tests.ConfigTool
         private static CanParameterList Parameter(string pos, string len)
         {
             return new CanParameterList { CanMessageId = "18FEF100", PosInBts = pos, LenInBts = len, MatchVal = "00000033", MatchPosInBts = "0", MatchLenInBts = "8" };
+        }
+
+        [Test]
+        public void ParameterListEntriesReadFromTheDeviceFillTheGridRows()
+        {
+            var answers = Protocols.SerialProtocolTests.ProcessSerial(
+                "RESPONSE:XCONFIG=471,3,0,18FEF100,8,16,0000FFFF,01,00000033,0,8\r" +
+                "RESPONSE:XCONFIG=471,4,0,00000000,0,8,00000000,00,00000000,0,0\r")
+                .Select(m => (XpertConfig)((VelmefenMessage)m.ParsedMessage).Payload).ToList();
+            Assert.AreEqual(XConfigID.ParamListCAN, answers[0].SubCommand);
+
+            var entry = CanParameterList.FromDeviceConfigs(answers[0].Configurations.Configs);
+            Assert.AreEqual(new[] { "3", "18FEF100", "8", "16", "0000FFFF", "01", "00000033", "0", "8" },
+                            new[] { entry.ListIndex, entry.CanMessageId, entry.PosInBts, entry.LenInBts, entry.ValidTh, entry.ValidityType, entry.MatchVal, entry.MatchPosInBts, entry.MatchLenInBts });
+            Assert.IsFalse(entry.IsParameterListDefault());
+            Assert.IsTrue(CanParameterList.FromDeviceConfigs(answers[1].Configurations.Configs).IsParameterListDefault());
         }
 
         [Test]

@@ -50,5 +50,16 @@ namespace WelvoVia.Tests.ConfigTool
             general.AedProfiles = null;
             Assert.IsNotNull(aed.AedProfiles);
         }
+
+        [Test]
+        public void PowerModeChosenOnTheDeviceTabIsTheOperatingModeSent()
+        {
+            var profile = new CommonDeviceDescription { OperatingMode = "00000001" };
+            var common = new CommonTabViewModel(new[] { profile }) { DeviceType = new global::Devices.DeviceImplementation.Picotrack2DeviceImpl() };
+
+            common.CurrentDevicePowerModeIndex = 5;
+            Assert.AreEqual("90000001", profile.OperatingMode);
+            Assert.AreEqual(5, common.DeviceType.ProtocolPowerModeToOrder(profile.powerMode));
+        }
     }
 }

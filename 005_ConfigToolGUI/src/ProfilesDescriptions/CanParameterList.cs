@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using TrackingDevices.Velmefen.Configuration;
 
 namespace ConfigToolGUI.ProfilesDescriptions
 {
@@ -432,6 +433,27 @@ namespace ConfigToolGUI.ProfilesDescriptions
             { return false; }
 
             return true;
+        }
+
+        /// <summary>
+        /// One entry of the device's CAN parameter list, from its answer to an XCONFIG read; fields
+        /// the answer leaves out stay null.
+        /// </summary>
+        internal static CanParameterList FromDeviceConfigs(IDictionary<ConfigID, string> configs)
+        {
+            Func<ConfigID, string> value = cid => configs.ContainsKey(cid) ? configs[cid] : null;
+            return new CanParameterList
+            {
+                ListIndex = value(ConfigID.cmdParamListCANListIdx),
+                CanMessageId = value(ConfigID.cmdParamListCANMsgID),
+                PosInBts = value(ConfigID.cmdParamListCANPosInBts),
+                LenInBts = value(ConfigID.cmdParamListCANLngtInBts),
+                ValidTh = value(ConfigID.cmdParamListCANValidTH),
+                ValidityType = value(ConfigID.cmdParamListCANValidityType),
+                MatchVal = value(ConfigID.cmdParamListCANMatchVal),
+                MatchPosInBts = value(ConfigID.cmdParamListCANMatchPosInBts),
+                MatchLenInBts = value(ConfigID.cmdParamListCANMatchLnthInBts)
+            };
         }
     }
 }

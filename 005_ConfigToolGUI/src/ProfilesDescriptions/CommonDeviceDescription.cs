@@ -16,7 +16,22 @@ namespace ConfigToolGUI.ProfilesDescriptions
         public int Distance { get; set; }
         public string OperatingMode { get; set; }
         public string EventMask { get; set; }
-        public int powerMode { get; set; }
+
+        /// <summary>
+        /// The power mode is the first hex digit of the operating mode, which is what the device
+        /// is sent and reports.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public int powerMode
+        {
+            get { return string.IsNullOrEmpty(OperatingMode) ? 0 : int.Parse(OperatingMode.Substring(0, 1), System.Globalization.NumberStyles.HexNumber); }
+            set
+            {
+                OperatingMode = value.ToString("X") + (string.IsNullOrEmpty(OperatingMode) ? string.Empty : OperatingMode.Substring(1));
+                OnPropertyChanged("OperatingMode");
+            }
+        }
+
         public bool EnableAcknowlage { get; set; }
         public int DailyMessageTime1 { get; set; }
         public int DailyMessageTime2 { get; set; }

@@ -343,7 +343,8 @@ namespace ConfigToolGUI
         /// Routes the device's XCONFIG answers into the tabs: the CAN parameter list while the CAN
         /// tab reads it (an entry per answer, the next index asked up to the last of 40; default
         /// entries are left out), any known Xpert values into the Xpert grid while "Read on line"
-        /// is checked, and the 1-Wire addresses, autoscan settings and offsets.
+        /// is checked, the 1-Wire addresses, autoscan settings and offsets, the RS232 settings and
+        /// the CAN bus settings.
         /// </summary>
         private void ConfigCommunicatorXpertAnswerReceived(object sender, DeviceMsgReceivedEventArgs e)
         {
@@ -397,6 +398,24 @@ namespace ConfigToolGUI
             if (answer.SubCommand == XConfigID.OneWireConfig || answer.SubCommand == XConfigID.OneWireExtConfig)
             {
                 SynchronizeWithGui(() => ShowOneWireConfig(configs));
+            }
+            if (answer.SubCommand == XConfigID.RS232TransmisionConfig || answer.SubCommand == XConfigID.RS232ControllConfig)
+            {
+                SynchronizeWithGui(() =>
+                {
+                    foreach (var property in _RS232CidS.Cast<CustomProperty>().Where(p => configs.ContainsKey((ConfigID)p.Cid)))
+                    {
+                        property.Value = configs[(ConfigID)property.Cid];
+                    }
+                    propertyGridRS232XpertConfig.Refresh();
+                    SetRs232Analisis1();
+                });
+            }
+            if (answer.SubCommand == XConfigID.GeneralConfCAN)
+            {
+                Func<ConfigID, string> value = cid => configs.ContainsKey(cid) ? configs[cid] : string.Empty;
+                var canSettings = new SingleCanDescription { CanbusBaudRate = value(ConfigID.cmdGeneralConfCANBaudeRate), AedUserId = value(ConfigID.cmdGeneralConfCANAEDUserID), MessageIdMask = value(ConfigID.cmdGeneralConfCANMsgIDMask) };
+                SynchronizeWithGui(() => ShowGeneralCANSettiongOnGUI(canSettings));
             }
         }
 

@@ -10,8 +10,8 @@ using NUnit.Framework;
 namespace WelvoVia.Tests
 {
     /// <summary>
-    /// Runs a stand-in from stubs/ with python3, takes its pty path from the first stdout line and
-    /// collects the lines it prints after that.
+    /// Runs a stand-in from stubs/ with python3 and collects the lines it prints; a stand-in on a
+    /// pseudo-terminal prints the terminal's path first.
     /// </summary>
     internal sealed class StandIn : IDisposable
     {
@@ -20,7 +20,7 @@ namespace WelvoVia.Tests
 
         public string PortName { get; private set; }
 
-        public StandIn(string script, string args = "")
+        public StandIn(string script, string args = "", bool onPty = true)
         {
             string dir = TestContext.CurrentContext.TestDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs")))
@@ -38,19 +38,34 @@ namespace WelvoVia.Tests
                 while ((line = process.StandardOutput.ReadLine()) != null)
                     output.Add(line);
             }) { IsBackground = true }.Start();
-            PortName = NextLine(s => s.StartsWith("/dev/"), 10000);
-            Assert.IsNotNull(PortName, script + " printed no pty path");
+            if (onPty)
+            {
+                PortName = NextLine(s => s.StartsWith("/dev/"), 10000);
+                Assert.IsNotNull(PortName, script + " printed no pty path");
+            }
         }
 
         /// <summary>The next output line that matches, or null after the timeout.</summary>
         public string NextLine(Func<string, bool> match, int timeoutMs)
         {
+            return Take(output, match, timeoutMs);
+        }
+
+        /// <summary>The next item that matches, or null after the timeout.</summary>
+        public static T Take<T>(BlockingCollection<T> items, Func<T, bool> match, int timeoutMs) where T : class
+        {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            string line;
-            while (output.TryTake(out line, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
-                if (match(line))
-                    return line;
+            T item;
+            while (items.TryTake(out item, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
+                if (match(item))
+                    return item;
             return null;
+        }
+
+        /// <summary>Waits for the stand-in to end; its exit code, or null after the timeout.</summary>
+        public int? Exit(int timeoutMs)
+        {
+            return process.WaitForExit(timeoutMs) ? process.ExitCode : (int?)null;
         }
 
         public void Tell(string line)
@@ -66,7 +81,7 @@ namespace WelvoVia.Tests
             process.WaitForExit(5000);
         }
 
-        public static bool Until(Func<bool> condition, int timeoutMs)
+        public static bool Until(Func<bool> condition, int timeoutMs = 10000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             while (!condition())

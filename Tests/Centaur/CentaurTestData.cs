@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using WelvoVia.Centaur.Common;
 using WelvoVia.Centaur.CommunicationManagement;
+using WelvoVia.Tests.Protocols;
 
 namespace WelvoVia.Tests.Centaur
 {
@@ -14,8 +14,6 @@ namespace WelvoVia.Tests.Centaur
     /// </summary>
     internal static class CentaurTestData
     {
-        public const string Imei = "356000000000001";
-
         /// <summary>Event payload: 23 fields, lon 8.55, lat 47.4.</summary>
         public static string EventPayload(string eventTime, int speed = 50)
         {
@@ -32,11 +30,10 @@ namespace WelvoVia.Tests.Centaur
             return container;
         }
 
-        /// <summary>TCP frame: [len][0][0][0] + msgID + code + IMEI + payload + \0.</summary>
+        /// <summary>TCP event frame: msgID + code + IMEI + payload.</summary>
         public static byte[] TcpFrame(string msgID, string payload)
         {
-            string text = msgID + "30" + Imei + payload;
-            return new byte[] { (byte)text.Length, 0, 0, 0 }.Concat(Encoding.ASCII.GetBytes(text)).Concat(new byte[] { 0 }).ToArray();
+            return VelmefenProtocolTests.TcpFrame(msgID + "30" + VelmefenProtocolTests.Imei + payload);
         }
 
         public static DeviceMessage Serial(string line)

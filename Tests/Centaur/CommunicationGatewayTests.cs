@@ -4,6 +4,7 @@ using TrackingDevices.Positioning;
 using WelvoVia.Centaur.Common;
 using WelvoVia.Centaur.CommunicationGateway;
 using WelvoVia.Centaur.DeviceManagement;
+using WelvoVia.Tests.Protocols;
 
 namespace WelvoVia.Tests.Centaur
 {
@@ -26,7 +27,7 @@ namespace WelvoVia.Tests.Centaur
             Assert.IsNotNull(received);
             Assert.AreEqual(42u, received.DeviceID);
             Assert.AreEqual(47.4f, ((GPSPositionExt)received.DevicePosition).Latitude, 1e-4);
-            Assert.AreEqual(CentaurTestData.Imei, ((ExtTelicEventInfo)received.UserPayload).DeviceIdentifierStr);
+            Assert.AreEqual(VelmefenProtocolTests.Imei, ((ExtTelicEventInfo)received.UserPayload).DeviceIdentifierStr);
         }
     }
 }

@@ -5,6 +5,7 @@ using WelvoVia.Centaur;
 using WelvoVia.Centaur.DeviceManagement;
 using WelvoVia.Centaur.Devices;
 using WelvoVia.Centaur.ModuleRequests;
+using WelvoVia.Tests.Protocols;
 
 namespace WelvoVia.Tests.Centaur
 {
@@ -20,7 +21,7 @@ namespace WelvoVia.Tests.Centaur
 
             var add = new DBRequestDevice(DeviceAction.Add)
             {
-                UpdatedDeviceData = new CommunicationDevice { Label = "Truck", MsgIdentifier = "123456", IMEI = CentaurTestData.Imei },
+                UpdatedDeviceData = new CommunicationDevice { Label = "Truck", MsgIdentifier = "123456", IMEI = VelmefenProtocolTests.Imei },
             };
             add.Validate();
             add.ProcessThisRequest(new DeviceAdminProxy(manager));
@@ -45,7 +46,7 @@ namespace WelvoVia.Tests.Centaur
             get.ProcessThisRequest(new DeviceAdminProxy(reloaded));
             Assert.AreEqual(1, get.Response.Count);
             Assert.AreEqual("Van", get.Response[0].Label);
-            Assert.AreEqual(CentaurTestData.Imei, get.Response[0].IMEI);
+            Assert.AreEqual(VelmefenProtocolTests.Imei, get.Response[0].IMEI);
             Assert.AreEqual(id, reloaded.GetDeviceID("654321"));
 
             var remove = new DBRequestDevice(DeviceAction.Remove) { RequestedDeviceIDs = new List<uint> { id } };

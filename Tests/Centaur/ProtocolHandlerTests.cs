@@ -4,6 +4,7 @@ using NUnit.Framework;
 using TrackingDevices.Velmefen;
 using WelvoVia.Centaur.Common;
 using WelvoVia.Centaur.DeviceProtocols;
+using WelvoVia.Tests.Protocols;
 
 namespace WelvoVia.Tests.Centaur
 {
@@ -29,7 +30,7 @@ namespace WelvoVia.Tests.Centaur
             Assert.AreEqual(2, processed.Count);
             Assert.IsInstanceOf<VelmefenProtocol>(processed[0].UsedProtocol);
             var second = (VelmefenMessage)processed[1].Message.ParsedMessage;
-            Assert.AreEqual(CentaurTestData.Imei, processed[1].Message.ProtocolClientIdentifier);
+            Assert.AreEqual(VelmefenProtocolTests.Imei, processed[1].Message.ProtocolClientIdentifier);
             Assert.AreEqual(2, second.Header.MsgID);
             Assert.AreEqual(47.4f, ((EventMessage)second.Payload).GPSData.Latitude, 1e-4);
 

@@ -22,11 +22,7 @@ namespace WelvoVia.Tests.ComH
 
             public MsgElement Next(Func<MsgElement, bool> match)
             {
-                MsgElement msg;
-                while (Msgs.TryTake(out msg, 15000))
-                    if (match(msg))
-                        return msg;
-                return null;
+                return StandIn.Take(Msgs, match, 15000);
             }
         }
 

@@ -55,15 +55,8 @@ namespace WelvoVia.Tests.Gateway
 
         private T Next<T>(Func<T, bool> match, int timeoutMs = 5000) where T : class
         {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            DeviceMsgReceivedEventArgs e;
-            while (received.TryTake(out e, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
-            {
-                T msg = e.Payload.ParsedMessage as T;
-                if (msg != null && match(msg))
-                    return msg;
-            }
-            return null;
+            DeviceMsgReceivedEventArgs e = StandIn.Take(received, r => r.Payload.ParsedMessage is T && match((T)r.Payload.ParsedMessage), timeoutMs);
+            return e == null ? null : (T)e.Payload.ParsedMessage;
         }
 
         private TPayload Read<TPayload>(string request) where TPayload : class

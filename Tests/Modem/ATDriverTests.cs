@@ -20,14 +20,7 @@ namespace WelvoVia.Tests.Modem
                 driver.NewDriverState += (s, e) => states.Add(e.DriverState);
                 driver.EvATModem += (s, e) => { if (e is ATInfoEventArgs) infos.Add((ATInfoEventArgs)e); };
                 driver.EvNewSMS += (s, e) => sms.Add(e);
-                Func<ATDriverInfo, ATInfoEventArgs> nextInfo = info =>
-                {
-                    ATInfoEventArgs e;
-                    while (infos.TryTake(out e, 15000))
-                        if (e.Info == info)
-                            return e;
-                    return null;
-                };
+                Func<ATDriverInfo, ATInfoEventArgs> nextInfo = info => StandIn.Take(infos, e => e.Info == info, 15000);
 
                 Assert.AreEqual(ATDriverError.Ok, driver.Start(false));
                 try

@@ -43,20 +43,12 @@ namespace WelvoVia.Tests.Server
                 {
                     uint id = harness.Register(ServerHarness.Imei);
                     CentaurServer server = harness.Start();
-                    string port = harness.Settings.ComHSettings.ListenerPort.ToString();
 
-                    string line;
-                    Process tracker = harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + port + " " + ServerHarness.Imei, out line);
-                    string answer = tracker.StandardOutput.ReadToEnd();
-                    Assert.IsTrue(tracker.WaitForExit(15000));
-                   
-                    StringAssert.Contains("received", answer, "no ack on the socket");
+                    Assert.AreEqual(0, harness.TcpTracker(ServerHarness.Imei).Exit(15000), "no ack on the socket");
                     Assert.AreEqual(1, Positions(server, id).Count);
                     Assert.IsNotNull(server.DevManager.GetDevice(id).DevicePosition);
 
-                    Process stranger = harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + port + " 359999999999999 --wait 2", out line);
-                    StringAssert.Contains("no answer", stranger.StandardOutput.ReadToEnd());
-                    Assert.IsTrue(stranger.WaitForExit(15000));
+                    Assert.IsNotNull(harness.TcpTracker("359999999999999", "--wait 2").NextLine(l => l == "no answer", 15000), "a stranger was answered");
                     Assert.AreEqual(1, Positions(server, id).Count + Positions(server, 0).Count);
                     Assert.AreEqual(1, server.DevManager.GetAllDeviceIDs().Count);
                    
@@ -70,24 +62,27 @@ namespace WelvoVia.Tests.Server
         }
     
         [Test]
-        [Timeout(150000)]
+        [Timeout(90000)]
         public void SmsPositionThroughTheModemIsStored()
         {
             using (ServerHarness harness = new ServerHarness())
             {
-                string pty, sms;
-                Process modem = harness.StartStub("modem_stub.py", string.Empty, out pty);
-                harness.StartStub("telic_tcp_tracker.py", "- 0 " + ServerHarness.Imei + " --sms", out sms);
-                harness.Settings.ComHSettings.ModemCOMPort = pty;
+                StandIn modem = harness.Run("modem_stub.py", string.Empty, true);
+                string sms = harness.Run("telic_tcp_tracker.py", "- 0 " + ServerHarness.Imei + " --sms").NextLine(l => true, 10000);
+                harness.Settings.ComHSettings.ModemCOMPort = modem.PortName;
                 uint id = harness.Register(ServerHarness.Imei, "+41790001122");
                 CentaurServer server = harness.Start();
 
-                Assert.IsTrue(ServerHarness.WaitFor(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 100000), "modem not registered");
-                modem.StandardInput.WriteLine("SMS +41790001122 " + sms);
-                modem.StandardInput.Flush();
-                Assert.IsTrue(ServerHarness.WaitFor(() => Positions(server, id).Count == 1, 20000));
+                Assert.IsTrue(StandIn.Until(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 45000), "modem not registered");
+                modem.Tell("SMS +41790001122 " + sms);
+                Assert.IsTrue(StandIn.Until(() => Positions(server, id).Count == 1, 20000));
                 Assert.AreEqual(TransportMedium.SMS, ((ExtTelicEventInfo)Positions(server, id)[0].UserPayload).Medium);
                 Assert.IsNotNull(server.DevManager.GetDevice(id).DevicePosition);
+
+                // The ack goes back by SMS once the driver has read through the SIM. Stop waits up to
+                // 30 s for a send in flight; the delivery report comes 1 s after the send is done.
+                Assert.IsNotNull(modem.NextLine(l => l.StartsWith("SENT ") && l.Contains(" +41790001122 "), 40000), "no ack by SMS");
+                Assert.IsNotNull(modem.NextLine(l => l.StartsWith("DELIVERED "), 5000), "no delivery report");
             }
         }
 
@@ -104,10 +99,10 @@ namespace WelvoVia.Tests.Server
                 server.ComManager.DeviceMsgReceived += (s, e) => { lock (statuses) { if (e.Payload.ClientID == id) statuses.Add(e.Payload.ParsedMessage); } };
                 server.Gateway.DeviceMsgReceived += (s, e) => { lock (messages) { if (e.Payload.ClientID == id) messages.Add(e.Payload.ParsedMessage); } };
 
-                Assert.IsTrue(ServerHarness.WaitFor(() => server.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial).Contains(id), 20000), "not detected");
-                Assert.IsTrue(ServerHarness.WaitFor(() => { lock (statuses) return statuses.Exists(m => m is VelmefenStatus); }), "no status");
+                harness.WaitForSerial(id);
+                Assert.IsTrue(StandIn.Until(() => { lock (statuses) return statuses.Exists(m => m is VelmefenStatus); }), "no status");
                 server.Gateway.SendMessage(id, new RawMessage("CONFIG=\r"));
-                Assert.IsTrue(ServerHarness.WaitFor(() => { lock (messages) return messages.Exists(m => m is VelmefenMessage && ((VelmefenMessage)m).Payload is ConfigPayloadBase); }), "no config");
+                Assert.IsTrue(StandIn.Until(() => { lock (messages) return messages.Exists(m => m is VelmefenMessage && ((VelmefenMessage)m).Payload is ConfigPayloadBase); }), "no config");
             }
         }
 
@@ -125,16 +120,15 @@ namespace WelvoVia.Tests.Server
                 List<ConfigJob> changes = new List<ConfigJob>();
                 server.Configurator.ConfigRequestStatesChanged += (s, e) => { lock (changes) changes.Add(e.UpdatedJob); };
                 Func<uint, ConfigStatus, bool> reported = (device, state) => { lock (changes) return changes.Exists(j => j.DeviceID == device && j.ConfigList[ConfigID.phonePrivate].State == state); };
-                Assert.IsTrue(ServerHarness.WaitFor(() => server.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial).Contains(serialID), 20000));
+                harness.WaitForSerial(serialID);
 
                 Handle(server, SetJob(serialID, TransportMedium.Serial));
-                Assert.IsTrue(ServerHarness.WaitFor(() => reported(serialID, ConfigStatus.Acknowledged)), "serial job not acknowledged");
+                Assert.IsTrue(StandIn.Until(() => reported(serialID, ConfigStatus.Acknowledged)), "serial job not acknowledged");
 
                 DeviceConfigRequest waiting = Handle(server, SetJob(tcpID, TransportMedium.TCP));
                 Assert.AreEqual(ConfigStatus.Pending, waiting.Response.ConfigList[ConfigID.phonePrivate].State);
-                string line;
-                harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + harness.Settings.ComHSettings.ListenerPort + " " + ServerHarness.Imei, out line);
-                Assert.IsTrue(ServerHarness.WaitFor(() => reported(tcpID, ConfigStatus.Sent)), "waiting job not sent on connect");
+                harness.TcpTracker(ServerHarness.Imei);
+                Assert.IsTrue(StandIn.Until(() => reported(tcpID, ConfigStatus.Sent)), "waiting job not sent on connect");
 
                 StatusRequest status = Handle(server, new StatusRequest { RequestedStatusGroups = StatusGroups.ConnectedDevices | StatusGroups.Modem });
                 CollectionAssert.Contains((List<uint>)status.Response["ConnectedDevicesSerial"], serialID);
@@ -160,10 +154,7 @@ namespace WelvoVia.Tests.Server
                 Assert.IsTrue(File.Exists(harness.Settings.DevconfObserverSettings.FileName));
                 server.Start();
 
-                string line;
-                Process tracker = harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + harness.Settings.ComHSettings.ListenerPort + " " + ServerHarness.Imei, out line);
-                Assert.IsTrue(tracker.WaitForExit(15000));
-                Assert.AreEqual(0, tracker.ExitCode, "no ack after restart");
+                Assert.AreEqual(0, harness.TcpTracker(ServerHarness.Imei).Exit(15000), "no ack after restart");
                 Assert.AreEqual(1, Positions(server, id).Count);
             }
         }

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Xml.Serialization;
 using NUnit.Framework;
 using WelvoVia.Centaur;
+using WelvoVia.Centaur.Common;
 using WelvoVia.Centaur.Devices;
 
 namespace WelvoVia.Tests.Server
@@ -24,7 +21,7 @@ namespace WelvoVia.Tests.Server
         /// </summary>
         public const string SerialImei = "353270040112233";
 
-        private readonly List<Process> stubs = new List<Process>();
+        private readonly List<StandIn> stubs = new List<StandIn>();
 
         private readonly List<CommunicationDevice> devices = new List<CommunicationDevice>();
 
@@ -36,9 +33,9 @@ namespace WelvoVia.Tests.Server
             this.Settings.DBSettings.FileName = Path.Combine(this.Folder, "Positions.sqlite");
             this.Settings.DeviceManSettings.DevicesFile = Path.Combine(this.Folder, "Devices.xml");
             this.Settings.DevconfObserverSettings.FileName = Path.Combine(this.Folder, "DeviceConfigs.xml");
-            this.Settings.ComHSettings.ListenerPort = FreePort();
+            this.Settings.ComHSettings.ListenerPort = StandIn.FreePort();
             this.Settings.ComHSettings.ModemCOMPort = string.Empty;
-            this.Settings.TCPClientSettings.Port = FreePort();
+            this.Settings.TCPClientSettings.Port = StandIn.FreePort();
             this.Settings.AuthenticationSettings.EnableRightsManagement = true;
             this.Settings.SerialPorts.Add(Path.Combine(this.Folder, "no-tracker"));
         }
@@ -49,21 +46,13 @@ namespace WelvoVia.Tests.Server
 
         public CentaurServer Server { get; private set; }
 
-        public static string StubsFolder
-        {
-            get { return Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../../../stubs")); }
-        }
-
         /// <summary>
         /// Starts the serial tracker stand-in and has the server scan its port.
         /// </summary>
-        public Process StartTracker()
+        public void StartTracker()
         {
-            string pty;
-            Process tracker = this.StartStub("tracker_stub.py", string.Empty, out pty);
             this.Settings.SerialPorts.Clear();
-            this.Settings.SerialPorts.Add(pty);
-            return tracker;
+            this.Settings.SerialPorts.Add(this.Run("tracker_stub.py", string.Empty, true).PortName);
         }
 
         public CentaurServer Start()
@@ -89,46 +78,29 @@ namespace WelvoVia.Tests.Server
         }
 
         /// <summary>
-        /// Starts a stand-in script; returns its first output line (a stand-in on a pseudo-terminal
-        /// prints the terminal's path first).
+        /// Runs a stand-in that ends with the harness.
         /// </summary>
-        public Process StartStub(string script, string arguments, out string firstLine)
+        public StandIn Run(string script, string arguments, bool onPty = false)
         {
-            ProcessStartInfo info = new ProcessStartInfo("python3", Path.Combine(StubsFolder, script) + " " + arguments)
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardInput = true,
-                UseShellExecute = false,
-            };
-            Process stub = Process.Start(info);
+            StandIn stub = new StandIn(script, arguments, onPty);
             this.stubs.Add(stub);
-            firstLine = stub.StandardOutput.ReadLine();
             return stub;
         }
 
-        public static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        /// <summary>
+        /// Runs telic_tcp_tracker.py against the server's device port.
+        /// </summary>
+        public StandIn TcpTracker(string imei, string options = "")
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > timeoutMs)
-                {
-                    return false;
-                }
-
-                Thread.Sleep(100);
-            }
-
-            return true;
+            return this.Run("telic_tcp_tracker.py", "127.0.0.1 " + this.Settings.ComHSettings.ListenerPort + " " + imei + " " + options);
         }
 
-        public static int FreePort()
+        /// <summary>
+        /// Waits until the server holds the serial tracker of this device ID.
+        /// </summary>
+        public void WaitForSerial(uint deviceID)
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            Assert.IsTrue(StandIn.Until(() => this.Server.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial).Contains(deviceID), 20000), "serial tracker not detected");
         }
 
         public void Dispose()
@@ -138,14 +110,9 @@ namespace WelvoVia.Tests.Server
                 this.Server.Stop();
             }
 
-            foreach (Process stub in this.stubs)
+            foreach (StandIn stub in this.stubs)
             {
-                if (!stub.HasExited)
-                {
-                    stub.Kill();
-                }
-
-                stub.WaitForExit(2000);
+                stub.Dispose();
             }
 
             Directory.Delete(this.Folder, true);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -47,9 +46,7 @@ namespace WelvoVia.Tests.Server
             {
                 uint id = harness.Register(ServerHarness.Imei);
                 CentaurServer server = harness.Start();
-                string line;
-                Process tracker = harness.StartStub("telic_tcp_tracker.py", "127.0.0.1 " + harness.Settings.ComHSettings.ListenerPort + " " + ServerHarness.Imei + " --positions 3", out line);
-                Assert.IsTrue(tracker.WaitForExit(20000));
+                Assert.IsNotNull(harness.TcpTracker(ServerHarness.Imei, "--positions 3").Exit(20000));
 
                 using (UIClient client = Connect(server))
                 {
@@ -104,7 +101,7 @@ namespace WelvoVia.Tests.Server
                 harness.StartTracker();
                 uint id = harness.Register(ServerHarness.SerialImei, serial: true);
                 CentaurServer server = harness.Start();
-                Assert.IsTrue(ServerHarness.WaitFor(() => server.SerialManager.GetConnectedDeviceIDs(TransportMedium.Serial).Contains(id), 20000));
+                harness.WaitForSerial(id);
 
                 using (UIClient client = Connect(server))
                 {

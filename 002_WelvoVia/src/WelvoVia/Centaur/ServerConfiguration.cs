@@ -43,14 +43,6 @@ namespace WelvoVia.Centaur
             }
         }
 
-        public void Save(string fileName)
-        {
-            using (FileStream stream = File.Create(fileName))
-            {
-                CreateSerializer().Serialize(stream, this);
-            }
-        }
-
         /// <summary>
         /// Gets every plain setting by its path in the settings file, e.g. "ComHSettings.ListenerPort".
         /// </summary>

@@ -10,7 +10,7 @@ The first stdout line is the pty path. Each sent SMS is printed as "SENT <mr> <n
 each delivery report as "DELIVERED <mr> <number>". A line "SMS <number> <text>" on stdin stores
 an incoming SMS in the SIM and announces it with +CMTI.
 
-    python3 stubs/modem_stub.py [--imei 15digits] [--model text] [--csq n] [--pin 1234]
+    python3 stubs/modem_stub.py [--imei 15digits] [--model text] [--csq n]
 """
 import argparse
 import os
@@ -28,12 +28,10 @@ BANDS = {"0": "All bands", "1": "Europe 3G", "2": "North America 3G", "3": "Euro
 class Modem:
     def __init__(self, fd, args):
         self.fd = fd
-        self.imei, self.model, self.csq, self.pin = args.imei, args.model, args.csq, args.pin
-        self.imsi, self.firmware = args.imsi, args.firmware
-        self.pin_ok = args.pin is None
+        self.imei, self.model, self.csq = args.imei, args.model, args.csq
         self.echo = True
         self.band = "0"
-        self.creg_mode, self.creg_stat = 0, 1
+        self.creg_mode = 0
         self.cmgf, self.cnmi, self.csmp_fo = 0, [0, 0, 0, 0, 0], 17
         self.sim = {}              # index -> [status, sender, timestamp, text, announced]
         self.next_mr = 1
@@ -54,12 +52,11 @@ class Modem:
         self.buf += data
         while self.buf:
             if self.text_to is not None:
-                end = [i for i in (self.buf.find(b"\x1a"), self.buf.find(b"\x1b")) if i >= 0]
-                if not end:
+                i = self.buf.find(b"\x1a")
+                if i < 0:
                     return
-                i = min(end)
-                text, key, self.buf = self.buf[:i], self.buf[i:i + 1], self.buf[i + 1:]
-                self.end_text(text.decode("latin-1"), key == b"\x1a")
+                text, self.buf = self.buf[:i], self.buf[i + 1:]
+                self.end_text(text.decode("latin-1"))
                 continue
             i = self.buf.find(b"\r")
             if i < 0:
@@ -91,28 +88,20 @@ class Modem:
             self.ok("!GETBAND: %02d, %s" % (int(self.band) if self.band.isdigit() else 0,
                                              BANDS.get(self.band, "Custom")))
         elif u == "AT+CPIN?":
-            self.ok("+CPIN: READY" if self.pin_ok else "+CPIN: SIM PIN")
-        elif u.startswith("AT+CPIN="):
-            self.pin_ok = self.pin_ok or c[8:].strip('"') == self.pin
-            if self.pin_ok:
-                self.ok()
-            else:
-                self.lines("+CME ERROR: 16")
-        elif not self.pin_ok and u.startswith("AT+C"):
-            self.lines("+CME ERROR: 11")
+            self.ok("+CPIN: READY")
         elif u.startswith("AT+CREG="):
             self.creg_mode = int(c[8:] or 0)
             self.ok()
         elif u == "AT+CREG?":
-            self.ok("+CREG: %d,%d" % (self.creg_mode, self.creg_stat))
+            self.ok("+CREG: %d,1" % self.creg_mode)
         elif u == "AT+CSQ":
             self.ok("+CSQ: %d,99" % self.csq)
         elif u == "AT+CGSN":
             self.ok(self.imei)
         elif u == "AT+CIMI":
-            self.ok(self.imsi)
+            self.ok("228012345678901")
         elif u == "AT+CGMR":
-            self.ok(self.firmware)
+            self.ok("07.02.504")
         elif u == "AT+CPMS?":
             n = len(self.sim)
             self.ok('+CPMS: "SM",%d,%d,"SM",%d,%d,"SM",%d,%d' % (n, SLOTS, n, SLOTS, n, SLOTS))
@@ -132,9 +121,7 @@ class Modem:
             self.ok()
         elif u.startswith("AT+CMGS="):
             number = c[8:].split(",")[0].strip('"')
-            if self.creg_stat not in (1, 5):
-                self.lines("+CMS ERROR: 331")
-            elif self.cmgf != 1 or not number:
+            if self.cmgf != 1 or not number:
                 self.lines("+CMS ERROR: 304")
             else:
                 self.text_to = number
@@ -157,11 +144,8 @@ class Modem:
         else:
             self.lines("ERROR")
 
-    def end_text(self, text, send):
+    def end_text(self, text):
         number, self.text_to = self.text_to, None
-        if not send:
-            self.ok()
-            return
         mr, self.next_mr = self.next_mr, self.next_mr % 255 + 1
         print("SENT %d %s %s" % (mr, number, text), flush=True)
         self.ok("+CMGS: %d" % mr)
@@ -198,11 +182,8 @@ class Modem:
 def main():
     p = argparse.ArgumentParser(description="GSM modem stand-in on a pseudo-terminal")
     p.add_argument("--imei", default="356938035643809")
-    p.add_argument("--imsi", default="228012345678901")
     p.add_argument("--model", default="Telit GE864-QUAD")
-    p.add_argument("--firmware", default="07.02.504")
     p.add_argument("--csq", type=int, default=17)
-    p.add_argument("--pin", default=None)
     args = p.parse_args()
 
     master, slave = pty.openpty()

@@ -34,8 +34,6 @@ class Tracker:
     def __init__(self, fd, args):
         self.fd = fd
         self.model, self.imei, self.interval = args.model, args.imei, args.interval
-        self.imsi, self.gsm_fw = args.imsi, args.gsm_firmware
-        self.lat, self.lng = args.lat, args.lng
         self.sets = {"CONFIG": CONFIG.split(","), "IPCONFIG": IPCONFIG.split(",")}
         self.areas = {n: v.split(",") for n, v in AREA.items()}
         self.start = time.time()
@@ -64,12 +62,12 @@ class Tracker:
             self.line(self.model)
             self.line("CIMEI=<%s>" % self.imei)
             self.line("IMEI=<%s>" % self.imei)
-            self.line("IMSI=<%s>" % self.imsi)
-            self.line("GSM Firmware=<%s>" % self.gsm_fw)
+            self.line("IMSI=<228019876543210>")
+            self.line("GSM Firmware=<12.00.024>")
             self.line(time.strftime("RTC: %Y%m%d%H%M(local time = GMT+0)", time.gmtime()))
             self.line("Vbatt=%d" % (4100 - int(time.time() - self.start) // 60))
             self.line("csq: 17")
-            self.line("pos fix 1 %d %d" % (self.lat * 1e6, self.lng * 1e6))
+            self.line("pos fix 1 47376887 8541694")
         elif key in self.sets:
             self.store(self.sets[key], value)
             self.line("RESPONSE:%s=%s" % (key, ",".join(self.sets[key])))
@@ -100,11 +98,7 @@ def main():
     p = argparse.ArgumentParser(description="serial tracker stand-in on a pseudo-terminal")
     p.add_argument("--model", default="SW-V: pit2 1.00 180809")
     p.add_argument("--imei", default="353270040112233")
-    p.add_argument("--imsi", default="228019876543210")
-    p.add_argument("--gsm-firmware", default="12.00.024")
     p.add_argument("--interval", type=float, default=0.3)
-    p.add_argument("--lat", type=float, default=47.376887)
-    p.add_argument("--lng", type=float, default=8.541694)
     args = p.parse_args()
 
     master, slave = pty.openpty()

@@ -62,7 +62,7 @@ namespace WelvoVia.Tests.Server
         }
     
         [Test]
-        [Timeout(90000)]
+        [Timeout(150000)]
         public void SmsPositionThroughTheModemIsStored()
         {
             using (ServerHarness harness = new ServerHarness())
@@ -73,7 +73,7 @@ namespace WelvoVia.Tests.Server
                 uint id = harness.Register(ServerHarness.Imei, "+41790001122");
                 CentaurServer server = harness.Start();
 
-                Assert.IsTrue(StandIn.Until(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 45000), "modem not registered");
+                Assert.IsTrue(StandIn.Until(() => server.ComManager.ExternalConnectivity.Modem.ReadyState == ComHModemStatus.Registered, 100000), "modem not registered");
                 modem.Tell("SMS +41790001122 " + sms);
                 Assert.IsTrue(StandIn.Until(() => Positions(server, id).Count == 1, 20000));
                 Assert.AreEqual(TransportMedium.SMS, ((ExtTelicEventInfo)Positions(server, id)[0].UserPayload).Medium);

@@ -72,6 +72,8 @@ namespace WelvoVia.Tests.Server
                 using (UIClient other = Connect(server))
                 {
                     client.Send(Login("7777"));
+                    // An answer shows the server serves the other client, so it gets the broadcasts.
+                    other.Send(Login("7777"));
                     CommunicationDevice device = new CommunicationDevice { Label = "T1", MsgIdentifier = ServerHarness.Imei, IMEI = ServerHarness.Imei };
                     KeyValuePair<string, JsonElement> added = client.Send(new DBRequestDevice(DeviceAction.Add) { UpdatedDeviceData = device });
                     Assert.AreEqual("AddDevice", added.Key);

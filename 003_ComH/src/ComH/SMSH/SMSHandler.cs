@@ -68,8 +68,7 @@ namespace ComH.SMSH
                 GetSignalPowerTimer.Elapsed += new ElapsedEventHandler(GetSignalPowerTimer_Elapsed);
                 GetSignalPowerTimer.Start();
 
-                // Created after the event subscriptions, so a send-result event arriving first
-                // would find SMSH_ARE null.
+                // Created before ATDIF.Start, so no send-result event finds SMSH_ARE null.
                 SMSH_ARE = new AutoResetEvent(false);
 
                 ATDIF.Start(Settings.SettingsComIF.Instance.ModemConfig.logging);

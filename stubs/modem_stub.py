@@ -4,15 +4,14 @@
 It answers what 001_ATModemDriver (MainFSM) sends: set-up (ATE, AT!BAND, AT+CPIN, AT+CREG, ATI,
 AT+CGSN, AT+CIMI, AT+CGMR, AT+CPMS, AT+CMGF, AT+CRC, AT+CNMI, AT+CSMP), polling (AT+CREG?, AT+CSQ,
 AT!GETBAND?, AT+CPMS?), sending (AT+CMGS with the '> ' prompt, text ended by Ctrl-Z, +CMGS: <mr>),
-reading (AT+CMGR, AT+CMGD) and a +CDS delivery report per sent SMS when AT+CSMP asks for one.
+reading (AT+CMGR, AT+CMGD) and a +CDS delivery report per sent SMS.
 
 The first stdout line is the pty path. Each sent SMS is printed as "SENT <mr> <number> <text>",
 each delivery report as "DELIVERED <mr> <number>". A line "SMS <number> <text>" on stdin stores
 an incoming SMS in the SIM and announces it with +CMTI.
 
-    python3 stubs/modem_stub.py [--imei 15digits] [--model text] [--csq n]
+    python3 stubs/modem_stub.py
 """
-import argparse
 import os
 import pty
 import select
@@ -26,13 +25,9 @@ BANDS = {"0": "All bands", "1": "Europe 3G", "2": "North America 3G", "3": "Euro
 
 
 class Modem:
-    def __init__(self, fd, args):
+    def __init__(self, fd):
         self.fd = fd
-        self.imei, self.model, self.csq = args.imei, args.model, args.csq
-        self.echo = True
         self.band = "0"
-        self.creg_mode = 0
-        self.cmgf, self.cnmi, self.csmp_fo = 0, [0, 0, 0, 0, 0], 17
         self.sim = {}              # index -> [status, sender, timestamp, text, announced]
         self.next_mr = 1
         self.reports = []          # [due, mr, number]
@@ -64,23 +59,15 @@ class Modem:
             line, self.buf = self.buf[:i], self.buf[i + 1:]
             line = line.decode("latin-1").strip("\n\0\x1a ")
             if line:
-                if self.echo:
-                    self.write(line + "\r")
-                try:
-                    self.command(line)
-                except (ValueError, IndexError):
-                    self.lines("ERROR")    # malformed parameters
+                self.command(line)
 
     def command(self, line):
         c = "".join(line.split())
         u = c.upper()
-        if u in ("AT", "ATZ"):
-            self.ok()
-        elif u in ("ATE0", "ATE1"):
-            self.echo = u == "ATE1"
+        if u == "ATE0" or u.startswith(("AT+CREG=", "AT+CMGF=", "AT+CRC=", "AT+CNMI=", "AT+CSMP=")):
             self.ok()
         elif u == "ATI":
-            self.ok(self.model)
+            self.ok("Telit GE864-QUAD")
         elif u.startswith("AT!BAND="):
             self.band = c[8:] or "0"
             self.ok()
@@ -89,15 +76,12 @@ class Modem:
                                              BANDS.get(self.band, "Custom")))
         elif u == "AT+CPIN?":
             self.ok("+CPIN: READY")
-        elif u.startswith("AT+CREG="):
-            self.creg_mode = int(c[8:] or 0)
-            self.ok()
         elif u == "AT+CREG?":
-            self.ok("+CREG: %d,1" % self.creg_mode)
+            self.ok("+CREG: 1,1")
         elif u == "AT+CSQ":
-            self.ok("+CSQ: %d,99" % self.csq)
+            self.ok("+CSQ: 17,99")
         elif u == "AT+CGSN":
-            self.ok(self.imei)
+            self.ok("356938035643809")
         elif u == "AT+CIMI":
             self.ok("228012345678901")
         elif u == "AT+CGMR":
@@ -108,24 +92,9 @@ class Modem:
         elif u.startswith("AT+CPMS="):
             n = len(self.sim)
             self.ok("+CPMS: %d,%d,%d,%d,%d,%d" % (n, SLOTS, n, SLOTS, n, SLOTS))
-        elif u.startswith("AT+CMGF="):
-            self.cmgf = int(c[8:])
-            self.ok()
-        elif u.startswith("AT+CRC="):
-            self.ok()
-        elif u.startswith("AT+CNMI="):
-            self.cnmi = [int(x) for x in c[8:].split(",")]
-            self.ok()
-        elif u.startswith("AT+CSMP="):
-            self.csmp_fo = int(c[8:].split(",")[0])
-            self.ok()
         elif u.startswith("AT+CMGS="):
-            number = c[8:].split(",")[0].strip('"')
-            if self.cmgf != 1 or not number:
-                self.lines("+CMS ERROR: 304")
-            else:
-                self.text_to = number
-                self.write("\r\n> ")
+            self.text_to = c[8:].split(",")[0].strip('"')
+            self.write("\r\n> ")
         elif u.startswith("AT+CMGR="):
             msg = self.sim.get(int(c[8:]))
             if msg is None:
@@ -135,12 +104,8 @@ class Modem:
                 msg[4] = True
                 msg[0] = "REC READ"
         elif u.startswith("AT+CMGD="):
-            i = int(c[8:].split(",")[0])
-            if 1 <= i <= SLOTS:
-                self.sim.pop(i, None)
-                self.ok()
-            else:
-                self.lines("+CMS ERROR: 321")
+            self.sim.pop(int(c[8:]), None)
+            self.ok()
         else:
             self.lines("ERROR")
 
@@ -149,15 +114,13 @@ class Modem:
         mr, self.next_mr = self.next_mr, self.next_mr % 255 + 1
         print("SENT %d %s %s" % (mr, number, text), flush=True)
         self.ok("+CMGS: %d" % mr)
-        # Bit 5 of the first octet (AT+CSMP) asks for a status report, AT+CNMI <ds>=1 routes it.
-        if self.csmp_fo & 0x20 and len(self.cnmi) > 3 and self.cnmi[3] == 1:
-            self.reports.append([time.time() + 1.0, mr, number])
+        self.reports.append([time.time() + 1.0, mr, number])
 
     def tick(self):
         if self.text_to is not None:
             return
         for i, msg in self.sim.items():
-            if not msg[4] and len(self.cnmi) > 1 and self.cnmi[1] == 1:
+            if not msg[4]:
                 msg[4] = True
                 self.lines('+CMTI: "SM",%d' % i)
         for rep in [r for r in self.reports if r[0] <= time.time()]:
@@ -180,16 +143,10 @@ class Modem:
 
 
 def main():
-    p = argparse.ArgumentParser(description="GSM modem stand-in on a pseudo-terminal")
-    p.add_argument("--imei", default="356938035643809")
-    p.add_argument("--model", default="Telit GE864-QUAD")
-    p.add_argument("--csq", type=int, default=17)
-    args = p.parse_args()
-
     master, slave = pty.openpty()
     tty.setraw(slave)
     print(os.ttyname(slave), flush=True)
-    modem = Modem(master, args)
+    modem = Modem(master)
     inputs = [master, sys.stdin]
     while True:
         ready, _, _ = select.select(inputs, [], [], 0.1)

@@ -44,12 +44,10 @@ def main():
         return
     s = socket.create_connection((a.host, a.port), timeout=a.wait)
     s.sendall(("PPPP%s|228|01|1.00 stub" % a.imei).encode("ascii") + b"\0")
-    print("sent init", flush=True)
     answers = 0
     for n in range(a.positions):
         time.sleep(0.5)
         s.sendall(frame(n + 1, a.imei, event_payload(n)))
-        print("sent position %d" % (n + 1), flush=True)
         try:
             data = s.recv(4096)
         except socket.timeout:

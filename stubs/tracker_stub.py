@@ -3,15 +3,13 @@
 
 It speaks what 007_SerialDeviceDetection, 004's SerialDeviceSetup and 002's VelmefenSerialProtocol
 and PicoTrac2StatusProtocol read: a "D:MAIN" trace line every few tenths of a second; on
-TRACE=getcfg the model line, CIMEI=<imei> and status lines (IMEI, IMSI, GSM Firmware, RTC, Vbatt,
-csq, pos fix); CONFIG=, IPCONFIG= and AREA=<n> read requests answered as RESPONSE:... lines from
-the values it holds; writes (CONFIG=<csv>, positional, an empty field leaves a value unchanged)
+TRACE=getcfg the model line, CIMEI=<imei> and status lines (GSM Firmware, RTC, Vbatt, pos fix);
+CONFIG=, IPCONFIG= and AREA=<n> read requests answered as RESPONSE:... lines from the values it holds; writes (CONFIG=<csv>, positional, an empty field leaves a value unchanged)
 stored and echoed as RESPONSE:... with the values it then holds.
 
 The first stdout line is the pty path; each command received is printed as "CMD <line>".
 
     python3 stubs/tracker_stub.py [--model "SW-V: pit2 1.00 180809"] [--imei 15digits]
-                                  [--interval seconds]
 """
 import argparse
 import os
@@ -33,7 +31,7 @@ AREA = {1: "1,5,8.541694,47.376887,500,500"}
 class Tracker:
     def __init__(self, fd, args):
         self.fd = fd
-        self.model, self.imei, self.interval = args.model, args.imei, args.interval
+        self.model, self.imei = args.model, args.imei
         self.sets = {"CONFIG": CONFIG.split(","), "IPCONFIG": IPCONFIG.split(",")}
         self.areas = {n: v.split(",") for n, v in AREA.items()}
         self.start = time.time()
@@ -61,12 +59,9 @@ class Tracker:
         if cmd.upper() == "TRACE=GETCFG":
             self.line(self.model)
             self.line("CIMEI=<%s>" % self.imei)
-            self.line("IMEI=<%s>" % self.imei)
-            self.line("IMSI=<228019876543210>")
             self.line("GSM Firmware=<12.00.024>")
             self.line(time.strftime("RTC: %Y%m%d%H%M(local time = GMT+0)", time.gmtime()))
             self.line("Vbatt=%d" % (4100 - int(time.time() - self.start) // 60))
-            self.line("csq: 17")
             self.line("pos fix 1 47376887 8541694")
         elif key in self.sets:
             self.store(self.sets[key], value)
@@ -90,7 +85,7 @@ class Tracker:
     def tick(self):
         now = time.time()
         if now >= self.next_main:
-            self.next_main = now + self.interval
+            self.next_main = now + 0.3
             self.line("D:MAIN %010d app state RUN" % int((now - self.start) * 1000))
 
 
@@ -98,7 +93,6 @@ def main():
     p = argparse.ArgumentParser(description="serial tracker stand-in on a pseudo-terminal")
     p.add_argument("--model", default="SW-V: pit2 1.00 180809")
     p.add_argument("--imei", default="353270040112233")
-    p.add_argument("--interval", type=float, default=0.3)
     args = p.parse_args()
 
     master, slave = pty.openpty()

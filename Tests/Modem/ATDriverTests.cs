@@ -11,7 +11,7 @@ namespace WelvoVia.Tests.Modem
         [Test, Timeout(90000)]
         public void DriverRegistersSendsReceivesAndReportsDelivery()
         {
-            using (var modem = new StandIn("modem_stub.py", "--imei 356938035640001 --model \"Telit GE864 stand-in\" --csq 20"))
+            using (var modem = new StandIn("modem_stub.py"))
             {
                 var driver = new ATDriverIF(new ModemDriverConfig { portName = modem.PortName });
                 var states = new BlockingCollection<ATDriverState>();
@@ -28,9 +28,9 @@ namespace WelvoVia.Tests.Modem
                     ATDriverState state = ATDriverState.HW_NotInitialized;
                     Assert.IsTrue(StandIn.Until(() => states.TryTake(out state, 100) && state == ATDriverState.SW_Registered, 45000),
                         "not registered");
-                    Assert.IsTrue(StandIn.Until(() => driver.GetSignalPower() == -70, 15000), "signal power " + driver.GetSignalPower());
-                    Assert.AreEqual("356938035640001", driver.GetAllGSMSettings().imei);
-                    Assert.AreEqual("Telit GE864 stand-in", driver.GetAllGSMSettings().modemtyp);
+                    Assert.IsTrue(StandIn.Until(() => driver.GetSignalPower() == -76, 15000), "signal power " + driver.GetSignalPower());
+                    Assert.AreEqual("356938035643809", driver.GetAllGSMSettings().imei);
+                    Assert.AreEqual("Telit GE864-QUAD", driver.GetAllGSMSettings().modemtyp);
 
                     // No number and no SMS read yet to reply to: refused, and the state machine goes on.
                     Assert.AreEqual(ATDriverError.Ok, driver.SendSMS("", "nobody"));

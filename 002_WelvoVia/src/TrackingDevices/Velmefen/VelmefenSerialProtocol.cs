@@ -73,7 +73,7 @@ namespace TrackingDevices.Velmefen
             else if (data is PribeRix.WelvoVia.Centaur.CommunicationGateway.Std3XMessage)
             {
                 // STD32/STD35 settings travel over the same serial port in their own command lines.
-                result = std3xProtocol.GenerateMessage(data, deviceId);
+                result = std3xProtocol.GenerateMessage((PribeRix.WelvoVia.Centaur.CommunicationGateway.Std3XMessage)data, deviceId);
             }
             else
             {

@@ -131,8 +131,9 @@ namespace WelvoVia.Tests.Gateway
                 { ConfigID.phoneWelvoVia, "+41790001122" }, { ConfigID.trackInterval, "60" },
                 { ConfigID.comServerAdress, "localhost" }
             };
-            // The configuration tool's FTP tab asks for the UDP medium.
-            CollectionAssert.AreEquivalent(new[] { "CONFIG=+41790001122,,,,60\r", "IPCONFIG=localhost\r" },
+            // The configuration tool's FTP tab asks for the UDP medium; the set that takes the most
+            // entries comes first.
+            CollectionAssert.AreEqual(new[] { "CONFIG=+41790001122,,,,60\r", "IPCONFIG=localhost\r" },
                 com.GetDeviceMessages(configs, TransportMedium.UDP).Select(m => m.GetMessage()));
 
             var std = new Dictionary<Std3xCommandsId, string> { { Std3xCommandsId.APN, "internet" } };

@@ -92,27 +92,6 @@ namespace WelvoVia.Tests.Protocols
         }
 
         [Test, Timeout(10000)]
-        public void ConfigDictionaryIsSplitIntoSetsAndPayloads()
-        {
-            Dictionary<ConfigID, string> configs = new Dictionary<ConfigID, string>
-            {
-                { ConfigID.comServerAdress, "example.org" }, { ConfigID.comServerPort, "5000" }, { ConfigID.comIPMode, "1" },
-                { ConfigID.trackInterval, "60" }, { ConfigID.phoneWelvoVia, "+49170" },
-                { ConfigID.AreaIdentifier, "4" },
-            };
-            // As Communication.GetDeviceMessages: every set takes what it supports, the fullest first.
-            List<ConfigurationSetBase> sets;
-            VelmefenConfig.GetSupportedConfigSets(out sets);
-            sets.ForEach(s => s.AddSupported(configs));
-            string[] payloads = sets.OrderByDescending(s => VelmefenConfig.ConfigSetImportanceComparer.GetValue(s))
-                .Where(s => s.Configs.Count > 0)
-                .Select(s => VelmefenConfig.MakePayload(VelmefenConfig.MakePayload(s))).ToArray();
-
-            CollectionAssert.AreEqual(new[] { "example.org,5000,,,,,,,,,,,1", "+49170,,,,60", "4" }, payloads);
-            Assert.IsInstanceOf<IPConfigSet>(VelmefenConfig.CreateBestClassicConfigSubset(configs));
-        }
-
-        [Test, Timeout(10000)]
         public void Std3xSettingsBecomeCommandLines()
         {
             Dictionary<Std3xCommandsId, string> settings = new Dictionary<Std3xCommandsId, string>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using WelvoVia.Centaur.Common;
@@ -64,7 +63,6 @@ namespace WelvoVia.Tests.Centaur
         }
 
         public TransportMedium[] GetAvailableBearers(uint deviceID) { return new TransportMedium[0]; }
-        public List<uint> GetConnectedDeviceIDs(TransportMedium medium) { return new List<uint>(); }
         public void SendMessage(uint deviceID, object msg) { }
         public void SendMessage(uint deviceID, string val) { }
     }

@@ -1,7 +1,6 @@
 namespace WelvoVia.Centaur.CommunicationManagement
 {
     using System;
-    using System.Collections.Generic;
     using WelvoVia.Centaur.Common;
 
     /// <summary>
@@ -45,11 +44,6 @@ namespace WelvoVia.Centaur.CommunicationManagement
         /// Gets the media over which the device can be reached now.
         /// </summary>
         TransportMedium[] GetAvailableBearers(uint deviceID);
-
-        /// <summary>
-        /// Gets the IDs of the devices connected over the medium.
-        /// </summary>
-        List<uint> GetConnectedDeviceIDs(TransportMedium medium);
 
         /// <summary>
         /// Sends a message object to the device.

@@ -23,8 +23,6 @@ namespace WelvoVia.Centaur.DeviceManagement
 
         CommunicationDevice GetDevice(uint deviceID);
 
-        bool ContainsDevice(uint deviceID);
-
         void AddDevice(CommunicationDevice device);
 
         bool RemoveDevice(uint deviceID);

@@ -2,7 +2,8 @@ namespace WelvoVia.Centaur.ModuleRequests
 {
     /// <summary>
     /// Event sent back to the client. Each error event is its response's value + 1000
-    /// (see ClientRequestBase.SetErrorResponseType).
+    /// (see ClientRequestBase.SetErrorResponseType); an exit does not fail, and a device request
+    /// fails as DeviceReqError.
     /// </summary>
     public enum EventType
     {
@@ -21,14 +22,10 @@ namespace WelvoVia.Centaur.ModuleRequests
 
         RequestError = NoResponse + 1000,
         AuthenticationError = AuthenticationSuccess + 1000,
-        ExitError = ExitResponse + 1000,
         StatusReportError = StatusReportResponse + 1000,
         SystemSettingsError = SystemSettingsResponse + 1000,
         PositionReqError = PositionReqResponse + 1000,
         DeviceReqError = DeviceReqResponse + 1000,
-        AddDeviceError = AddDevice + 1000,
-        UpdateDeviceError = UpdateDevice + 1000,
-        DeleteDeviceError = DeleteDevice + 1000,
         DeviceConfError = DeviceConfResponse + 1000,
         DeviceLastKnownConfError = DeviceLastKnownConfResponse + 1000,
     }

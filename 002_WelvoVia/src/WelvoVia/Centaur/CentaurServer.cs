@@ -189,7 +189,6 @@ namespace WelvoVia.Centaur
                     }
                     catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is OverflowException)
                     {
-                        settingsRequest.SetErrorResponseType();
                         throw new InvalidRequestException(RequestErrorType.InvalidParameters, ex.Message, ex);
                     }
                 }

@@ -43,11 +43,8 @@ namespace WelvoVia.Centaur.RequestDistributor
 
             // The rights check runs before any handler sees the request.
             if (!RightsManager.IsAllowed(request))
-            {
-                request.SetErrorResponseType();
                 throw new InvalidRequestException(RequestErrorType.UserNotLoggedIn,
                                                   "Operation is not allowed. User has to log in first.");
-            }
 
             uint processedByNumProcessors = 0;
 

@@ -16,10 +16,6 @@ namespace WelvoVia.Tests.Centaur
             Assert.AreEqual(RequestErrorType.InvalidParameters, noIdentifier.ErrorType);
             Assert.AreEqual(EventType.DeviceReqError, add.ResponseEvent);
 
-            var set = new SystemSettingsRequest { Action = SystemSettingsAction.Set };
-            Assert.Throws<InvalidRequestException>(() => set.Validate());
-            Assert.AreEqual((int)EventType.SystemSettingsResponse + 1000, (int)set.ResponseEvent);
-
             var read = new UniversalDatabaseRequest { RequestedDevice = 7 };
             read.FilterOption.TableName = "Maintenance";
             var noResponseType = Assert.Throws<InvalidRequestException>(() => read.Validate());

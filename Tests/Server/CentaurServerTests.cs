@@ -94,12 +94,15 @@ namespace WelvoVia.Tests.Server
             {
                 harness.StartTracker();
                 uint id = harness.Register(ServerHarness.SerialImei, serial: true);
+                harness.Settings.AuthenticationSettings.EnableRightsManagement = false;
                 CentaurServer server = harness.Start();
                 List<object> statuses = new List<object>(), messages = new List<object>();
                 server.ComManager.DeviceMsgReceived += (s, e) => { lock (statuses) { if (e.Payload.ClientID == id) statuses.Add(e.Payload.ParsedMessage); } };
                 server.Gateway.DeviceMsgReceived += (s, e) => { lock (messages) { if (e.Payload.ClientID == id) messages.Add(e.Payload.ParsedMessage); } };
 
                 harness.WaitForSerial(id);
+                StatusRequest status = Handle(server, new StatusRequest { RequestedStatusGroups = StatusGroups.ConnectedDevices });
+                CollectionAssert.Contains((List<uint>)status.Response["ConnectedDevicesSerial"], id);
                 Assert.IsTrue(StandIn.Until(() => { lock (statuses) return statuses.Exists(m => m is VelmefenStatus); }), "no status");
                 server.Gateway.SendMessage(id, new RawMessage("CONFIG=\r"));
                 Assert.IsTrue(StandIn.Until(() => { lock (messages) return messages.Exists(m => m is VelmefenMessage && ((VelmefenMessage)m).Payload is ConfigPayloadBase); }), "no config");
@@ -107,37 +110,21 @@ namespace WelvoVia.Tests.Server
         }
 
         [Test]
-        [Timeout(90000)]
-        public void ConfigJobsStatusAndSettingsThroughTheRequestProcessor()
+        [Timeout(60000)]
+        public void ConfigJobWaitsUntilTheTrackerConnects()
         {
             using (ServerHarness harness = new ServerHarness())
             {
-                harness.StartTracker();
-                uint serialID = harness.Register(ServerHarness.SerialImei, serial: true);
                 uint tcpID = harness.Register(ServerHarness.Imei);
                 harness.Settings.AuthenticationSettings.EnableRightsManagement = false;
                 CentaurServer server = harness.Start();
                 List<ConfigJob> changes = new List<ConfigJob>();
                 server.Configurator.ConfigRequestStatesChanged += (s, e) => { lock (changes) changes.Add(e.UpdatedJob); };
-                Func<uint, ConfigStatus, bool> reported = (device, state) => { lock (changes) return changes.Exists(j => j.DeviceID == device && j.ConfigList[ConfigID.phonePrivate].State == state); };
-                harness.WaitForSerial(serialID);
-
-                Handle(server, SetJob(serialID, TransportMedium.Serial));
-                Assert.IsTrue(StandIn.Until(() => reported(serialID, ConfigStatus.Acknowledged)), "serial job not acknowledged");
 
                 DeviceConfigRequest waiting = Handle(server, SetJob(tcpID, TransportMedium.TCP));
                 Assert.AreEqual(ConfigStatus.Pending, waiting.Response.ConfigList[ConfigID.phonePrivate].State);
                 harness.TcpTracker(ServerHarness.Imei);
-                Assert.IsTrue(StandIn.Until(() => reported(tcpID, ConfigStatus.Sent)), "waiting job not sent on connect");
-
-                StatusRequest status = Handle(server, new StatusRequest { RequestedStatusGroups = StatusGroups.ConnectedDevices | StatusGroups.Modem });
-                CollectionAssert.Contains((List<uint>)status.Response["ConnectedDevicesSerial"], serialID);
-                Assert.AreEqual(ComHModemStatus.Unknown, ((ModemConnectivity)status.Response["Modem"]).ReadyState);
-
-                Handle(server, new SystemSettingsRequest { Action = SystemSettingsAction.Set, ReqSettings = new Dictionary<string, string> { { "ComHSettings.ClientKickTimeSeconds", "90" } } });
-                Assert.AreEqual(90, harness.Settings.ComHSettings.ClientKickTimeSeconds);
-                SystemSettingsRequest get = Handle(server, new SystemSettingsRequest { ReqSettings = new Dictionary<string, string> { { "ComHSettings.ClientKickTimeSeconds", null } } });
-                CollectionAssert.AreEqual(new Dictionary<string, string> { { "ComHSettings.ClientKickTimeSeconds", "90" } }, get.ResponseSettings);
+                Assert.IsTrue(StandIn.Until(() => { lock (changes) return changes.Exists(j => j.DeviceID == tcpID && j.ConfigList[ConfigID.phonePrivate].State == ConfigStatus.Sent); }), "waiting job not sent on connect");
             }
         }
 

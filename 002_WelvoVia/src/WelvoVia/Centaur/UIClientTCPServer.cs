@@ -14,7 +14,7 @@ namespace WelvoVia.Centaur
         public UIClientTCPServer(ClientTCPServerSettingsBase settings)
             : base(settings)
         {
-            this.settings = settings as ClientTCPServerSettings ?? new ClientTCPServerSettings();
+            this.settings = (ClientTCPServerSettings)settings;
             this.ThreadName = "UIClientTCPServer";
             this.ClientNamePrefix = "UIClient";
         }

@@ -31,7 +31,6 @@ namespace WelvoVia.Centaur
             this.DeviceManSettings = new DeviceManagerSettings();
             this.DevconfObserverSettings = new ConfigObserverSettingsBase();
             this.AuthenticationSettings = new UserAuthenticationSettings();
-            this.LogFileName = string.Empty;
             this.SerialPorts = new List<string>();
         }
 

@@ -6,6 +6,7 @@ using NUnit.Framework;
 using WelvoVia.Centaur;
 using WelvoVia.Centaur.Common;
 using WelvoVia.Centaur.Devices;
+using WelvoVia.Tests.Centaur;
 
 namespace WelvoVia.Tests.Server
 {
@@ -27,8 +28,7 @@ namespace WelvoVia.Tests.Server
 
         public ServerHarness()
         {
-            this.Folder = Path.Combine(Path.GetTempPath(), "centaur-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(this.Folder);
+            this.Folder = CentaurTestData.NewTempDir();
             this.Settings = new ServerConfiguration();
             this.Settings.DBSettings.FileName = Path.Combine(this.Folder, "Positions.sqlite");
             this.Settings.DeviceManSettings.DevicesFile = Path.Combine(this.Folder, "Devices.xml");

@@ -10,16 +10,27 @@ namespace ConfigToolGUI
     /// </summary>
     public abstract class RebuildStrategyListImpl<T> : RebuildStrategy where T : class
     {
-        protected RebuildStrategyListImpl(string oldFileName, string newProfilePrefixName, Type type)
+        private readonly Func<T, string> _getName;
+        private readonly Func<T, bool> _isPredefined;
+        private readonly Action<T, string> _setFileName;
+
+        protected RebuildStrategyListImpl(string oldFileName, string newProfilePrefixName, Type type,
+                                          Func<T, string> getName, Func<T, bool> isPredefined, Action<T, string> setFileName)
             : base(oldFileName, newProfilePrefixName, type)
         {
             GeneratePredefined = true;
+            _getName = getName;
+            _isPredefined = isPredefined;
+            _setFileName = setFileName;
         }
 
-        protected abstract IEnumerable<T> ReadOldProfiles();
-        protected abstract string GetName(T profile);
-        protected abstract bool IsPredefined(T profile);
-        protected abstract void SetFileName(T profile, string fileName);
+        /// <summary>
+        /// The old store is a list of the profiles.
+        /// </summary>
+        protected virtual IEnumerable<T> ReadOldProfiles()
+        {
+            return XMLDescriptionHandler.GetDataFromXml<List<T>>(OldFileName) ?? new List<T>();
+        }
 
         public override void Rebuild()
         {
@@ -27,12 +38,12 @@ namespace ConfigToolGUI
             foreach (var profile in ReadOldProfiles())
             {
                 index++;
-                if (IsPredefined(profile) && !GeneratePredefined)
+                if (_isPredefined(profile) && !GeneratePredefined)
                 {
                     continue;
                 }
-                var fileName = MakeValidFileName(NewProfilePrefixName + GetName(profile) + "_" + DateTime.UtcNow.Ticks + "_" + index + ".xml");
-                SetFileName(profile, fileName);
+                var fileName = MakeValidFileName(NewProfilePrefixName + _getName(profile) + "_" + DateTime.UtcNow.Ticks + "_" + index + ".xml");
+                _setFileName(profile, fileName);
                 XMLDescriptionHandler.SetDataToXml(profile, fileName);
             }
         }
@@ -40,46 +51,40 @@ namespace ConfigToolGUI
 
     public class RebuildStrategyBasicConfigImpl : RebuildStrategyListImpl<CommonDeviceDescription>
     {
-        public RebuildStrategyBasicConfigImpl(string oldFileName, string prefix, Type type) : base(oldFileName, prefix, type) { }
-        protected override IEnumerable<CommonDeviceDescription> ReadOldProfiles() { return XMLDescriptionHandler.GetDataFromXml<List<CommonDeviceDescription>>(OldFileName) ?? new List<CommonDeviceDescription>(); }
-        protected override string GetName(CommonDeviceDescription profile) { return profile.profileName; }
-        protected override bool IsPredefined(CommonDeviceDescription profile) { return profile.isPredefined; }
-        protected override void SetFileName(CommonDeviceDescription profile, string fileName) { profile.FileName = fileName; }
+        public RebuildStrategyBasicConfigImpl(string oldFileName, string prefix, Type type)
+            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
     }
 
     public class RebuildStrategyApnConfigImpl : RebuildStrategyListImpl<APNDescription>
     {
-        public RebuildStrategyApnConfigImpl(string oldFileName, string prefix, Type type) : base(oldFileName, prefix, type) { }
-        protected override IEnumerable<APNDescription> ReadOldProfiles() { return XMLDescriptionHandler.GetDataFromXml<List<APNDescription>>(OldFileName) ?? new List<APNDescription>(); }
-        protected override string GetName(APNDescription profile) { return profile.profileName; }
-        protected override bool IsPredefined(APNDescription profile) { return profile.isPredefined; }
-        protected override void SetFileName(APNDescription profile, string fileName) { profile.FileName = fileName; }
+        public RebuildStrategyApnConfigImpl(string oldFileName, string prefix, Type type)
+            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
     }
 
     public class RebuildStrategyIpConfigImpl : RebuildStrategyListImpl<IPDescription>
     {
-        public RebuildStrategyIpConfigImpl(string oldFileName, string prefix, Type type) : base(oldFileName, prefix, type) { }
-        protected override IEnumerable<IPDescription> ReadOldProfiles() { return XMLDescriptionHandler.GetDataFromXml<List<IPDescription>>(OldFileName) ?? new List<IPDescription>(); }
-        protected override string GetName(IPDescription profile) { return profile.profileName; }
-        protected override bool IsPredefined(IPDescription profile) { return profile.isPredefined; }
-        protected override void SetFileName(IPDescription profile, string fileName) { profile.FileName = fileName; }
+        public RebuildStrategyIpConfigImpl(string oldFileName, string prefix, Type type)
+            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
     }
 
     public class RebuildStrategyAreaConfigImpl : RebuildStrategyListImpl<SingleAreaProfile>
     {
-        public RebuildStrategyAreaConfigImpl(string oldFileName, string prefix, Type type) : base(oldFileName, prefix, type) { }
-        protected override IEnumerable<SingleAreaProfile> ReadOldProfiles() { var old = XMLDescriptionHandler.GetDataFromXml<AreaProfiles>(OldFileName); return old == null ? new List<SingleAreaProfile>() : old.allProfiles; }
-        protected override string GetName(SingleAreaProfile profile) { return profile.profileName; }
-        protected override bool IsPredefined(SingleAreaProfile profile) { return profile.isPredefined; }
-        protected override void SetFileName(SingleAreaProfile profile, string fileName) { profile.FileName = fileName; }
+        public RebuildStrategyAreaConfigImpl(string oldFileName, string prefix, Type type)
+            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
+
+        /// <summary>
+        /// The old area store is one AreaProfiles object.
+        /// </summary>
+        protected override IEnumerable<SingleAreaProfile> ReadOldProfiles()
+        {
+            var old = XMLDescriptionHandler.GetDataFromXml<AreaProfiles>(OldFileName);
+            return old == null ? new List<SingleAreaProfile>() : old.allProfiles;
+        }
     }
 
     public class RebuildStrategyXpertConfigImpl : RebuildStrategyListImpl<SingleXpertProfile>
     {
-        public RebuildStrategyXpertConfigImpl(string oldFileName, string prefix, Type type) : base(oldFileName, prefix, type) { }
-        protected override IEnumerable<SingleXpertProfile> ReadOldProfiles() { return XMLDescriptionHandler.GetDataFromXml<List<SingleXpertProfile>>(OldFileName) ?? new List<SingleXpertProfile>(); }
-        protected override string GetName(SingleXpertProfile profile) { return profile.profileName; }
-        protected override bool IsPredefined(SingleXpertProfile profile) { return profile.isPredefined; }
-        protected override void SetFileName(SingleXpertProfile profile, string fileName) { profile.FileName = fileName; }
+        public RebuildStrategyXpertConfigImpl(string oldFileName, string prefix, Type type)
+            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
     }
 }

@@ -11,16 +11,13 @@ namespace ConfigToolGUI
     public abstract class RebuildStrategyListImpl<T> : RebuildStrategy where T : class
     {
         private readonly Func<T, string> _getName;
-        private readonly Func<T, bool> _isPredefined;
         private readonly Action<T, string> _setFileName;
 
         protected RebuildStrategyListImpl(string oldFileName, string newProfilePrefixName, Type type,
-                                          Func<T, string> getName, Func<T, bool> isPredefined, Action<T, string> setFileName)
+                                          Func<T, string> getName, Action<T, string> setFileName)
             : base(oldFileName, newProfilePrefixName, type)
         {
-            GeneratePredefined = true;
             _getName = getName;
-            _isPredefined = isPredefined;
             _setFileName = setFileName;
         }
 
@@ -38,10 +35,6 @@ namespace ConfigToolGUI
             foreach (var profile in ReadOldProfiles())
             {
                 index++;
-                if (_isPredefined(profile) && !GeneratePredefined)
-                {
-                    continue;
-                }
                 var fileName = MakeValidFileName(NewProfilePrefixName + _getName(profile) + "_" + DateTime.UtcNow.Ticks + "_" + index + ".xml");
                 _setFileName(profile, fileName);
                 XMLDescriptionHandler.SetDataToXml(profile, fileName);
@@ -52,25 +45,25 @@ namespace ConfigToolGUI
     public class RebuildStrategyBasicConfigImpl : RebuildStrategyListImpl<CommonDeviceDescription>
     {
         public RebuildStrategyBasicConfigImpl(string oldFileName, string prefix, Type type)
-            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
+            : base(oldFileName, prefix, type, p => p.profileName, (p, f) => p.FileName = f) { }
     }
 
     public class RebuildStrategyApnConfigImpl : RebuildStrategyListImpl<APNDescription>
     {
         public RebuildStrategyApnConfigImpl(string oldFileName, string prefix, Type type)
-            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
+            : base(oldFileName, prefix, type, p => p.profileName, (p, f) => p.FileName = f) { }
     }
 
     public class RebuildStrategyIpConfigImpl : RebuildStrategyListImpl<IPDescription>
     {
         public RebuildStrategyIpConfigImpl(string oldFileName, string prefix, Type type)
-            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
+            : base(oldFileName, prefix, type, p => p.profileName, (p, f) => p.FileName = f) { }
     }
 
     public class RebuildStrategyAreaConfigImpl : RebuildStrategyListImpl<SingleAreaProfile>
     {
         public RebuildStrategyAreaConfigImpl(string oldFileName, string prefix, Type type)
-            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
+            : base(oldFileName, prefix, type, p => p.profileName, (p, f) => p.FileName = f) { }
 
         /// <summary>
         /// The old area store is one AreaProfiles object.
@@ -85,6 +78,6 @@ namespace ConfigToolGUI
     public class RebuildStrategyXpertConfigImpl : RebuildStrategyListImpl<SingleXpertProfile>
     {
         public RebuildStrategyXpertConfigImpl(string oldFileName, string prefix, Type type)
-            : base(oldFileName, prefix, type, p => p.profileName, p => p.isPredefined, (p, f) => p.FileName = f) { }
+            : base(oldFileName, prefix, type, p => p.profileName, (p, f) => p.FileName = f) { }
     }
 }

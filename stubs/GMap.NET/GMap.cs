@@ -24,18 +24,6 @@ namespace GMap.NET
         public double Lng { get; set; }
     }
 
-    public struct GPoint
-    {
-        public GPoint(long x, long y) : this()
-        {
-            X = x;
-            Y = y;
-        }
-
-        public long X { get; set; }
-        public long Y { get; set; }
-    }
-
     public enum AccessMode
     {
         ServerOnly,
@@ -58,17 +46,17 @@ namespace GMap.NET.MapProviders
     {
         private const int TileSize = 256;
 
-        public GPoint FromLatLngToPixel(PointLatLng p, int zoom)
+        public Point FromLatLngToPixel(PointLatLng p, int zoom)
         {
             double lat = Math.Max(-85.05112878, Math.Min(85.05112878, p.Lat));
             double x = (p.Lng + 180) / 360;
             double sinLat = Math.Sin(lat * Math.PI / 180);
             double y = 0.5 - Math.Log((1 + sinLat) / (1 - sinLat)) / (4 * Math.PI);
             double size = (double)TileSize * (1L << zoom);
-            return new GPoint((long)(x * size), (long)(y * size));
+            return new Point(x * size, y * size);
         }
 
-        public PointLatLng FromPixelToLatLng(long px, long py, int zoom)
+        public PointLatLng FromPixelToLatLng(double px, double py, int zoom)
         {
             double size = (double)TileSize * (1L << zoom);
             double x = px / size - 0.5;
@@ -79,24 +67,17 @@ namespace GMap.NET.MapProviders
 
     public class GMapProvider
     {
-        public GMapProvider(string name)
+        public GMapProvider()
         {
-            Name = name;
             Projection = new PureProjection();
         }
 
-        public string Name { get; private set; }
         public PureProjection Projection { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public static class GMapProviders
     {
-        public static readonly GMapProvider OpenStreetMap = new GMapProvider("OpenStreetMap");
+        public static readonly GMapProvider OpenStreetMap = new GMapProvider();
     }
 }
 
@@ -187,7 +168,7 @@ namespace GMap.NET.WindowsPresentation
         public PointLatLng FromLocalToLatLng(int x, int y)
         {
             var center = MapProvider.Projection.FromLatLngToPixel(Position, (int)Zoom);
-            return MapProvider.Projection.FromPixelToLatLng(center.X + x - (long)(ActualWidth / 2), center.Y + y - (long)(ActualHeight / 2), (int)Zoom);
+            return MapProvider.Projection.FromPixelToLatLng(center.X + x - ActualWidth / 2, center.Y + y - ActualHeight / 2, (int)Zoom);
         }
 
         protected override void OnRender(DrawingContext dc)

@@ -50,7 +50,7 @@ namespace WelvoVia.Tests.ConfigTool
             var grid = rs232.getCopy();
             var row = (CustomPropertyDescriptor)((System.ComponentModel.ICustomTypeDescriptor)grid).GetProperties()[0];
             row.SetValue(null, "19200");
-            Assert.AreEqual("19200", rs232[0].Value);
+            Assert.AreEqual("19200", rs232.Cast<CustomProperty>().First().Value);
         }
 
         [Test]

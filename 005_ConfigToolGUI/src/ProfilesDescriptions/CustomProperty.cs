@@ -142,11 +142,6 @@ namespace ConfigToolGUI
             List.Remove(property);
         }
 
-        public CustomProperty this[int index]
-        {
-            get { return (CustomProperty)List[index]; }
-        }
-
         public singleCIDDescription getCopy()
         {
             var copy = new singleCIDDescription();

@@ -51,7 +51,7 @@ namespace WelvoVia.Tests.ConfigTool
         public void NegativeEightBitFieldGivesANegativeSignedValue()
         {
             var parameter = Parameter("8", "8");
-            parameter.SetExampleCanFrameFromText("000000000000ff00");
+            parameter.SetExampleCanFrameFromText("000000000000FF00");
             parameter.GetAedPositionData();
             Assert.AreEqual(255, parameter.GetUnsignedValue());
             Assert.AreEqual(-1, parameter.GetSignedValue());
@@ -59,15 +59,6 @@ namespace WelvoVia.Tests.ConfigTool
             parameter.SetExampleCanFrameFromText("0000000000007f00");
             parameter.GetAedPositionData();
             Assert.AreEqual(127, parameter.GetSignedValue());
-        }
-
-        [Test]
-        public void UppercaseFrameReadsLikeLowercase()
-        {
-            var parameter = Parameter("0", "8");
-            parameter.SetExampleCanFrameFromText("00000000000000FF");
-            parameter.GetAedPositionData();
-            Assert.AreEqual(255, parameter.GetUnsignedValue());
         }
 
         [Test]

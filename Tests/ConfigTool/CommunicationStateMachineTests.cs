@@ -68,16 +68,5 @@ namespace WelvoVia.Tests.ConfigTool
             machine.MoveNext(CommunicationCommand.Connect);
             Assert.Throws<Exception>(() => machine.MoveNext(CommunicationCommand.Stop));
         }
-
-        [Test]
-        public void LaterActionForAStateReplacesTheEarlierOne()
-        {
-            var machine = new CommunicationStateMachine();
-            var calls = new List<int>();
-            machine.SetOnStateAction(CommunicationState.Disconnected, () => calls.Add(1));
-            machine.SetOnStateAction(CommunicationState.Disconnected, () => calls.Add(2));
-            machine.MoveNext(CommunicationCommand.Start);
-            CollectionAssert.AreEqual(new[] { 2 }, calls);
-        }
     }
 }

@@ -722,27 +722,33 @@ namespace ConfigToolGUI
         #region profile loaders
 
         /// <summary>
-        /// Reads every profile file whose name starts with the prefix and remembers its file name.
+        /// Reads every profile file whose name starts with the prefix and remembers its file name;
+        /// with none, the list holds one new profile that fillDefault sets up.
         /// </summary>
-        private static List<T> LoadProfileFiles<T>(string prefix, Action<T, string> setFileName) where T : class
+        private static List<T> LoadProfileFiles<T>(string prefix, Action<T, string> setFileName, Action<T> fillDefault) where T : class, new()
         {
             var result = new List<T>();
             var folderPrefix = GetPathToDataFile(string.Empty);
             var stem = GetPathToDataFile(prefix);
             var folder = Path.GetDirectoryName(stem);
-            if (!Directory.Exists(folder))
+            if (Directory.Exists(folder))
             {
-                return result;
-            }
-            foreach (var file in Directory.GetFiles(folder).Where(f => f.StartsWith(stem, StringComparison.Ordinal) && f.EndsWith(".xml", StringComparison.Ordinal)).OrderBy(f => f))
-            {
-                var fileName = file.Substring(folderPrefix.Length);
-                var profile = XMLDescriptionHandler.GetDataFromXml<T>(fileName);
-                if (profile != null)
+                foreach (var file in Directory.GetFiles(folder).Where(f => f.StartsWith(stem, StringComparison.Ordinal) && f.EndsWith(".xml", StringComparison.Ordinal)).OrderBy(f => f))
                 {
-                    setFileName(profile, fileName);
-                    result.Add(profile);
+                    var fileName = file.Substring(folderPrefix.Length);
+                    var profile = XMLDescriptionHandler.GetDataFromXml<T>(fileName);
+                    if (profile != null)
+                    {
+                        setFileName(profile, fileName);
+                        result.Add(profile);
+                    }
                 }
+            }
+            if (result.Count == 0)
+            {
+                var profile = new T();
+                fillDefault(profile);
+                result.Add(profile);
             }
             return result;
         }
@@ -754,60 +760,30 @@ namespace ConfigToolGUI
 
         internal static List<APNDescription> GetApnDescriptions()
         {
-            var profiles = LoadProfileFiles<APNDescription>("conf_apn_", (p, f) => p.FileName = f);
-            if (profiles.Count == 0)
-            {
-                var profile = new APNDescription();
-                FillApnProfileWithDefaultData(profile);
-                profiles.Add(profile);
-            }
-            return profiles;
+            return LoadProfileFiles<APNDescription>("conf_apn_", (p, f) => p.FileName = f, FillApnProfileWithDefaultData);
         }
 
         internal static List<IPDescription> GetIpDescriptions()
         {
-            var profiles = LoadProfileFiles<IPDescription>("conf_ip__", (p, f) => p.FileName = f);
-            if (profiles.Count == 0)
-            {
-                var profile = new IPDescription();
-                FillIpProfileWithDefaultData(profile);
-                profiles.Add(profile);
-            }
-            return profiles;
+            return LoadProfileFiles<IPDescription>("conf_ip__", (p, f) => p.FileName = f, FillIpProfileWithDefaultData);
         }
 
         internal static List<CommonDeviceDescription> GetCommonDescriptions()
         {
-            var profiles = LoadProfileFiles<CommonDeviceDescription>("conf_bas_", (p, f) => p.FileName = f);
-            if (profiles.Count == 0)
-            {
-                var profile = new CommonDeviceDescription();
-                FillDeviceProfileWithDefaultData(profile);
-                profiles.Add(profile);
-            }
-            return profiles;
+            return LoadProfileFiles<CommonDeviceDescription>("conf_bas_", (p, f) => p.FileName = f, FillDeviceProfileWithDefaultData);
         }
 
         internal static AreaProfiles GetAreaDescriptions()
         {
             var profiles = new AreaProfiles();
-            profiles.allProfiles.AddRange(LoadProfileFiles<SingleAreaProfile>("conf_are_", (p, f) => p.FileName = f));
-            if (profiles.allProfiles.Count == 0)
-            {
-                profiles.allProfiles.Add(new SingleAreaProfile { profileName = "No areas" });
-            }
+            profiles.allProfiles.AddRange(LoadProfileFiles<SingleAreaProfile>("conf_are_", (p, f) => p.FileName = f, p => p.profileName = "No areas"));
             return profiles;
         }
 
         internal static List<SingleXpertProfile> GetXConfigDescriptions()
         {
-            var profiles = LoadProfileFiles<SingleXpertProfile>("conf_xpe_", (p, f) => p.FileName = f);
-            if (profiles.Count == 0)
-            {
-                // Upload and preview always read the chosen Xpert profile; an empty one sends nothing.
-                profiles.Add(new SingleXpertProfile { profileName = "No XPert settings" });
-            }
-            return profiles;
+            // Upload and preview always read the chosen Xpert profile; an empty one sends nothing.
+            return LoadProfileFiles<SingleXpertProfile>("conf_xpe_", (p, f) => p.FileName = f, p => p.profileName = "No XPert settings");
         }
 
         internal static List<SingleXpertProfile> GetRs232Descriptions()

@@ -151,16 +151,15 @@ namespace ConfigToolGUI
     /// </summary>
     public class AedTabViewModel : TabViewModelBase
     {
-        private ObservableCollection<AedProfile> _aedProfiles;
         private AedProfile _currentAedProfile;
 
         public AedTabViewModel(IEnumerable<AedProfile> profiles)
         {
-            _aedProfiles = new ObservableCollection<AedProfile>(profiles);
-            _currentAedProfile = _aedProfiles.FirstOrDefault();
+            AedProfiles = new ObservableCollection<AedProfile>(profiles);
+            _currentAedProfile = AedProfiles.FirstOrDefault();
         }
 
-        public ObservableCollection<AedProfile> AedProfiles { get { return _aedProfiles; } set { SetField(ref _aedProfiles, value, "AedProfiles"); } }
+        public ObservableCollection<AedProfile> AedProfiles { get; private set; }
         public AedProfile CurrentAedProfile { get { return _currentAedProfile; } set { SetField(ref _currentAedProfile, value, "CurrentAedProfile"); } }
 
         public void AddNewProfile()

@@ -147,9 +147,9 @@ namespace ConfigToolGUI
             _communicationStateMachine.SetOnStateAction(CommunicationState.Emulated, OnEmulated);
             _communicationStateMachine.SetOnStateAction(CommunicationState.PortFound, () => SetLabelContentOnGui(labelGeneralTabConnectionState, "Device found, waiting for its identification"));
             _communicationStateMachine.SetOnStateAction(CommunicationState.Connected, OnConnected);
-            _communicationStateMachine.SetOnStateAction(CommunicationState.FirstRequesting, () => OnBusy("Reading configuration", StartDownloadingConfigFromDevice));
-            _communicationStateMachine.SetOnStateAction(CommunicationState.Sending, () => OnBusy("Sending configuration", null));
-            _communicationStateMachine.SetOnStateAction(CommunicationState.ManualRequesting, () => OnBusy("Reading configuration", null));
+            _communicationStateMachine.SetOnStateAction(CommunicationState.FirstRequesting, () => { OnBusy("Reading configuration"); StartDownloadingConfigFromDevice(); });
+            _communicationStateMachine.SetOnStateAction(CommunicationState.Sending, () => OnBusy("Sending configuration"));
+            _communicationStateMachine.SetOnStateAction(CommunicationState.ManualRequesting, () => OnBusy("Reading configuration"));
 
             _configCommunicator.DeviceMsgReceived += ConfigCommunicatorDeviceMsgReceived;
             _configCommunicator.DeviceMsgReceived += ConfigCommunicatorXpertAnswerReceived;
@@ -265,17 +265,13 @@ namespace ConfigToolGUI
         /// While the device is busy the buttons that start another request are off; Connected
         /// turns them on again.
         /// </summary>
-        private void OnBusy(string text, Action start)
+        private void OnBusy(string text)
         {
             SynchronizeWithGui(() =>
             {
                 labelGeneralTabConnectionState.Content = text;
                 SetDeviceButtons(false);
             });
-            if (start != null)
-            {
-                start();
-            }
         }
 
         private void ShowDevice(Device device)

@@ -20,7 +20,7 @@ namespace ConfigToolGUI.DialogWindows
         }
 
         /// <summary>
-        /// True only when the user pressed OK with a name that is not empty.
+        /// True when the user pressed OK.
         /// </summary>
         public bool IsProcessingConfirmed { get; private set; }
 
@@ -31,11 +31,6 @@ namespace ConfigToolGUI.DialogWindows
 
         private void ButtonOkClick(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrWhiteSpace(textBoxProfileName.Text))
-            {
-                MessageBox.Show(this, "Please enter a profile name.", "Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                return;
-            }
             IsProcessingConfirmed = true;
             Close();
         }

@@ -865,7 +865,6 @@ namespace ConfigToolGUI
         {
             _serialConsole.Command = textBoxConsoleCommand.Text;
             _serialConsole.Send();
-            AddLogThreadSafe("Sent: " + textBoxConsoleCommand.Text, LoggingOptionsFlags.UseTime | LoggingOptionsFlags.PutEnterOnTheEnd);
         }
 
         private void ButtonConsoleStartTracingClick(object sender, RoutedEventArgs e)

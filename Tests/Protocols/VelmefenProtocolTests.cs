@@ -80,7 +80,6 @@ namespace WelvoVia.Tests.Protocols
             EventMessage payload = (EventMessage)msg.Payload;
             Assert.AreEqual(5, payload.EventCode);
             Assert.AreEqual(new DateTime(2026, 3, 14, 10, 30, 0, DateTimeKind.Utc), payload.EventTimestamp);
-            Assert.AreEqual(DateTimeKind.Utc, payload.EventTimestamp.Kind);
             Assert.AreEqual(7u, payload.EventInfo);
             AssertPosition(payload.GPSData);
             Assert.AreEqual(123456u, payload.Mileage);
@@ -142,8 +141,91 @@ namespace WelvoVia.Tests.Protocols
         }
 
         [Test, Timeout(10000)]
-        public void MaintenanceTerminalMessageIsParsed()
+        public void MadeMessageParsesBackToTheSameValues()
         {
+            EventMessage evt = new EventMessage
+            {
+                EventCode = 4,
+                EventTimestamp = new DateTime(2026, 3, 14, 23, 59, 58, DateTimeKind.Utc),
+                EventInfo = 2,
+                IsExtended = true,
+                LatLongPrecision = FloatPrecision.SixDigits,
+                Mileage = 42,
+                MCCMNC = 26202,
+                DigitalInputStatus = new[] { false, true },
+                DigitalOutputStatus = new[] { true },
+                AnalogInputs = new ushort[] { 1, 2, 3 },
+                MotionStaticTime = 30,
+            };
+            evt.GPSData = new GPSPositionExt
+            {
+                GPSTime = new DateTime(2026, 3, 14, 23, 59, 50, DateTimeKind.Utc),
+                Longitude = 13.404954, Latitude = 52.520008, FixType = GPSFixType.Fix2D,
+                Speed = 88, Course = 270, SatsInView = 7, HDOP = 2, VDOP = 3, Altitude = 34, Accuracy = 5
+            };
+            VelmefenMessage msg = new VelmefenMessage { Medium = TransportMedium.TCP, Payload = evt };
+            msg.Header = new MessageHeader(42, TelicMessaging.GetMsgCode(TelicMsgContentType.EventData, TelicMsgMotivation.AckRequest), Imei);
+
+            DeviceMessage made = TelicMessaging.MakeMessage(msg);
+            VelmefenMessage back = (VelmefenMessage)Process(new VelmefenProtocol(), made.MessageBytes, TransportMedium.TCP).Single().ParsedMessage;
+
+            Assert.AreEqual(42, back.Header.MsgID);
+            Assert.AreEqual(TelicMsgMotivation.AckRequest, back.Header.MsgCodeMotivation);
+            EventMessage got = (EventMessage)back.Payload;
+            Assert.AreEqual(evt.EventTimestamp, got.EventTimestamp);
+            Assert.AreEqual(DateTimeKind.Utc, got.EventTimestamp.Kind);
+            Assert.AreEqual(evt.GPSData.GPSTime, got.GPSData.GPSTime);
+            Assert.AreEqual(DateTimeKind.Utc, got.GPSData.GPSTime.Kind);
+            Assert.AreEqual(FloatPrecision.SixDigits, got.LatLongPrecision);
+            Assert.AreEqual(evt.GPSData.Longitude, got.GPSData.Longitude, 1e-5);
+            Assert.AreEqual(evt.GPSData.Latitude, got.GPSData.Latitude, 1e-5);
+            Assert.AreEqual(evt.GPSData.FixType, got.GPSData.FixType);
+            Assert.AreEqual(evt.GPSData.Speed, got.GPSData.Speed);
+            Assert.AreEqual(evt.GPSData.Course, got.GPSData.Course);
+            Assert.AreEqual(evt.GPSData.HDOP, got.GPSData.HDOP);
+            Assert.AreEqual(evt.GPSData.VDOP, got.GPSData.VDOP);
+            Assert.AreEqual(evt.GPSData.Altitude, got.GPSData.Altitude);
+            Assert.AreEqual(evt.GPSData.Accuracy, got.GPSData.Accuracy);
+            Assert.AreEqual(evt.MCCMNC, got.MCCMNC);
+            CollectionAssert.AreEqual(evt.DigitalInputStatus, got.DigitalInputStatus);
+            CollectionAssert.AreEqual(evt.AnalogInputs, got.AnalogInputs);
+            Assert.AreEqual(evt.MotionStaticTime, got.MotionStaticTime);
+        }
+
+        [Test, Timeout(10000)]
+        public void BinaryEventPayloadAndMaintenanceTerminalMessageAreParsed()
+        {
+            byte[] bin = new byte[50];
+            bin[0] = 1;                                   // protocol version
+            bin[1] = 6;                                   // event code
+            bin[2] = 0x05;                                // inputs 0 and 2
+            bin[3] = 0x20;                                // output 1
+            BitConverter.GetBytes(1773484200u).CopyTo(bin, 4);   // 2026-03-14 10:30:00 UTC
+            BitConverter.GetBytes(1773484195u).CopyTo(bin, 8);
+            BitConverter.GetBytes(-8123456).CopyTo(bin, 12);
+            BitConverter.GetBytes(48123456).CopyTo(bin, 16);
+            BitConverter.GetBytes(777u).CopyTo(bin, 20);
+            BitConverter.GetBytes((short)-12).CopyTo(bin, 24);
+            bin[26] = 3; bin[27] = 50; bin[28] = 45; bin[29] = 8;
+            bin[33] = 125;                                // (125 - 118) minutes stationary
+            bin[42] = 0x59; bin[43] = 0x66;               // MCCMNC 26201
+            bin[48] = 0x34; bin[49] = 0x12;               // event info
+
+            EventMessage evt;
+            VelmefenBinaryMessaging.ParseBinPayload(bin, out evt);
+            Assert.AreEqual(6, evt.EventCode);
+            CollectionAssert.AreEqual(new[] { true, false, true, false }, evt.DigitalInputStatus);
+            CollectionAssert.AreEqual(new[] { false, true, false, false }, evt.DigitalOutputStatus);
+            Assert.AreEqual(new DateTime(2026, 3, 14, 10, 30, 0, DateTimeKind.Utc), evt.EventTimestamp);
+            Assert.AreEqual(-8.123456, evt.GPSData.Longitude, 1e-9);
+            Assert.AreEqual(48.123456, evt.GPSData.Latitude, 1e-9);
+            Assert.AreEqual(777u, evt.Mileage);
+            Assert.AreEqual(-12f, evt.GPSData.Altitude);
+            Assert.AreEqual(90f, evt.GPSData.Course);
+            Assert.AreEqual(420u, evt.MotionStaticTime);
+            Assert.AreEqual(26201u, evt.MCCMNC);
+            Assert.AreEqual(0x1234u, evt.EventInfo);
+
             byte[] block = new byte[64];
             block[0] = (byte)MaintenanceBlockID.MinimumMaintenanceData;
             block[1] = 48;

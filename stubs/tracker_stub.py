@@ -9,7 +9,7 @@ stored and echoed as RESPONSE:... with the values it then holds.
 
 The first stdout line is the pty path; each command received is printed as "CMD <line>".
 
-    python3 stubs/tracker_stub.py [--model "SW-V: pit2 1.00 180809"] [--imei 15digits]
+    python3 stubs/tracker_stub.py [--imei 15digits]
 """
 import argparse
 import os
@@ -25,13 +25,14 @@ import tty
 CONFIG = ("+41791234567,,+41797654321,+41790000000,60,500,255,1,65535,0,0,0,0,0,0,0,0,1,3600,,"
           "300,1000,3,120,,,,30,10")
 IPCONFIG = "localhost,2304,gprs.swisscom.ch,,,60,30,600,,,,,1"
+MODEL = "SW-V: pit2 1.00 180809"
 AREA = {1: "1,5,8.541694,47.376887,500,500"}
 
 
 class Tracker:
     def __init__(self, fd, args):
         self.fd = fd
-        self.model, self.imei = args.model, args.imei
+        self.imei = args.imei
         self.sets = {"CONFIG": CONFIG.split(","), "IPCONFIG": IPCONFIG.split(",")}
         self.areas = {n: v.split(",") for n, v in AREA.items()}
         self.start = time.time()
@@ -57,7 +58,7 @@ class Tracker:
         key, _, value = cmd.partition("=")
         key = key.strip().upper()
         if cmd.upper() == "TRACE=GETCFG":
-            self.line(self.model)
+            self.line(MODEL)
             self.line("CIMEI=<%s>" % self.imei)
             self.line("GSM Firmware=<12.00.024>")
             self.line(time.strftime("RTC: %Y%m%d%H%M(local time = GMT+0)", time.gmtime()))
@@ -91,7 +92,6 @@ class Tracker:
 
 def main():
     p = argparse.ArgumentParser(description="serial tracker stand-in on a pseudo-terminal")
-    p.add_argument("--model", default="SW-V: pit2 1.00 180809")
     p.add_argument("--imei", default="353270040112233")
     args = p.parse_args()
 

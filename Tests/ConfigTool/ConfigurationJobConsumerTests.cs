@@ -20,7 +20,7 @@ namespace WelvoVia.Tests.ConfigTool
         [Test, Timeout(60000)]
         public void ConfigurationJobsGoToTheDeviceOneAtATime()
         {
-            using (var tracker = new StandIn("tracker_stub.py", "--model \"SW-V: pit2 1.00 180809\""))
+            using (var tracker = new StandIn("tracker_stub.py"))
             using (var com = new Communication { ScanPortNames = new[] { tracker.PortName } })
             {
                 com.Start(new List<DeviceProtocol> { new PicoTrac2StatusProtocol(), new VelmefenSerialProtocol() }, new List<Detector>());

@@ -31,7 +31,7 @@ namespace WelvoVia.Tests.Gateway
         [SetUp]
         public void StartGateway()
         {
-            tracker = new StandIn("tracker_stub.py", "--model \"SW-V: pit2 1.00 180809\" --imei " + Imei);
+            tracker = new StandIn("tracker_stub.py", "--imei " + Imei);
             com = new Communication { ScanPortNames = new[] { tracker.PortName } };
             var messages = received = new BlockingCollection<DeviceMsgReceivedEventArgs>();
             com.DeviceMsgReceived += (s, e) => messages.Add(e);

@@ -13,7 +13,7 @@ namespace WelvoVia.Tests.SerialDetection
         public void TrackerOnConfiguredPortIsFoundTracedAndLost()
         {
             string trace = Path.Combine(Path.GetTempPath(), "welvovia_trace_" + Guid.NewGuid().ToString("N") + ".log");
-            var tracker = new StandIn("tracker_stub.py", "--model \"SW-V: pit2 1.00 180809\" --imei 353270040998877");
+            var tracker = new StandIn("tracker_stub.py", "--imei 353270040998877");
             var handling = new SerialDeviceHandling(1, 4096) { ScanPortNames = new[] { tracker.PortName } };
             var connected = new BlockingCollection<string>();
             var disconnected = new BlockingCollection<string>();

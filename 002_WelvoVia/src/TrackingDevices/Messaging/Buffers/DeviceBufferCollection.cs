@@ -14,9 +14,6 @@ namespace TrackingDevices.Messaging.Buffers {
         /// Appends the message's bytes to the buffer of its connection.
         /// </summary>
         public void Add(DeviceMessage msg) {
-            if (msg == null)
-                throw new ArgumentNullException("msg");
-
             lock (this.buffers) {
                 DeviceMessage buffered;
                 this.buffers.TryGetValue(msg.ConnectionID, out buffered);
@@ -29,9 +26,6 @@ namespace TrackingDevices.Messaging.Buffers {
         /// consumed; the rest waits for the next read.
         /// </summary>
         public void TriggerProcessing(UInt32 connectionID, MessageProcessorDelegate processor) {
-            if (processor == null)
-                throw new ArgumentNullException("processor");
-
             lock (this.buffers) {
                 DeviceMessage buffered;
                 if (!this.buffers.TryGetValue(connectionID, out buffered))

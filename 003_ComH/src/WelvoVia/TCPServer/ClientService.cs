@@ -177,10 +177,14 @@ namespace WelvoVia.TCPServer
 
             Debug.WriteLine("Stopped all " + threadNamePrefix + " worker threads.");
 
-            while (ConnectionPool.Count > 0)
+            // The listener thread's finally stops the service too, so the pool is drained under its lock.
+            lock (ConnectionPool.SyncRoot)
             {
-                TCPClientHandlerBase client = ConnectionPool.Dequeue();
-                client.Close();
+                while (ConnectionPool.Count > 0)
+                {
+                    TCPClientHandlerBase client = ConnectionPool.Dequeue();
+                    client.Close();
+                }
             }
             Trace.WriteLine("Closed all threads of " + threadNamePrefix + ".");
         }

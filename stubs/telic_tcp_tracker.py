@@ -2,8 +2,8 @@
 """Stand-in for a Telic tracker on TCP: connects to the server's device port, sends its init
 sequence (PPPP<imei>|MCC|MNC|SW) and then position events (content type 3, ack requested), each
 framed as [len][0][0][0] + 2-digit message ID + 2 hex digits code + 15-digit IMEI + payload + NUL.
-Prints every frame it receives back (e.g. the ack, code 34) and exits after the last answer or
---wait seconds.
+Prints every frame it receives back (e.g. the ack, code 34); exits 0 when each position's own ack
+(its message ID) came back, each within --wait seconds.
 
 usage: telic_tcp_tracker.py HOST PORT IMEI [--positions N] [--wait S] [--sms]
   --sms  print the event as SMS text (no length prefix, no NUL) instead of connecting.
@@ -30,6 +30,20 @@ def frame(msg_id, imei, payload, tcp=True):
     return bytes([len(body), 0, 0, 0]) + body.encode("ascii") + b"\0"
 
 
+def read_frame(s, buf):
+    """The next frame's body from buf and the socket, and what follows it; None when no frame
+    comes in time, b"" when the server closed the connection."""
+    while len(buf) < 4 or len(buf) < 5 + buf[0]:
+        try:
+            data = s.recv(4096)
+        except socket.timeout:
+            return None, buf
+        if not data:
+            return b"", buf
+        buf += data
+    return buf[4:4 + buf[0]], buf[5 + buf[0]:]
+
+
 def main():
     p = argparse.ArgumentParser()
     p.add_argument("host")
@@ -44,20 +58,24 @@ def main():
         return
     s = socket.create_connection((a.host, a.port), timeout=a.wait)
     s.sendall(("PPPP%s|228|01|1.00 stub" % a.imei).encode("ascii") + b"\0")
-    answers = 0
+    answers, buf = 0, b""
     for n in range(a.positions):
         time.sleep(0.5)
         s.sendall(frame(n + 1, a.imei, event_payload(n)))
-        try:
-            data = s.recv(4096)
-        except socket.timeout:
+        msg_id = ("%02d" % ((n + 1) % 100)).encode("ascii")
+        while True:
+            body, buf = read_frame(s, buf)
+            if not body:
+                break
+            print("received %r" % body, flush=True)
+            if body[:2] == msg_id:
+                answers += 1
+                break
+        if body is None:
             print("no answer", flush=True)
-            continue
-        if not data:
+        elif body == b"":
             print("closed by server", flush=True)
             break
-        answers += 1
-        print("received %r" % data, flush=True)
     s.close()
     sys.exit(0 if answers == a.positions else 1)
 

@@ -18,14 +18,14 @@ namespace WelvoVia
 
 		// Attention: new devices have to be added here!
 		readonly private List<Device> _supportedDevices = new List<Device>() { 
-			Device.DeviceFactory(Device.DeviceType.PS31), 
-			Device.DeviceFactory(Device.DeviceType.PS31v6), 
-			Device.DeviceFactory(Device.DeviceType.PS54v2), 
-			Device.DeviceFactory(Device.DeviceType.PT41),
-			Device.DeviceFactory(Device.DeviceType.PT42),
-			Device.DeviceFactory(Device.DeviceType.STD30),
-			Device.DeviceFactory(Device.DeviceType.STD31),
-			Device.DeviceFactory(Device.DeviceType.STD32)
+			Device.DeviceFactory(Device.DeviceType.PicotrackEndurance), // PS31
+			Device.DeviceFactory(Device.DeviceType.EnduranceV3Velmefen), // PS31v6
+			Device.DeviceFactory(Device.DeviceType.SbcAvl), // PS54v2
+			Device.DeviceFactory(Device.DeviceType.Picotrac2), // PT41
+			Device.DeviceFactory(Device.DeviceType.Picotrac3), // PT42
+			Device.DeviceFactory(Device.DeviceType.Sbc3), // STD30
+			Device.DeviceFactory(Device.DeviceType.Std35), // STD31
+			Device.DeviceFactory(Device.DeviceType.Std32) // STD32
 		};
 
 		#region construction/destruction        

@@ -4,7 +4,6 @@ using System.Linq;
 using ConfigToolGUI.ProfilesDescriptions;
 using ConfigToolGUI.Tabs;
 using TrackingDevices.Velmefen.Configuration;
-using WelvoVia.Centaur;
 
 namespace ConfigToolGUI
 {

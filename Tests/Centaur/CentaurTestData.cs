@@ -8,7 +8,7 @@ using WelvoVia.Tests.Protocols;
 namespace WelvoVia.Tests.Centaur
 {
     /// <summary>
-    /// Device messages as trackers send them (NOTES.md, Telic frame) and a communicator that hands
+    /// Device messages as trackers send them (Telic frame) and a communicator that hands
     /// them on to the gateway like CommunicationManager does.
     /// </summary>
     internal static class CentaurTestData

@@ -57,6 +57,7 @@ namespace WelvoVia.Tests.ComH
                     while (n < 4)
                         n += client.GetStream().Read(buffer, n, 4 - n);
                     Assert.AreEqual("PONG", Encoding.ASCII.GetString(buffer));
+                    Assert.GreaterOrEqual(Interface.Instance.GetCurrentServerLoad(), 0);
                 }
             }
             finally

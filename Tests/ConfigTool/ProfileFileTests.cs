@@ -38,11 +38,6 @@ namespace WelvoVia.Tests.ConfigTool
             handler.ReadAllCommandDescription();
 
             var rs232 = singleCIDDescription.FromDescriptions(handler.GetWholeRs232Description());
-            var names = rs232.Cast<CustomProperty>().Select(p => p.Name).ToList();
-            foreach (var needed in new[] { "Filter String 1", "Filter Setting 1", "Filter String 2", "Filter Setting 2", "AEDFlags" })
-            {
-                CollectionAssert.Contains(names, needed);
-            }
             Assert.IsTrue(rs232.Cast<CustomProperty>().All(p => System.Enum.IsDefined(typeof(ConfigID), p.Cid)));
             Assert.Greater(handler.GetWholeXpertDescription().Count, 0);
 

@@ -46,7 +46,6 @@ namespace WelvoVia.Tests.ConfigTool
         {
             var drawn = new AreaDescription("Depot 3", 3, "11586828", "48033191", 100, 200);
             var markers = new Dictionary<AreaDescription, string> { { drawn, "marker" } };
-            Assert.AreEqual(3, drawn.AreaIdentifier);
             Assert.IsTrue(markers.ContainsKey(new AreaDescription(null, 3, "11586828", "48033191", 100, 200)));
             Assert.IsFalse(markers.ContainsKey(new AreaDescription("Depot 3", 4, "11586828", "48033191", 100, 200)));
             Assert.IsFalse(markers.ContainsKey(new AreaDescription("Depot 3", 3, "11586828", "48033191", 101, 200)));

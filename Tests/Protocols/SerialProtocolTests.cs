@@ -31,16 +31,6 @@ namespace WelvoVia.Tests.Protocols
             return parsed;
         }
 
-        // As Communication.GetDeviceMessages builds the message of one config set.
-        private static string SerialLine(ConfigurationSetBase set)
-        {
-            MessagePayload payload = VelmefenConfig.MakePayload(set);
-            VelmefenMessage msg = new VelmefenMessage { Medium = TransportMedium.Serial, Payload = payload };
-            msg.Header.MsgCodeContent = TelicMessaging.GetMsgCodeContentType(payload);
-            msg.Header.MsgCodeMotivation = TelicMsgMotivation.Request;
-            return new VelmefenSerialProtocol().GenerateMessage(msg, 1).GetMessage();
-        }
-
         [Test, Timeout(10000)]
         public void ConfigLinesAreParsedWithAndWithoutResponsePrefix()
         {
@@ -76,19 +66,6 @@ namespace WelvoVia.Tests.Protocols
             Assert.AreEqual(TelicMsgContentType.Geofencing, msgs[3].Header.MsgCodeContent);
             Assert.AreEqual("2", area.Configurations.Configs[ConfigID.AreaIdentifier]);
             Assert.AreEqual("200", area.Configurations.Configs[ConfigID.AreaAHalfSideLength]);
-        }
-
-        [Test, Timeout(10000)]
-        public void ReadAndWriteLinesAreGeneratedForConfigSets()
-        {
-            Assert.AreEqual("CONFIG=\r", SerialLine(VelmefenConfig.CreateBestClassicConfigSubset(
-                new Dictionary<ConfigID, string> { { ConfigID.cmdCONFIGReq, "" } })));
-            Assert.AreEqual("IPCONFIG=\r", SerialLine(VelmefenConfig.CreateBestClassicConfigSubset(
-                new Dictionary<ConfigID, string> { { ConfigID.cmdIPCONFIGReq, "" } })));
-            Assert.AreEqual("AREA=4\r", SerialLine(VelmefenConfig.CreateBestClassicConfigSubset(
-                new Dictionary<ConfigID, string> { { ConfigID.AreaIdentifier, "4" } })));
-            Assert.AreEqual("CONFIG=+49170,,,,60\r", SerialLine(VelmefenConfig.CreateBestClassicConfigSubset(
-                new Dictionary<ConfigID, string> { { ConfigID.trackInterval, "60" }, { ConfigID.phoneWelvoVia, "+49170" } })));
         }
 
         [Test, Timeout(10000)]

@@ -17,7 +17,7 @@ using WelvoVia.Centaur.ModuleRequests;
 namespace WelvoVia.Tests.Server
 {
     /// <summary>
-    /// Issue 6: the server started from its settings, against the stand-ins.
+    /// The server started from its settings, against the stand-ins.
     /// </summary>
     [TestFixture]
     [NonParallelizable]

@@ -17,7 +17,7 @@ using WelvoVia.Centaur.ModuleRequests;
 namespace WelvoVia.Tests.Server
 {
     /// <summary>
-    /// Issue 7: UI clients on the server's client port, one line per request and per answer.
+    /// UI clients on the server's client port, one line per request and per answer.
     /// </summary>
     [TestFixture]
     [NonParallelizable]
@@ -57,6 +57,7 @@ namespace WelvoVia.Tests.Server
                     Assert.AreEqual("PositionReqResponse", answer.Key);
                     List<double> mileages = answer.Value.EnumerateArray().Select(p => p.GetProperty("UserPayload").GetProperty("Mileage").GetDouble()).ToList();
                     CollectionAssert.AreEqual(new[] { 1002.0, 1001.0 }, mileages);
+                    Assert.AreEqual(12.0, answer.Value[0].GetProperty("DevicePosition").GetProperty("Speed").GetDouble());
                 }
             }
         }

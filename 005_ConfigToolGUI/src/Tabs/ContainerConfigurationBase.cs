@@ -4,7 +4,6 @@ namespace ConfigToolGUI.Tabs
     using System.Xml.Serialization;
 
     using TrackingDevices.Velmefen.Configuration;
-    using WelvoVia.Centaur;
 
     /// <summary>
     /// XmlInclude lets the serializer read and write derived profile types through this abstract

@@ -37,17 +37,7 @@ namespace Devices
             Std32 = 4,
             Std35 = 5,
             Picotrac3 = 6,
-            EnduranceV3Velmefen = 7,
-
-            // The product codes the single-device gateway's setup lists, one for each model above.
-            PS31 = PicotrackEndurance,
-            PS31v6 = EnduranceV3Velmefen,
-            PS54v2 = SbcAvl,
-            PT41 = Picotrac2,
-            PT42 = Picotrac3,
-            STD30 = Sbc3,
-            STD31 = Std35,
-            STD32 = Std32
+            EnduranceV3Velmefen = 7
         }
 
         public string DeviceName { get; protected set; }

@@ -89,11 +89,11 @@ namespace ComH.SocketH
         }
 
         /// <summary>
-        /// Always returns -1. TCPListener.GetServerLoad is not consulted.
+        /// The listener's load index (ms), calculated anew on each new connection.
         /// </summary>
         internal static int GetServerLoad()
         {
-            return -1;
+            return (int)tcpServer.GetServerLoad;
         }
     }
 }

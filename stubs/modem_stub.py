@@ -3,8 +3,8 @@
 
 It answers what 001_ATModemDriver (MainFSM) sends: set-up (ATE, AT!BAND, AT+CPIN, AT+CREG, ATI,
 AT+CGSN, AT+CIMI, AT+CGMR, AT+CPMS, AT+CMGF, AT+CRC, AT+CNMI, AT+CSMP), polling (AT+CREG?, AT+CSQ,
-AT!GETBAND?, AT+CPMS?), sending (AT+CMGS with the '> ' prompt, text ended by Ctrl-Z, +CMGS: <mr>),
-reading (AT+CMGR, AT+CMGD) and a +CDS delivery report per sent SMS.
+AT!GETBAND?, AT+CPMS?, AT+COPS?), sending (AT+CMGS with the '> ' prompt, text ended by Ctrl-Z,
++CMGS: <mr>), reading (AT+CMGR, AT+CMGD) and a +CDS delivery report per sent SMS.
 
 The first stdout line is the pty path. Each sent SMS is printed as "SENT <mr> <number> <text>",
 each delivery report as "DELIVERED <mr> <number>". A line "SMS <number> <text>" on stdin stores
@@ -78,6 +78,8 @@ class Modem:
             self.ok("+CPIN: READY")
         elif u == "AT+CREG?":
             self.ok("+CREG: 1,1")
+        elif u == "AT+COPS?":
+            self.ok('+COPS: 0,2,"22801"')
         elif u == "AT+CSQ":
             self.ok("+CSQ: 17,99")
         elif u == "AT+CGSN":

@@ -508,6 +508,19 @@ namespace AT_ModemDriver
                 }
             }
 
+            if (atrecbuf.Contains("+COPS:"))
+            {
+                retVal = AT_Responses.ATRSP_COPS;
+                // Example: +COPS: 0,2,"22801" without quotes splits on the comma into 3 parts.
+                // Format 2 is the numeric operator: mcc is the first 3 digits (228), mnc the rest.
+                string[] ArrWords = atrecbuf.Replace("\"", "").Split(',');
+                if (ArrWords.Length > 2 && ArrWords[1] == "2" && ArrWords[2].Length > 4)
+                {
+                    gsm_settings.mcc = ArrWords[2].Substring(0, 3);
+                    gsm_settings.mnc = ArrWords[2].Substring(3);
+                }
+            }
+
             if (atrecbuf.Contains("+CMTI:"))
             {
                 retVal = AT_Responses.ATRSP_CMTI;
@@ -712,6 +725,20 @@ namespace AT_ModemDriver
                     }
                 }
             }
+            if (at_state == FSMStates.AT_WFR_CIMI)
+            {
+                if (AT_Length > 3)
+                {
+                    gsm_settings.imsi = atrecbuf;
+                }
+            }
+            if (at_state == FSMStates.AT_WFR_CGMR)
+            {
+                if (AT_Length > 3)
+                {
+                    gsm_settings.firmware = atrecbuf;
+                }
+            }
             return retVal;
         }
 
@@ -732,7 +759,7 @@ namespace AT_ModemDriver
             {
                 at_ReadString = "";
                 at_atrsp = AT_Responses.ATRSP_UNKNOWN;
-                // Every 5 s a registration poll and a signal poll are queued. AT_WFR_INITFINAL_OK
+                // Every 5 s operator, registration and signal polls are queued. AT_WFR_INITFINAL_OK
                 // pulls this timer to 2 s after init so the first poll comes soon.
                 if ((at2_timer == DateTime.MinValue) || (at2_timer < DateTime.Now))
                 {
@@ -741,6 +768,7 @@ namespace AT_ModemDriver
                     {
                         at2_timer = DateTime.Now.AddMilliseconds(5000);
                     }
+                    atcmd_pollrequest(PollingMask.GSM_GET_COPS);
                     atcmd_pollrequest(PollingMask.GSM_GET_CREG);
                     atcmd_pollrequest(PollingMask.GSM_GET_CSQ);
                 }

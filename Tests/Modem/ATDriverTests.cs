@@ -31,6 +31,11 @@ namespace WelvoVia.Tests.Modem
                     Assert.IsTrue(StandIn.Until(() => driver.GetSignalPower() == -76, 15000), "signal power " + driver.GetSignalPower());
                     Assert.AreEqual("356938035643809", driver.GetAllGSMSettings().imei);
                     Assert.AreEqual("Telit GE864-QUAD", driver.GetAllGSMSettings().modemtyp);
+                    Assert.AreEqual("228012345678901", driver.GetAllGSMSettings().imsi);
+                    Assert.AreEqual("07.02.504", driver.GetAllGSMSettings().firmware);
+                    Assert.IsTrue(StandIn.Until(() => (driver.GetStatus() & GSM_Status.GSM_NETWORK_KNOWN) != 0, 15000), "network not known");
+                    Assert.AreEqual("228", driver.GetAllGSMSettings().mcc);
+                    Assert.AreEqual("01", driver.GetAllGSMSettings().mnc);
 
                     // No number and no SMS read yet to reply to: refused, and the state machine goes on.
                     Assert.AreEqual(ATDriverError.Ok, driver.SendSMS("", "nobody"));

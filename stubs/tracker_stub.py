@@ -3,7 +3,8 @@
 
 It speaks what 007_SerialDeviceDetection, 004's SerialDeviceSetup and 002's VelmefenSerialProtocol
 and PicoTrac2StatusProtocol read: a "D:MAIN" trace line every few tenths of a second; on
-TRACE=getcfg the model line, CIMEI=<imei> and status lines (GSM Firmware, RTC, Vbatt, pos fix);
+TRACE=getcfg the model line, CIMEI=<imei> and status lines (GSM Firmware, RTC, Vbatt, pos fix),
+then the Vbatt line again every second while tracing;
 CONFIG=, IPCONFIG= and AREA=<n> read requests answered as RESPONSE:... lines from the values it holds; writes (CONFIG=<csv>, positional, an empty field leaves a value unchanged)
 stored and echoed as RESPONSE:... with the values it then holds.
 
@@ -21,12 +22,13 @@ import tty
 
 # Positional from the set's first CID: CONFIG from phoneWelvoVia (0x01000001) to
 # eventMinSpeedDirChg (0x0100001D), IPCONFIG from comServerAdress to comIPMode, AREA from
-# AreaIdentifier (flags, centre longitude, centre latitude, half sides B and A).
-CONFIG = ("+41791234567,,+41797654321,+41790000000,60,500,255,1,65535,0,0,0,0,0,0,0,0,1,3600,,"
-          "300,1000,3,120,,,,30,10")
+# AreaIdentifier (flags, centre longitude, centre latitude in microdegrees, half sides B and A).
+# eventLogCtrlMask is 12 characters, sysOpmode 8 (power mode as a hex digit first, acknowledge last).
+CONFIG = ("+41791234567,,+41797654321,+41790000000,60,500,220000000000,10000001,65535,0,0,0,0,0,0,0,0,"
+          "1,3600,,300,1000,3,120,,,,30,10")
 IPCONFIG = "localhost,2304,gprs.swisscom.ch,,,60,30,600,,,,,1"
 MODEL = "SW-V: pit2 1.00 180809"
-AREA = {1: "1,5,8.541694,47.376887,500,500"}
+AREA = {1: "1,5,8541694,47376887,500,500"}
 
 
 class Tracker:
@@ -37,6 +39,7 @@ class Tracker:
         self.areas = {n: v.split(",") for n, v in AREA.items()}
         self.start = time.time()
         self.next_main = self.start
+        self.next_battery = None
         self.buf = b""
 
     def line(self, text):
@@ -64,6 +67,7 @@ class Tracker:
             self.line(time.strftime("RTC: %Y%m%d%H%M(local time = GMT+0)", time.gmtime()))
             self.line("Vbatt=%d" % (4100 - int(time.time() - self.start) // 60))
             self.line("pos fix 1 47376887 8541694")
+            self.next_battery = time.time() + 1.0
         elif key in self.sets:
             self.store(self.sets[key], value)
             self.line("RESPONSE:%s=%s" % (key, ",".join(self.sets[key])))
@@ -88,6 +92,9 @@ class Tracker:
         if now >= self.next_main:
             self.next_main = now + 0.3
             self.line("D:MAIN %010d app state RUN" % int((now - self.start) * 1000))
+        if self.next_battery is not None and now >= self.next_battery:
+            self.next_battery = now + 1.0
+            self.line("Vbatt=%d" % (4100 - int(now - self.start) // 60))
 
 
 def main():

@@ -220,7 +220,11 @@ namespace ConfigToolGUI
         {
             this.ConfirmSentConfig(delegate
                 {
-                    var configList = new Dictionary<ConfigID, string>();
+                    var configList = new Dictionary<ConfigID, string>
+                            {
+                                { ConfigID.OneWireConfAutoScanMode, this._localCopyOneWireTempFromDevice.AutoscanMode }, 
+                                { ConfigID.OneWireConfAutoScanTmr, this._localCopyOneWireTempFromDevice.AutoscanTimeout }
+                            };
                     this.RegisterConfig(configList);
                 });
         }
@@ -294,7 +298,7 @@ namespace ConfigToolGUI
         private void button3_Click(object sender, RoutedEventArgs e)
         {
             var path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-            Process.Start(path + "\\QuickStartGuide_ConfigTool.pdf");
+            Process.Start(new ProcessStartInfo(path + "\\QuickStartGuide_ConfigTool.pdf") { UseShellExecute = true });
         }
 
         /// <summary>

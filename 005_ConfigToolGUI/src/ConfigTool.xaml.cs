@@ -751,6 +751,10 @@ namespace ConfigToolGUI
             string deletedProfileTitle = _selectedCommonXpert.profileName;
             if (ConfirmDelete(deletedProfileTitle) == MessageBoxResult.Yes)
             {
+                if (!string.IsNullOrEmpty(_selectedCommonXpert.FileName))
+                {
+                    _deletedProfiles.Add(_selectedCommonXpert.FileName);
+                }
                 _allXpertSettings.Remove(_selectedCommonXpert);
                 listBoxXpertTabXpertSettings.Items.Refresh();
             }

@@ -167,9 +167,10 @@ namespace ConfigToolGUI
                 {
                     var areaConfigRecognized = false;
 
+                    // The common copy is made anew first, so the IP copy's TCP timeout lands in it.
+                    CreateLocalCopyCommonConfigFromDevice();
                     CreateLocalCopyIpConfigFromDevice();
                     CreateLocalCopyApnConfigFromDevice();
-                    CreateLocalCopyCommonConfigFromDevice();
 
                     bool ipProfileRecognizedOnGui = IsIpProfileKnown();
                     bool apnProfileRecognizedOnGui = IsApnProfileKnown();
@@ -205,7 +206,7 @@ namespace ConfigToolGUI
                     if (areaConfigRecognized)
                     {
                         messageBoxInfoBuilder.Append("Area profile: " + profileOfDetectedAreas + "\r\n");
-                        SynchronizeWithGui(() => setFitProfileOnGeneralTab(comboBoxGeneralTabAreaProfile, profileOfDetectedAreas.profileName));
+                        SynchronizeWithGui(() => setFitProfileOnGeneralTab(comboBoxGeneralTabAreaProfile, _allAreas.allProfiles.Find(p => p.profileName == profileOfDetectedAreas.profileName)));
                     }
 
                     // The summary is shown only when all four profiles match. Otherwise the user
@@ -521,7 +522,7 @@ namespace ConfigToolGUI
                                {
                                    comboBoxGeneralTabAreaProfile.Items.Refresh();
                                    listBoxGeofencingTabAreaProfiles.Items.Refresh();
-                                   comboBoxGeneralTabAreaProfile.SelectedItem = _localCopyAreaConfigFromDevice;
+                                   comboBoxGeneralTabAreaProfile.SelectedItem = singleAreaProfile;
                                });
         }
 

@@ -188,6 +188,7 @@ namespace ConfigToolGUI
             comboBoxGeneralTabXpertSettings.SelectedIndex = 0;
             listBoxRS232XpertSettings.ItemsSource = _allRS232XpertSettings;
             listBoxCanTabCanProfiles.ItemsSource = _allCanDescriptions;
+            dataGridCanTabParamList.DataContext = _CanParameterList;
             propertyGridRS232XpertConfig.SelectedObject = _RS232CidS;
             tabItemOneWire.DataContext = OneWireTabVM;
 
@@ -329,6 +330,8 @@ namespace ConfigToolGUI
             _areaConfigDownloaded = false;
             _queringFollowingArea = 1;
             _localCopyAreaConfigFromDevice = new List<AreaDescription>();
+            _localCopyApnConfigFromDevice = new APNDescription();
+            _localCopyIpcOnfigFromDevice = new IPDescription();
             _downloadingAreasFromDeviceInitialized = true;
             AddLogThreadSafe("Reading configuration from device", LoggingOptionsFlags.UseTime | LoggingOptionsFlags.PutEnterOnTheEnd);
             RegisterConfig(new Dictionary<ConfigID, string> { { ConfigID.cmdCONFIGReq, "" } });

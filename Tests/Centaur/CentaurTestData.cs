@@ -13,26 +13,15 @@ namespace WelvoVia.Tests.Centaur
     /// </summary>
     internal static class CentaurTestData
     {
-        /// <summary>Event payload: 23 fields, lon 8.55, lat 47.4.</summary>
-        public static string EventPayload(string eventTime, int speed = 50)
-        {
-            return "3," + eventTime + ",0," + eventTime + ",008550000,47400000,3," + speed + ",90,7,10,12,400,1000,22801,0001,0000,0,0,0,0,0,5.0";
-        }
-
-        /// <summary>An event frame as VelmefenProtocol parses it, with the device ID set as the
-        /// communication manager sets it.</summary>
+        /// <summary>An event frame (23 fields, lon 8.55, lat 47.4) as VelmefenProtocol parses it,
+        /// with the device ID set as the communication manager sets it.</summary>
         public static DeviceMsgContainer ParsedEvent(uint deviceID, int speed)
         {
-            var msg = new DeviceMessage(TcpFrame("01", EventPayload("010120120000", speed)), TransportMedium.TCP, 3);
+            string payload = "3,010120120000,0,010120120000,008550000,47400000,3," + speed + ",90,7,10,12,400,1000,22801,0001,0000,0,0,0,0,0,5.0";
+            var msg = new DeviceMessage(VelmefenProtocolTests.TcpFrame("0130" + VelmefenProtocolTests.Imei + payload), TransportMedium.TCP, 3);
             DeviceMsgContainer container = new TrackingDevices.Velmefen.VelmefenProtocol().ParseMessage(msg);
             container.ClientID = deviceID;
             return container;
-        }
-
-        /// <summary>TCP event frame: msgID + code + IMEI + payload.</summary>
-        public static byte[] TcpFrame(string msgID, string payload)
-        {
-            return VelmefenProtocolTests.TcpFrame(msgID + "30" + VelmefenProtocolTests.Imei + payload);
         }
 
         public static DeviceMessage Serial(string line)

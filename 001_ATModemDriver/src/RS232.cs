@@ -32,6 +32,7 @@ namespace AT_ModemDriver
         /// resumes on the next read call.
         /// </summary>
         private static int atrx_index;
+        private static byte[] atrx_buf = new byte[512];
         private SerialPort rs232;
 
         internal RS232(string portName)
@@ -186,9 +187,8 @@ namespace AT_ModemDriver
             catch (UnauthorizedAccessException caughtException)
             {
                 Open();
-                OnRS232RxTxErrorDetected(new RS232RxTxErrorEventArgs(caughtException, true));
-
-                return RS232Error.Ok;
+                OnRS232RxTxErrorDetected(new RS232RxTxErrorEventArgs(caughtException, false));
+                ret = RS232Error.WriteError;
             }
             catch (Exception caughtException)
             {
@@ -325,12 +325,11 @@ namespace AT_ModemDriver
         /// </returns>
         internal RS232Error uart_read(ref string buf_read)
         {
-            var arr = new byte[512];
-            int k = uart_read(ref arr);
+            int k = uart_read(ref atrx_buf);
 
             if (k > 0)
             {
-                var str = ByteArray2String(arr);
+                var str = ByteArray2String(atrx_buf);
                 buf_read = str;
                 return RS232Error.Ok;
             }

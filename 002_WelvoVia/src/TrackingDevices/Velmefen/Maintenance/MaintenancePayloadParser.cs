@@ -61,6 +61,7 @@ namespace TrackingDevices.Velmefen.Maintenance
         {
           // Only DeviceProtocolException is caught; any other exception from a block parser ends
           // parsing of the whole message.
+          int blockStart = index;
           try
           {
             // Parse the block at hand
@@ -72,14 +73,14 @@ namespace TrackingDevices.Velmefen.Maintenance
             // Something happened while processing this block, we skip the block
             string err = string.Format("Error during processing MaintenanceBlock {0}, try skipping block:\n{1}",
               id.ToString(), e.ToString());
-            // After a failure the index moves 64 bytes on from wherever the parser left it, which
-            // is not the block start if the parser had already advanced it.
+            // After a failure the index moves 64 bytes on from the start of the failed block,
+            // regardless of where the parser left it.
             Trace.TraceWarning(err);
 
             /* Set the position to the next block to be parsed
              * as parser implementations might not set the index
              * for later use by this code. */
-            index = index + BlockPayload.SpecifiedBlockLength;
+            index = blockStart + BlockPayload.SpecifiedBlockLength;
           }
 
         }

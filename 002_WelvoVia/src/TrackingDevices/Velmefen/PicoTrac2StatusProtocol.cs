@@ -45,7 +45,7 @@ namespace TrackingDevices.Velmefen
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "IMSI", Type = StatusType.IMSI, Filter = "IMSI=<\\d*>" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "GSM Firmware", Type = StatusType.GSMFirmware, Filter = "GSM Firmware=<[^<]+?>" });
             // GMPS Message matched for: GPSVersion:00A7.00.0005.00
-            _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = ":", Match = "GPSVersion", Type = StatusType.GPSVersion, Filter = "GPSVersion:\\d*" });
+            _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = ":", Match = "GPSVersion", Type = StatusType.GPSVersion, Filter = "GPSVersion:[0-9A-Za-z.]*" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "MC", Type = StatusType.Mileage, Filter = "MC=\\d*" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = ":", Match = "csq", Type = StatusType.GSMSignalStrength, Filter = "csq: \\d*" });
             _recognizers.Add(new PT2StatusInformationRecognizer { Spliter = "=", Match = "TS", Type = StatusType.timerTS, Filter = "TS=\\d*" });

@@ -400,10 +400,9 @@ namespace TrackingDevices.Velmefen
 
             // Remove end of line and split
             string readables = devmsg.GetMessage();
-            // Splitting on '\r' alone leaves any '\n' at the start of the next line; TrimEnd
-            // removes only trailing CR/LF, so a "\r\n" ending leaves a leading '\n' on the
-            // following line. A trailing '\r' also produces one empty message at the end.
-            string[] lines = readables.Split(new[] { serialNewLine[0] });
+            // Lines are split on '\r' and '\n', so both CR and CR+LF endings are accepted;
+            // empty lines are skipped.
+            string[] lines = readables.Split(new[] { serialNewLine[0], '\n' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string line in lines)
             {
                 DeviceMessage newmsg = new DeviceMessage();

@@ -119,9 +119,9 @@ namespace WelvoVia.Centaur.Common
             {
                 int end = index;
 
-                // An index past the end is capped at length + 1.
+                // An index past the end is capped at the length.
                 if (end > msg.MessageBytes.Length) 
-                    end = msg.MessageBytes.Length + 1;
+                    end = msg.MessageBytes.Length;
 
                 // Chunk length from the previous end to this start. Example: 10 bytes with starts
                 // {4}: first chunk 4 bytes (0..3), then the final chunk 6 bytes (4..9).

@@ -392,7 +392,10 @@ namespace WelvoVia.Centaur.CommunicationManagement
             state.InboxProcessed();
 
             if (state.IsTransparent())            
+            {
                 OnTransparentlyConnected(deviceID, e.Message.RawMessage.Medium);
+                RunTransparentCallbacks(deviceID, e.Message.RawMessage.Medium);
+            }
         }
 
         private bool IsTransparentResponseRequested(uint deviceID)

@@ -91,10 +91,10 @@ namespace WelvoVia.Centaur.DeviceConfig
         }
 
         /// <summary>
-        /// Does not chain to the parameterless constructor, so the elapsed handler is never
-        /// attached and items built here never time out even after Sent.
+        /// Chains to the parameterless constructor, so the elapsed handler is
+        /// attached and items built here time out after Sent like the others.
         /// </summary>
-        public ConfigurationItem(Std3xCommandsId configID, string configValue, ConfigStatus initState)
+        public ConfigurationItem(Std3xCommandsId configID, string configValue, ConfigStatus initState):this()
         {
             this.Std3XCid = configID;
             this.ConfigValue = configValue;
@@ -115,6 +115,7 @@ namespace WelvoVia.Centaur.DeviceConfig
         public ConfigurationItem DeepCopy()
         {
             ConfigurationItem copy = new ConfigurationItem(CID, ConfigValue, _state, _lastStateChange);
+            copy.Std3XCid = Std3XCid;
             return copy;
         }
 

@@ -120,7 +120,7 @@ namespace WelvoVia.Centaur.DeviceConfig
             }
             // Removed from the job only after the loop, so the collection is not changed while it
             // is being iterated.
-            if (waitForSMSDelivery)
+            if (!waitForSMSDelivery)
             {
                 job.AllowedBearers.Remove(TransportMedium.SMS);
             }

@@ -90,9 +90,9 @@ namespace WelvoVia.Centaur.DeviceConfig
             get
             {
                 // Returns the same dictionary instance passed to the four-argument constructor, so
-                // changes made through Data reach the caller's dictionary. It is null when any
-                // other constructor was used.
-                return this.InvalidConfigPairs;
+                // changes made through Data reach the caller's dictionary. When any other
+                // constructor was used, the base exception data dictionary is returned.
+                return (System.Collections.IDictionary)this.InvalidConfigPairs ?? base.Data;
             }
         }
         #endregion methods

@@ -630,7 +630,7 @@ namespace WelvoVia.Centaur.DeviceManagement
             string ext = Path.GetExtension(devicesFile);
             string path = Path.GetDirectoryName(devicesFile);
             string file = Path.GetFileNameWithoutExtension(devicesFile) + "Info";
-            string file2 = Path.ChangeExtension(file, ext);
+            string file2 = file + ext;
             string dataFileName = Path.Combine(path, file2);
             return dataFileName;
         }

@@ -69,10 +69,9 @@ namespace WelvoVia.Centaur.DeviceObserver
         {
             IDictionary<ConfigID, string> qq = VelmefenConfig.CommandCIDs.ToDictionary(u => u, u => "");
 
-            // Except compares whole key/value pairs, so a command CID is dropped only when its
-            // reported value equals the empty string used in qq; a command CID carrying any other
-            // value stays in the dictionary.
-            var diff = configs.Except(qq);
+            // Only the keys of qq are compared, so a command CID is dropped whatever value it
+            // carries.
+            var diff = configs.Where(u => !qq.ContainsKey(u.Key));
 
             // Rebuilding into a new dictionary is why configs is passed by ref: the caller's
             // variable is replaced, not the original instance changed.

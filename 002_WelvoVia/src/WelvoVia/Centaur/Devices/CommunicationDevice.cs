@@ -195,9 +195,11 @@ namespace WelvoVia.Centaur.Devices
         {
             List<string> deviceIdentifiers = new List<string>();
 
-            // Only MsgIdentifier is returned here; other identifiers come from the user data.
+            // MsgIdentifier and IMEI are returned; the user data's identifiers are added by the map.
             if (MsgIdentifier != null && MsgIdentifier != String.Empty && !deviceIdentifiers.Contains(MsgIdentifier))
                 deviceIdentifiers.Add(MsgIdentifier);
+            if (!String.IsNullOrEmpty(IMEI) && !deviceIdentifiers.Contains(IMEI))
+                deviceIdentifiers.Add(IMEI);
             
             return deviceIdentifiers.ToArray();
         }

@@ -97,7 +97,7 @@ namespace WelvoVia.Centaur.ModuleRequests
                 // in both. Assigning a new ErrorInfo changes what Data returns. The backing type
                 // is Dictionary<string, object>, so adding a non-string key through the
                 // non-generic IDictionary throws ArgumentException.
-                return ErrorInfo;
+                return ErrorInfo ?? (ErrorInfo = new Dictionary<string, object>());
             }
         }
 

@@ -211,9 +211,9 @@ namespace WelvoVia.Centaur.PositionDatabase.Maintenance
                 else if (val is Version)
                 {
                     Version version = (Version)val;
-                    // ToString(4) throws ArgumentException if the version has no build or revision
-                    // part, for example a Version created as 1.2.
-                    s.AppendFormat("'{0}', ", version.ToString(4));
+                    // ToString writes only the parts the version defines, for example 1.2 for a
+                    // Version created as 1.2.
+                    s.AppendFormat("'{0}', ", version.ToString());
                 }
                 else if (val.GetType().IsEnum)
                 {

@@ -107,7 +107,7 @@ namespace WelvoVia.Centaur.PositionDatabase
             // Times are converted to UTC before formatting, so a local time of 14:30:05 at UTC+2
             // is stored as 12:30:05; a DateTime of kind Unspecified is treated as local by the
             // conversion.
-            return time.ToUniversalTime().ToString(SQLDateFormat);
+            return time.ToUniversalTime().ToString(SQLDateFormat, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

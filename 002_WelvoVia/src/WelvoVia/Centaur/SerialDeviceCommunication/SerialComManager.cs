@@ -186,6 +186,7 @@ namespace WelvoVia.Centaur.SerialDeviceCommunication
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -138,7 +138,7 @@ namespace WelvoVia.Centaur.SerialDeviceCommunication
                 else
                 {
                     // Lines are forwarded only when ready and with a known identity; empty lines
-                    // and the line that completed initialisation are both dropped by these checks.
+                    // are dropped, and the line that completed initialisation is forwarded too.
                     if (!String.IsNullOrEmpty(recStr) && !String.IsNullOrEmpty(DeviceIMEI))
                     {
                         //serialSetup is ready so, we can handle receiving packages
@@ -208,7 +208,14 @@ namespace WelvoVia.Centaur.SerialDeviceCommunication
             {
                 //send a welcome message [CIMEI=<...};CBAT=<...> or something similar
                 string message = serialSetup.TransparentWelcomeMessage + serialSetup.NewLine;
-                Send(message);
+                try
+                {
+                    Send(message);
+                }
+                catch (DeviceHandlingException ex)
+                {
+                    System.Diagnostics.Trace.TraceWarning("Could not write welcome message to serial port: '" + ex.Message + "'.");
+                }
             }
             OnDeviceConnectionReady();
         }

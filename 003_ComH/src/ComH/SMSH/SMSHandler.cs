@@ -200,6 +200,7 @@ namespace ComH.SMSH
             // other's completion signal.
             ATDriverError error = ATDriverError.Ok;
 
+            SMSH_ARE.Reset();
             error = ATDIF.SendSMS(num, msg);
 
             if (error == ATDriverError.Ok)

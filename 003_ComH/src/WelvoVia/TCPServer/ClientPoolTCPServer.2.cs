@@ -35,7 +35,19 @@ namespace WelvoVia.TCPServer
             TcpListener listener = (TcpListener)ar.AsyncState;
 
             // End the operation.
-            TcpClient client = listener.EndAcceptTcpClient(ar);
+            TcpClient client;
+            try
+            {
+                client = listener.EndAcceptTcpClient(ar);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (SocketException)
+            {
+                return;
+            }
             // IDs come from an increasing counter. The cast to UInt32 wraps once the counter
             // overflows.
             UInt32 clientID = (UInt32)WorkerThreadCount++;
@@ -101,12 +113,12 @@ namespace WelvoVia.TCPServer
             server.Start();
             Trace.WriteLine("Listening for TCP clients on port: " + ((IPEndPoint)server.LocalEndpoint).Port + ".");
             
+            server.BeginAcceptTcpClient(new AsyncCallback(this.AcceptTcpClientCallback), server);
             do
             {
-                tcpClientConnected.Reset();
-                server.BeginAcceptTcpClient(new AsyncCallback(this.AcceptTcpClientCallback), server);
                 //when Listening for TCP connections connection accepted, event singleton released 
                 tcpClientConnected.WaitOne();
+                tcpClientConnected.Reset();
 
             } while (!ShutdownListener);
         }

@@ -178,9 +178,10 @@ namespace WelvoVia.TCPServer
             }
             catch (IOException ioExc)
             {
-                // Only a wrapped SystemException closes the connection. Other IOExceptions, such
-                // as a read timeout, leave it open for the next call.
-                if (ioExc.InnerException.GetType() == typeof(System.SystemException))
+                // Only a wrapped socket error other than a timeout closes the connection. Other
+                // IOExceptions, such as a read timeout, leave it open for the next call.
+                SocketException sockExc = ioExc.InnerException as SocketException;
+                if (sockExc != null && sockExc.SocketErrorCode != SocketError.TimedOut && sockExc.SocketErrorCode != SocketError.WouldBlock)
                 {
                     // Even the connection was closed abruptly handle this as a clean exit (the SystemException part)
                     System.Diagnostics.Debug.WriteLine("ID: " + clientID + " IOException.Innerexception was a SystemException --> Close()");

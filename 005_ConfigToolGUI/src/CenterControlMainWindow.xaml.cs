@@ -266,6 +266,7 @@ namespace ConfigToolGUI
             // The selected CAN profile is re-read from the list box here, so the preview always
             // follows the current selection; with nothing selected the loop below cannot run.
             this._selectedCanProfile = (SingleCanDescription)this.listBoxCanTabCanProfiles.SelectedItem;
+            if (this._selectedCanProfile != null)
             foreach (CanParameterList item in this._selectedCanProfile.CanParametersList)
             {
                 // configList and req are reused per parameter; each parameter yields its own
@@ -437,7 +438,8 @@ namespace ConfigToolGUI
             }
 
             // Valid values are 1 to 672 hours, i.e. up to 28 days of 24 hours.
-            int hours = Convert.ToInt32(tb.Text);
+            int hours;
+            int.TryParse(tb.Text, out hours);
             if (hours > 0 && hours < 673)
             {
                 return;
@@ -626,7 +628,8 @@ namespace ConfigToolGUI
                 return;
             }
 
-            var direction = Convert.ToInt32(tb.Text);
+            int direction;
+            int.TryParse(tb.Text, out direction);
             // Direction is accepted from 1 to 359 inclusive; anything else is reset to 1.
             if(direction >= 1 && direction <= 359)
             {
@@ -654,7 +657,8 @@ namespace ConfigToolGUI
                 return;
             }
 
-            var speed = Convert.ToInt32(tb.Text);
+            int speed;
+            int.TryParse(tb.Text, out speed);
             // Minimum speed is accepted from 6 to 250 inclusive; anything else is reset to the
             // lower bound, 6.
             if (speed >= 6 && speed <= 250)

@@ -418,11 +418,11 @@ namespace ConfigToolGUI
             if (dataGridGeofenceTabAreasDetails.SelectedItems.Count == 1)
             {
                 var area = (AreaDescription)selectedAreas[0];
-                // The dialog edits the original area object. The copy is taken before the dialog
-                // opens.
+                // The dialog edits a copy of the area. The copy replaces the original only when
+                // confirmed.
                 AreaDescription aDe = area.GetCopy();
 
-                var nad = new NewAreaDetails(area, "Edit Area Details")
+                var nad = new NewAreaDetails(aDe, "Edit Area Details")
                 {
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     Topmost = true
@@ -431,7 +431,10 @@ namespace ConfigToolGUI
                 if (!_selectedArea.isPredefined)
                 {
                     if (nad.Proceed)
-                        area = aDe;
+                    {
+                        _markerAreaRelation.Remove(area);
+                        _selectedArea.areas[_selectedArea.areas.IndexOf(area)] = aDe;
+                    }
                 }
                 else
                 {
@@ -748,6 +751,8 @@ namespace ConfigToolGUI
         private void ButtonXpertTabDeleteClick(object sender, RoutedEventArgs e)
         {
             _selectedCommonXpert = (SingleXpertProfile)listBoxXpertTabXpertSettings.SelectedItem;
+            if (_selectedCommonXpert == null)
+                return;
             string deletedProfileTitle = _selectedCommonXpert.profileName;
             if (ConfirmDelete(deletedProfileTitle) == MessageBoxResult.Yes)
             {
@@ -792,12 +797,14 @@ namespace ConfigToolGUI
 
         private void ButtonCanTabSendClick(object sender, RoutedEventArgs e)
         {
+            _selectedCanProfile = (SingleCanDescription)listBoxCanTabCanProfiles.SelectedItem;
+            if (_selectedCanProfile == null)
+                return;
             dataGridCanTabParamList.IsEnabled = false;
             progressBarCANParamOperations.IsEnabled = true;
             progressBarCANParamOperations.Value = progressBarCANParamOperations.Value + 1;
             buttonCanTABRead.IsEnabled = false;
             buttonCanTabSend.IsEnabled = false;
-            _selectedCanProfile = (SingleCanDescription)listBoxCanTabCanProfiles.SelectedItem;
             var fenceConfig = new Dictionary<ConfigID, string>
             {
                 { ConfigID.cmdGeneralConfCANAEDUserID, _selectedCanProfile.AedUserId },

@@ -252,6 +252,8 @@ namespace ConfigToolGUI
         {
             var profilesSettings = WelvoViaMainWindow.GetIpDescriptions();
 
+            ContainerConfigurationBase lastServerContainer = null;
+
             foreach (var ipDescription in profilesSettings)
             {
                 var container = ContainerConfigurationFactory.CreateConfigurationContainer(ContainerConfigurationTypes.ServerConfiguration);
@@ -268,10 +270,14 @@ namespace ConfigToolGUI
                 container.IsUsed = false;
 
                 configuration.Add(container);
+                lastServerContainer = container;
             }
 
-            // Last() throws if there are no server profiles, so at least one must exist.
-            configuration.Last().IsActive = true;
+            // When there are no server profiles, no container is marked active.
+            if (lastServerContainer != null)
+            {
+                lastServerContainer.IsActive = true;
+            }
         }
 
         /// <summary>

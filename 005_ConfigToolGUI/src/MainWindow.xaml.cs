@@ -453,11 +453,10 @@ namespace ConfigToolGUI
                     {
                         _deletedProfiles.Add(currentProfile.FileName);
                     }
-                    // The current selection moves to the first profile before removal so the view
-                    // model never points at a removed item. If the deleted profile is itself
-                    // first, it stays selected after removal.
-                    NetworkTabVM.CurrentProfile = NetworkTabVM.ApnProfiles.First();
+                    // After removal the current selection moves to the first remaining profile so
+                    // the view model never points at a removed item.
                     NetworkTabVM.ApnProfiles.Remove(currentProfile);
+                    NetworkTabVM.CurrentProfile = NetworkTabVM.ApnProfiles.FirstOrDefault();
                 }
             }
             else
@@ -479,13 +478,13 @@ namespace ConfigToolGUI
             {
                 if (ConfirmDelete(currentProfile.profileName) == MessageBoxResult.Yes)
                 {
-                    // Same order as the network tab: change the selection first, then remove.
-                    ServerTabVM.CurrentProfile = ServerTabVM.IpProfiles.First();
+                    // Same order as the network tab: remove first, then change the selection.
                     if (!string.IsNullOrEmpty(currentProfile.FileName))
                     {
                         _deletedProfiles.Add(currentProfile.FileName);
                     }
                     ServerTabVM.IpProfiles.Remove(currentProfile);
+                    ServerTabVM.CurrentProfile = ServerTabVM.IpProfiles.FirstOrDefault();
                 }
             }
             else

@@ -73,9 +73,13 @@ namespace ConfigToolGUI
                 return;
             }
 
-            // SelectedItem may be null or not a profile, which would leave ActiveProfile null for
-            // the next line and later handlers.
-            ActiveProfile = obj.SelectedItem as ContainerConfigurationBase;
+            // SelectedItem may be null or not a profile; then the previous profile stays active
+            // and is selected again.
+            var selected = obj.SelectedItem as ContainerConfigurationBase;
+            if (selected != null)
+            {
+                ActiveProfile = selected;
+            }
             ActiveProfile.IsActive = true;
 
             UpdateGUI();

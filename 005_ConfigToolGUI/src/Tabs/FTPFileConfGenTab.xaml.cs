@@ -274,6 +274,8 @@ namespace ConfigToolGUI.Tabs
                         // Flushes the remainder after each dictionary; this may be called with an
                         // empty dictionary when no company name ids are left.
                         messages.AddRange(communication.GetDeviceMessages(confIDstringDictionarySingular, TransportMedium.UDP));
+                        confIDstringDictionarySingular.Clear();
+                        iterator = 0;
                     }
                 }
             }

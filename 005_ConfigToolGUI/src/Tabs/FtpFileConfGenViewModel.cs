@@ -121,7 +121,7 @@ namespace ConfigToolGUI.Tabs
 
         public string CurrentDataTimeFormated
         {
-            get { return CurrentDataTime.ToString("yyyyMMdd_hhmm"); }
+            get { return CurrentDataTime.ToString("yyyyMMdd_HHmm"); }
         }
 
         public string OptionalName

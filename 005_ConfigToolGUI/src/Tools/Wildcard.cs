@@ -25,8 +25,8 @@ namespace ConfigToolGUI.Tools
         }
 
         /// <summary>
-        /// Each hex byte pair is read as a decimal number minus 30, so "31" becomes "1". Pairs
-        /// using A to F are not decimal, so Convert.ToInt16 throws. "?" consumes two pattern
+        /// Each hex byte pair is read as the character with that code, so "31" becomes "1". Pairs
+        /// using A to F are read as hex too, and the character is escaped. "?" consumes two pattern
         /// characters and matches any single character.
         /// </summary>
         private static string HexWildcardToRegex(string pattern)
@@ -51,7 +51,7 @@ namespace ConfigToolGUI.Tools
                     default:
                         temp.Append(pattern[i++]);
                         temp.Append(pattern[i]);
-                        result.Append(Convert.ToInt16(temp.ToString()) - 30);
+                        result.Append(Regex.Escape(((char)Convert.ToByte(temp.ToString(), 16)).ToString()));
                         break;
                 }
             }

@@ -354,6 +354,8 @@ namespace ConfigToolGUI
         private void LoadCanDescriptionToGui()
         {
             _selectedCanProfile = (SingleCanDescription) listBoxCanTabCanProfiles.SelectedItem;
+            if (_selectedCanProfile == null)
+                return;
             //Load profile settings
             SynchronizeWithGui(() =>
                                     ShowGeneralCANSettiongOnGUI(_selectedCanProfile));

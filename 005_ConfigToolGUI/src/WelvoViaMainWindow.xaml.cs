@@ -511,11 +511,11 @@ namespace ConfigToolGUI
 
         private void CreateNewAreaProfil()
         {
-            // The new profile holds the list of device areas itself, not a copy.
+            // The new profile holds its own copy of the device areas.
             var singleAreaProfile = new SingleAreaProfile
                                         {
                                             profileName = "NewAreaConf_" + _localImei,
-                                            areas = _localCopyAreaConfigFromDevice
+                                            areas = _localCopyAreaConfigFromDevice.ToList()
                                         };
             _allAreas.allProfiles.Add(singleAreaProfile);
             SynchronizeWithGui(() =>

@@ -392,14 +392,15 @@ namespace SerialDeviceDetection
                     //write stream to file if tracefile is active
                     foreach (string currentLine in strs)
                     {
-                        // TracingActive is read again on each access, so the writer can change
-                        // between the check and the write.
-                        if (TracingActive != null)   // dynamic activating of tracing
+                        // TracingActive is read once per line, so the check and the write use the
+                        // same writer.
+                        TextWriter currentTraceWriter = TracingActive;
+                        if (currentTraceWriter != null)   // dynamic activating of tracing
                             try
                             {
                                 if (currentLine != "")
                                 {
-                                    TracingActive.WriteLine(currentLine);
+                                    currentTraceWriter.WriteLine(currentLine);
                                 }
                             }
                             catch (ObjectDisposedException)

@@ -249,12 +249,12 @@ namespace SerialDeviceDetection
             // twice.
             if (!this.Running)
             {
-                // The search starts before the handlers are attached, so a port found in the gap
-                // raises no event here.
-                ComPortDetector.startSearch();
-
+                // The handlers are attached before the search starts, so a port found right away
+                // still raises its event here.
                 ComPortDetector.ComPortFound += ComPortDetector_ComPortFound;
                 ComPortDetector.ComPortRemoved += ComPortDetector_ComPortRemoved;
+
+                ComPortDetector.startSearch();
             }
 
         }
@@ -333,6 +333,10 @@ namespace SerialDeviceDetection
                 // devicesconnected is not changed.
                 if (foundComPorts.Count > 0)
                 {
+                    // A running handler keeps its device; a second device found meanwhile is
+                    // not handled.
+                    if (DeviceHandler != null)
+                        return;
                     devicesconnected++;
                     // The handler gets the live detectorList reference and a fixed value of 100
                     // that is not explained here. The buffer size comes from the constructor.
@@ -413,7 +417,7 @@ namespace SerialDeviceDetection
                     // Resets the detector after teardown, so the same port can be reported as
                     // found again.
                     ComPortDetector.Reset();
-                    if (!onError)
+                    if (!onError && foundComPorts.Count > 0)
                         OnDeviceDisconnected(new DeviceChangeEventArgs(foundComPorts[0].sp.PortName));
 
                 }

@@ -715,7 +715,7 @@ namespace WelvoVia.Centaur.PositionDatabase
             // Times are stored in UTC with a fixed format, so text comparisons and sorting on time
             // columns work consistently; for example, a local time is written as "yyyy-MM-dd
             // HH:mm:ss" in UTC.
-            return time.ToUniversalTime().ToString(TelicPositionDatabase.SQLDateFormat);
+            return time.ToUniversalTime().ToString(TelicPositionDatabase.SQLDateFormat, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -72,6 +72,15 @@ namespace ConfigToolGUI.Tools
             Assert.IsTrue(isAllPassed);
         }
 
+        [Test]
+        public void LetterPairsMatchTheirCharacters()
+        {
+            // "41" and "42" are the codes of "A" and "B".
+            var wildcard = new Wildcard("4142*");
+
+            Assert.IsTrue(IsAllPassed(wildcard, new List<string>() { "AB", "AB12" }));
+        }
+
         private static bool IsAllPassed(Wildcard wildcard, IEnumerable<string> matches)
         {
             bool isAllPassed = true;

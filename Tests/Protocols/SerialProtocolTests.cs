@@ -32,6 +32,17 @@ namespace WelvoVia.Tests.Protocols
         }
 
         [Test, Timeout(10000)]
+        public void CrLfEndedConfigLinesAreEachParsed()
+        {
+            List<DeviceMsgContainer> parsed = ProcessSerial(
+                "RESPONSE:CONFIG=+4917012345,,+4917099999,,60,100\r\n" +
+                "IPCONFIG=example.org,5000,internet\r\n");
+
+            CollectionAssert.AreEqual(new[] { typeof(BasicConfig), typeof(IPConfig) },
+                parsed.Select(c => ((VelmefenMessage)c.ParsedMessage).Payload.GetType()));
+        }
+
+        [Test, Timeout(10000)]
         public void ConfigLinesAreParsedWithAndWithoutResponsePrefix()
         {
             List<DeviceMsgContainer> parsed = ProcessSerial(

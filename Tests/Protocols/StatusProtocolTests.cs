@@ -15,6 +15,7 @@ namespace WelvoVia.Tests.Protocols
                 "RTC: 201212101625(local time = GMT+2)\r" +
                 "Vbatt=4012\r" +
                 "IMEI=<356000000000001>\r" +
+                "GPSVersion:00A7.00.0005.00\r" +
                 "CIMEI=<356000000000002>\r" +
                 "IMSI=<262011234567890>\r" +
                 "csq: 17\r" +
@@ -23,13 +24,13 @@ namespace WelvoVia.Tests.Protocols
 
             CollectionAssert.AreEqual(new[]
             {
-                StatusType.SoftwareVersion, StatusType.RealTimeClock, StatusType.BatteryVoltage, StatusType.IMEI,
+                StatusType.SoftwareVersion, StatusType.RealTimeClock, StatusType.BatteryVoltage, StatusType.IMEI, StatusType.GPSVersion,
                 StatusType.CustomerIMEI, StatusType.IMSI, StatusType.GSMSignalStrength,
                 StatusType.GPSfix, StatusType.Latitude, StatusType.Longitude
             }, statuses.Select(s => s.statusType));
             CollectionAssert.AreEqual(new[]
             {
-                "pit2 1.00 180809", "201212101625(local time = GMT+2)", "4012", "356000000000001",
+                "pit2 1.00 180809", "201212101625(local time = GMT+2)", "4012", "356000000000001", "00A7.00.0005.00",
                 "356000000000002", "262011234567890", "17", "1", "48123456", "8123456"
             }, statuses.Select(s => s.Payload));
         }

@@ -374,15 +374,15 @@ namespace ConfigToolGUI
                 var areaID = getFirstFreeID(_selectedArea);
                 // The half side lengths are the half spans turned back into metres. Longitude uses
                 // the centre latitude, the same way as when the areas are drawn.
-                var tempVariabelHelper = new AreaDescription(
+                var newArea = new AreaDescription(
                     _selectedArea.profileName + " " + areaID, areaID, Convert.ToString(tempCenterLng), Convert.ToString(tempCenterLat),
                     picotrackTools.latuDegToMeters(tempDistLat/2),picotrackTools.lnguDegtoMeters(tempDistLng/2,tempCenterLat));
 
                 // If this exact area is already mapped, no dialog is shown and the drawn marker
                 // stays on the map.
-                if (!_markerAreaRelation.ContainsKey(tempVariabelHelper))
+                if (!_markerAreaRelation.ContainsKey(newArea))
                 {
-                    var newAreaDetails = new NewAreaDetails(tempVariabelHelper, "New Area Details")
+                    var newAreaDetails = new NewAreaDetails(newArea, "New Area Details")
                     {
                         WindowStartupLocation = WindowStartupLocation.CenterScreen,
                         Topmost = true
@@ -391,9 +391,9 @@ namespace ConfigToolGUI
 
                     if (newAreaDetails.Proceed)
                     {
-                        tempVariabelHelper = newAreaDetails.AreaDetails;
-                        _markerAreaRelation.Add(tempVariabelHelper, newMarker);
-                        _selectedArea.areas.Add(tempVariabelHelper);
+                        newArea = newAreaDetails.AreaDetails;
+                        _markerAreaRelation.Add(newArea, newMarker);
+                        _selectedArea.areas.Add(newArea);
                         // Redrawing rebuilds every marker from the profile's areas, so the
                         // freehand marker is replaced by the rectangle derived from it.
                         ShowLoadedAreaProfilesOnMap();

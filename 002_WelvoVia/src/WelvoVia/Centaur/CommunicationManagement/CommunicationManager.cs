@@ -256,8 +256,8 @@ namespace WelvoVia.Centaur.CommunicationManagement
             int count = this.transparentCallbackList[deviceID].Count;
             for (int i = 0; i < count; i++)
             {
-                TransparentConnectionOpened foo = this.transparentCallbackList[deviceID].Dequeue();
-                foo.Invoke(deviceID, medium);
+                TransparentConnectionOpened callback = this.transparentCallbackList[deviceID].Dequeue();
+                callback.Invoke(deviceID, medium);
             }
 
             //remove deviceID-key, if no more delegates are registered                        

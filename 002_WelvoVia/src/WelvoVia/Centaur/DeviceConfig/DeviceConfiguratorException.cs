@@ -92,7 +92,7 @@ namespace WelvoVia.Centaur.DeviceConfig
                 // Returns the same dictionary instance passed to the four-argument constructor, so
                 // changes made through Data reach the caller's dictionary. When any other
                 // constructor was used, the base exception data dictionary is returned.
-                return (System.Collections.IDictionary)this.InvalidConfigPairs ?? base.Data;
+                return this.InvalidConfigPairs ?? base.Data;
             }
         }
         #endregion methods

@@ -630,8 +630,7 @@ namespace WelvoVia.Centaur.DeviceManagement
             string ext = Path.GetExtension(devicesFile);
             string path = Path.GetDirectoryName(devicesFile);
             string file = Path.GetFileNameWithoutExtension(devicesFile) + "Info";
-            string file2 = file + ext;
-            string dataFileName = Path.Combine(path, file2);
+            string dataFileName = Path.Combine(path, file + ext);
             return dataFileName;
         }
 

@@ -21,9 +21,6 @@ namespace WelvoVia.Centaur.Modules
 	/// * be a singleton class. This decision however can be changed later on or even
 	/// * today it should currently not be a problem to instantiate more than one
 	/// * instance of the centaur module. They simply must not share the database handle.
-	/// * 
-	/// * Related issues:
-	/// * #issue 46: Instantiate CommunicationGateway instead of using static Instance
 	/// *</remarks>
 	public interface IModuleBase
 	{

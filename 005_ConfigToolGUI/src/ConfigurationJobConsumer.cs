@@ -72,7 +72,7 @@ namespace ConfigToolGUI
 
                         var configRequest = new WelvoVia.Centaur.DeviceConfig.ConfigRequest
                         {
-                            DeviceID = 1
+                            DeviceID = WelvoVia.SingleDeviceManager.IDOfSingleDevice
                         };
 
                         configRequest.AllowedBearers.Add(WelvoVia.Centaur.Common.TransportMedium.Serial);

@@ -545,7 +545,7 @@ namespace ConfigToolGUI
             // Device ID 1 and UMTS are fixed here; only the config list differs between requests.
             var testConfig = new ConfigRequest
             {
-                DeviceID = 1
+                DeviceID = SingleDeviceManager.IDOfSingleDevice
             };
             testConfig.AllowedBearers.Add(TransportMedium.Serial);
             testConfig.ConfigList = list;
@@ -580,7 +580,7 @@ namespace ConfigToolGUI
             {
                 var xpertSettings = new ConfigRequest
                 {
-                    DeviceID = 1
+                    DeviceID = SingleDeviceManager.IDOfSingleDevice
                 };
                 xpertSettings.AllowedBearers.Add(TransportMedium.Serial);
 

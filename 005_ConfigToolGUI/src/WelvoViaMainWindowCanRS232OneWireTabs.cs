@@ -148,7 +148,7 @@ namespace ConfigToolGUI
         /// </summary>
         private void RegisterConfig(Dictionary<ConfigID, string> requests)
         {
-            var configRequest = new ConfigRequest {DeviceID = 1};
+            var configRequest = new ConfigRequest {DeviceID = WelvoVia.SingleDeviceManager.IDOfSingleDevice};
 
             configRequest.AllowedBearers.Add(TransportMedium.Serial);
             foreach (var cidPar in requests)

@@ -676,7 +676,7 @@ namespace ConfigToolGUI
         private void GetCiDsSupportedByProfile(SingleXpertProfile xpertPrfile)
         {
             _selectedCommonXpert = xpertPrfile;
-            bool isNotIncluded = false;
+            bool isIncluded = false;
             // The working set starts as a copy of every known CID. Iteration runs over a second
             // copy so that items can be removed from the working set inside the loop.
             _CurrentProcesedXpertCiDs = _AllKnownXpertCiDs.getCopy();
@@ -691,18 +691,17 @@ namespace ConfigToolGUI
                         // the property grid if getCopy shares CustomProperty instances between the
                         // two copies.
                         cid.Value = xPertDescription.value;
-                        isNotIncluded = true;
+                        isIncluded = true;
                         break;
                     }
 
                 }
                 // A CID with no matching key in the selected profile is dropped. Only CIDs the
                 // profile defines stay in the grid.
-                if (!isNotIncluded)
+                if (!isIncluded)
                     _CurrentProcesedXpertCiDs.Remove(cid);
-                // Reset for the next CID. Despite its name, the flag is true when the CID was
-                // found.
-                isNotIncluded = false;
+                // Reset for the next CID.
+                isIncluded = false;
             }
         }
 

@@ -132,25 +132,25 @@ namespace ConfigToolGUI.Tools
             var matches = new List<string>() { "1234" };
             var wildcard = new Wildcard("*3233");
 
-            bool isAllPassed = IsNonePassed(wildcard, matches);
-            Assert.IsFalse(isAllPassed);
+            bool isAnyPassed = IsAnyPassed(wildcard, matches);
+            Assert.IsFalse(isAnyPassed);
         }
 
         /// <summary>
-        /// Despite its name, returns true if any entry matches, so the tests assert false.
+        /// Returns true if any entry matches, so the tests assert false.
         /// </summary>
-        private static bool IsNonePassed(Wildcard wildcard, List<string> matches)
+        private static bool IsAnyPassed(Wildcard wildcard, List<string> matches)
         {
-            bool isAllPassed = false;
+            bool isAnyPassed = false;
             foreach (var match in matches)
             {
                 if (wildcard.IsMatch(match))
                 {
-                    isAllPassed = true;
+                    isAnyPassed = true;
                     break;
                 }
             }
-            return isAllPassed;
+            return isAnyPassed;
         }
 
         [Test]
@@ -160,8 +160,8 @@ namespace ConfigToolGUI.Tools
                               { "13", "124", "1234" };
             var wildcard = new Wildcard("3132*33");
 
-            bool isAllPassed = IsNonePassed(wildcard, matches);
-            Assert.IsFalse(isAllPassed);
+            bool isAnyPassed = IsAnyPassed(wildcard, matches);
+            Assert.IsFalse(isAnyPassed);
         }
         [Test]
         public void ShouldNotMatchExample3Wiki()
@@ -169,8 +169,8 @@ namespace ConfigToolGUI.Tools
             var matches = new List<string>() { "13", "134" };
             var wildcard = new Wildcard("3132*");
 
-            bool isAllPassed = IsNonePassed(wildcard, matches);
-            Assert.IsFalse(isAllPassed);
+            bool isAnyPassed = IsAnyPassed(wildcard, matches);
+            Assert.IsFalse(isAnyPassed);
         }
         [Test]
         public void ShouldNotMatchExample2Wiki()
@@ -178,8 +178,8 @@ namespace ConfigToolGUI.Tools
             var matches = new List<string>() { "233", "1234" };
             var wildcard = new Wildcard("31??33");
 
-            bool isAllPassed = IsNonePassed(wildcard, matches);
-            Assert.IsFalse(isAllPassed);
+            bool isAnyPassed = IsAnyPassed(wildcard, matches);
+            Assert.IsFalse(isAnyPassed);
         }
 
         [Test]
@@ -189,8 +189,8 @@ namespace ConfigToolGUI.Tools
             var matches = new List<string>() { "12", "1234" };
             var wildcard = new Wildcard("313233");
 
-            bool isAllPassed = IsNonePassed(wildcard, matches);
-            Assert.IsFalse(isAllPassed);
+            bool isAnyPassed = IsAnyPassed(wildcard, matches);
+            Assert.IsFalse(isAnyPassed);
         }
         [Test]
         public void ShouldNotMatchExample6Wiki()
@@ -201,8 +201,8 @@ namespace ConfigToolGUI.Tools
                               };
             var wildcard = new Wildcard("31??32*33");
 
-            bool isAllPassed = IsNonePassed(wildcard, matches);
-            Assert.IsFalse(isAllPassed);
+            bool isAnyPassed = IsAnyPassed(wildcard, matches);
+            Assert.IsFalse(isAnyPassed);
         }
     }
 }

@@ -431,10 +431,7 @@ namespace ConfigToolGUI
                 if (!_selectedArea.isPredefined)
                 {
                     if (nad.Proceed)
-                    {
-                        _markerAreaRelation.Remove(area);
                         _selectedArea.areas[_selectedArea.areas.IndexOf(area)] = aDe;
-                    }
                 }
                 else
                 {

@@ -67,11 +67,8 @@ namespace WelvoVia.Centaur.DeviceObserver
 
         private void RemoveCommandCIDs(ref Dictionary<ConfigID, string> configs)
         {
-            IDictionary<ConfigID, string> commandCIDs = VelmefenConfig.CommandCIDs.ToDictionary(u => u, u => "");
-
-            // Only the keys of commandCIDs are compared, so a command CID is dropped whatever value it
-            // carries.
-            var diff = configs.Where(u => !commandCIDs.ContainsKey(u.Key));
+            // Only the keys are compared, so a command CID is dropped whatever value it carries.
+            var diff = configs.Where(u => !VelmefenConfig.CommandCIDs.Contains(u.Key));
 
             // Rebuilding into a new dictionary is why configs is passed by ref: the caller's
             // variable is replaced, not the original instance changed.

@@ -184,10 +184,6 @@ namespace WelvoVia.Centaur.SerialDeviceCommunication
                 // visible to callers.
                 throw new DeviceNotOnlineException("Device " + deviceID + " is not connected to serial port any more or problems with serial port.", deviceID, ex);
             }
-            catch (Exception)
-            {
-                throw;
-            }
         }
 
         public List<uint> GetConnectedDeviceIDs(TransportMedium medium)

@@ -37,6 +37,9 @@ namespace WelvoVia.Tests.Centaur
             Assert.AreEqual(30f, ((GPSPositionExt)positions[0].DevicePosition).Speed, 1e-3);
             Assert.AreEqual(20f, ((GPSPositionExt)positions[1].DevicePosition).Speed, 1e-3);
             Assert.AreEqual(7u, positions[0].DeviceID);
+            // stored in UTC, so read back as UTC
+            Assert.AreEqual(DateTimeKind.Utc, ((GPSPositionExt)positions[0].DevicePosition).GPSTime.Kind);
+            Assert.AreEqual(DateTimeKind.Utc, positions[0].ReceiveTime.Kind);
         }
 
         [Test, Timeout(20000)]
@@ -89,6 +92,7 @@ namespace WelvoVia.Tests.Centaur
             var row = (MaintenanceDataSet)rows[0];
             Assert.AreEqual(StatusID.BatteryVoltage, row.StatusType);
             Assert.AreEqual(3.9, Convert.ToDouble(row.StatusValue), 1e-9);
+            Assert.AreEqual(DateTimeKind.Utc, row.TimeStamp.Kind);
             db.Stop();
         }
     }

@@ -1084,7 +1084,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     {
                         if (rw == ReadWriteOpt.GetFromSQLite)
                         {
-                            gpsInfo.GPSTime = sqlreader.GetDateTime(idx);
+                            gpsInfo.GPSTime = DateTime.SpecifyKind(sqlreader.GetDateTime(idx), DateTimeKind.Utc);
                         }
                         else
                         {
@@ -1213,7 +1213,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     {
                         if (rw == ReadWriteOpt.GetFromSQLite)
                         {
-                            userInfo.EventTimestamp = sqlreader.GetDateTime(idx); 
+                            userInfo.EventTimestamp = DateTime.SpecifyKind(sqlreader.GetDateTime(idx), DateTimeKind.Utc); 
                         }
                         else
                         {
@@ -1341,7 +1341,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     {
                         if (rw == ReadWriteOpt.GetFromSQLite)
                         {
-                            info.ReceiveTime = sqlreader.GetDateTime(idx);
+                            info.ReceiveTime = DateTime.SpecifyKind(sqlreader.GetDateTime(idx), DateTimeKind.Utc);
                         }
                         else
                         {

@@ -57,6 +57,23 @@ namespace WelvoVia.Tests.Centaur
             var getRemoved = new DBRequestDevice(DeviceAction.Get) { RequestedDeviceIDs = new List<uint> { id } };
             Assert.Throws<InvalidRequestException>(() => getRemoved.ProcessThisRequest(new DeviceAdminProxy(reloaded)));
             Assert.AreEqual(EventType.DeviceReqError, getRemoved.ResponseEvent);
+
+            // a modify naming several devices changes each of them
+            var ids = new List<uint>();
+            foreach (string identifier in new[] { "111111", "222222" })
+            {
+                var addOne = new DBRequestDevice(DeviceAction.Add) { UpdatedDeviceData = new CommunicationDevice { Label = identifier, MsgIdentifier = identifier } };
+                addOne.ProcessThisRequest(new DeviceAdminProxy(reloaded));
+                ids.Add(addOne.Response[0].DeviceID);
+            }
+            var group = new DBRequestDevice(DeviceAction.Modify)
+            {
+                RequestedDeviceIDs = new List<uint>(ids),
+                UpdatedDeviceData = new CommunicationDevice { DeviceID = ids[0], GroupID = "Fleet" },
+            };
+            group.ProcessThisRequest(new DeviceAdminProxy(reloaded));
+            CollectionAssert.AreEqual(ids, group.Response.ConvertAll(d => d.DeviceID));
+            Assert.AreEqual("Fleet", reloaded.GetDevice(ids[1]).GroupID);
             reloaded.Stop();
         }
     }

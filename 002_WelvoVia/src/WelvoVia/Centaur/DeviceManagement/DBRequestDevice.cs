@@ -213,9 +213,10 @@ namespace WelvoVia.Centaur.DeviceManagement
                     CommunicationDevice dev = null;
                     foreach (var devID in devIDs)
                     {
-                        // Add and Modify ignore devID and act on UpdatedDeviceData each pass, so
-                        // with RequestAll or several IDs the same device is added or modified once
-                        // per entry and appears that many times in the response.
+                        // Add ignores devID and acts on UpdatedDeviceData each pass, so with
+                        // RequestAll or several IDs the same device is added once per entry and
+                        // appears that many times in the response. Modify applies UpdatedDeviceData
+                        // to each requested device.
                         switch (this.Action)
                         {
                             case DeviceAction.Get:
@@ -238,8 +239,10 @@ namespace WelvoVia.Centaur.DeviceManagement
                                 // DataModified is overwritten on every pass, so after the loop it
                                 // reflects only the last Modify or Remove call, not whether any
                                 // call changed data.
-                                this.DataModified = deviceAdmin.ModifyDevice(this.UpdatedDeviceData);
-                                dev = deviceAdmin.GetDevice(this.UpdatedDeviceData.DeviceID);
+                                var modification = (CommunicationDevice)this.UpdatedDeviceData.Clone();
+                                modification.DeviceID = devID;
+                                this.DataModified = deviceAdmin.ModifyDevice(modification);
+                                dev = deviceAdmin.GetDevice(devID);
                                 devices.Add(dev);
                                 break;
 

@@ -97,6 +97,11 @@ namespace WelvoVia.Tests.Protocols
             Assert.AreEqual(TelicMsgContentType.EventData, ackBack.Header.MsgCodeContent);
             Assert.AreEqual(TelicMsgMotivation.AckResponse, ackBack.Header.MsgCodeMotivation);
             Assert.IsNull(ackBack.Payload);
+
+            // 27 characters: as short as a complete init sequence may be
+            byte[] shortInit = Encoding.ASCII.GetBytes("PPPP35123456789012|262|1|1\0");
+            seq = (InitSequence)Process(protocol, shortInit, TransportMedium.TCP).Single().ParsedMessage;
+            Assert.AreEqual("35123456789012", seq.DeviceIdentifier);
         }
 
         [Test, Timeout(10000)]
@@ -190,6 +195,15 @@ namespace WelvoVia.Tests.Protocols
             CollectionAssert.AreEqual(evt.DigitalInputStatus, got.DigitalInputStatus);
             CollectionAssert.AreEqual(evt.AnalogInputs, got.AnalogInputs);
             Assert.AreEqual(evt.MotionStaticTime, got.MotionStaticTime);
+
+            // without analog inputs the later fields keep their places
+            evt.AnalogInputs = null;
+            evt.AnalogOutput = 7;
+            made = TelicMessaging.MakeMessage(msg);
+            got = (EventMessage)((VelmefenMessage)Process(new VelmefenProtocol(), made.MessageBytes, TransportMedium.TCP).Single().ParsedMessage).Payload;
+            Assert.AreEqual(7, got.AnalogOutput);
+            Assert.AreEqual(evt.MotionStaticTime, got.MotionStaticTime);
+            Assert.AreEqual(evt.GPSData.Accuracy, got.GPSData.Accuracy);
         }
 
         [Test, Timeout(10000)]

@@ -851,9 +851,9 @@ namespace TrackingDevices.Velmefen
             //Analog Sensors
             if (eventMsg.AnalogInputs != null)
             {
-                // Always three analog fields with their commas when the array is set, missing
-                // entries left empty. When the array is null no comma is written for them at all,
-                // which shifts all following fields.
+                // Always three analog fields with their commas, missing entries left empty; when
+                // the array is null the three fields are written empty, so the following fields
+                // keep their positions.
                 for (int i = 0; i <= 2; i++)
                 {
                     if (eventMsg.AnalogInputs.Length - 1 >= i)
@@ -862,6 +862,10 @@ namespace TrackingDevices.Velmefen
                     }
                     sb.Append(",");
                 }
+            }
+            else
+            {
+                sb.Append(",,,");
             }
 
             //Analog Output
@@ -1237,7 +1241,7 @@ namespace TrackingDevices.Velmefen
         /// <param name="initSequence">Specialized object containing the parsed data.</param>
         /// <returns>Number of parsed bytes.</returns>
         /// <exception cref="ArgumentNullException">Thrown when <paramref name="msg"/> is null.</exception>
-        /// <exception cref="IncompleteMessageException">Thrown when message is shorter than 28 bytes, too short for an init sequence.</exception>
+        /// <exception cref="IncompleteMessageException">Thrown when message is shorter than 26 bytes, too short for an init sequence (see <see cref="IsInitSequence"/>).</exception>
         /// <exception cref="NotTelicMessageException">Thrown if init sequence is invalid.</exception>
         public static int ParseMessage(string msg, out InitSequence initSequence)
         {
@@ -1245,9 +1249,9 @@ namespace TrackingDevices.Velmefen
             {
                 throw new ArgumentNullException("msg");
             }
-            else if (msg.Length < 28)
+            else if (msg.Length < 26)
             {
-                throw new IncompleteMessageException("Initsequence is too short (<28).", msg, null);
+                throw new IncompleteMessageException("Initsequence is too short (<26).", msg, null);
             }
 
             InitSequence parsed = new InitSequence();

@@ -7,6 +7,7 @@ using System.Text;
 using AT_ModemDriver;
 using ComH.Interface;
 using NUnit.Framework;
+using WelvoVia.Centaur.ComHandler;
 
 namespace WelvoVia.Tests.ComH
 {
@@ -68,6 +69,16 @@ namespace WelvoVia.Tests.ComH
             var again = new TcpListener(IPAddress.Any, port);
             again.Start();
             again.Stop();
+        }
+
+        [Test]
+        public void ModemErrorsReportedByComHRaiseTheModemErrorEvent()
+        {
+            var exchange = new ComHDLLV2MsgXChange(new BasicComHSettingsBase());
+            ModemError reported = ModemError.NOERROR;
+            exchange.ModemErrorDetected += (s, e) => reported = e.ModemError;
+            ((ICallbacks)exchange).ComHErrors(new ATModemDriverError { ATModemError = ModemError.NOSIM });
+            Assert.AreEqual(ModemError.NOSIM, reported);
         }
 
         [Test, Timeout(90000)]

@@ -271,6 +271,10 @@ namespace WelvoVia.Centaur.ComHandler
         TCPListenerError listenerErr = (TCPListenerError)error;
         return;
       }
+      if (error is ATModemDriverError)
+      {
+        OnModemErrorDetected(new ModemDriverErrorEventArgs(((ATModemDriverError)error).ATModemError));
+      }
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,6 +14,7 @@ using WelvoVia.Centaur.DeviceConfig;
 using WelvoVia.Centaur.DeviceManagement;
 using WelvoVia.Centaur.Devices;
 using WelvoVia.Centaur.ModuleRequests;
+using WelvoVia.TCPServer;
 
 namespace WelvoVia.Tests.Server
 {
@@ -28,14 +30,52 @@ namespace WelvoVia.Tests.Server
         public void RequestBeforeLoginIsRefusedAndAfterLoginAnswered()
         {
             using (ServerHarness harness = new ServerHarness())
-            using (UIClient client = Connect(harness.Start()))
             {
-                Assert.AreEqual("StatusReportError", client.Send(new StatusRequest()).Key);
-                Assert.AreEqual("AuthenticationError", client.Send(Login("wrong")).Key);
-                Assert.AreEqual("AuthenticationSuccess", client.Send(Login("7777")).Key);
-                Assert.AreEqual("StatusReportResponse", client.Send(new StatusRequest()).Key);
-                Assert.AreEqual("RequestError", client.Send("NoSuchRequest {}").Key);
+                CentaurServer server = harness.Start();
+                var connected = new BlockingCollection<uint>();
+                var disconnected = new BlockingCollection<uint>();
+                server.UIServer.ClientConnected += (s, e) => connected.Add(e.ClientID);
+                server.UIServer.ClientDisconnected += (s, e) => disconnected.Add(e.ClientID);
+                using (UIClient client = Connect(server))
+                {
+                    Assert.AreEqual("StatusReportError", client.Send(new StatusRequest()).Key);
+                    Assert.AreEqual("AuthenticationError", client.Send(Login("wrong")).Key);
+                    Assert.AreEqual("AuthenticationSuccess", client.Send(Login("7777")).Key);
+                    Assert.AreEqual("StatusReportResponse", client.Send(new StatusRequest()).Key);
+                    Assert.AreEqual("RequestError", client.Send("NoSuchRequest {}").Key);
+                }
+
+                // the connect and the disconnect name the same client
+                uint connectedID, disconnectedID;
+                Assert.IsTrue(connected.TryTake(out connectedID, 5000));
+                Assert.IsTrue(disconnected.TryTake(out disconnectedID, 10000));
+                Assert.AreEqual(connectedID, disconnectedID);
             }
+        }
+
+        private class HandlerlessServer : UIClientTCPServer
+        {
+            public HandlerlessServer(ClientTCPServerSettings settings) : base(settings) { }
+
+            protected override TCPClientHandlerBase CreateTCPClientHandler(TcpClient handler, uint clientNbr)
+            {
+                throw new InvalidOperationException("no handler");
+            }
+        }
+
+        [Test]
+        [Timeout(30000)]
+        public void AClientThatCannotBeServedLeavesTheProcessRunning()
+        {
+            int port = StandIn.FreePort();
+            var server = new HandlerlessServer(new ClientTCPServerSettings { Port = port, WorkerThreads = 1, ClientTimeoutSeconds = 5 });
+            server.Start();
+            using (TcpClient tcp = new TcpClient())
+            {
+                tcp.Connect(System.Net.IPAddress.Loopback, port);
+                System.Threading.Thread.Sleep(500);
+            }
+            server.Stop();
         }
 
         [Test]

@@ -201,10 +201,9 @@ namespace WelvoVia.TCPServer
 
                             uniqueClientID++;
 
-                            // The counter is incremented before the event, so the ID raised is one
-                            // higher than the ID given to the handler. For example, the first
-                            // client gets handler ID 0 and event ID 1.
-                            OnClientConnected(new ClientConnectedEventArgs(uniqueClientID));
+                            // The event carries the handler's own ID, the one its disconnect
+                            // reports.
+                            OnClientConnected(new ClientConnectedEventArgs(tcpClientHandler.ClientID));
                         }
                     }
 
@@ -218,8 +217,9 @@ namespace WelvoVia.TCPServer
             }
             catch (Exception e)
             {
-                System.Diagnostics.Trace.Assert(false, "Caught exception in listener '" + ThreadName + "': " + e.ToString());
-                throw;
+                // Reported, not rethrown: this thread has no outer handler, so an exception (or a
+                // failed assertion) here would end the whole process.
+                System.Diagnostics.Trace.TraceError("Caught exception in listener '" + ThreadName + "': " + e.ToString());
             }
             finally
             {

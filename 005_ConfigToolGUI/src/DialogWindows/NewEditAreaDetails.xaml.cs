@@ -38,12 +38,16 @@ namespace ConfigToolGUI.DialogWindows
         /// </summary>
         private void button2_Click(object sender, RoutedEventArgs e)
         {
+            // Half-side lengths must be whole numbers; other text leaves the dialog open and the
+            // description unchanged.
+            int aHalf, bHalf;
+            if (!int.TryParse(textBoxAHalf.Text, out aHalf) || !int.TryParse(textBoxBHalf.Text, out bHalf))
+                return;
             Proceed = true;
             _areaDetails.CenterLatitude = textBoxLatitude.Text;
             _areaDetails.CenterLongitude = textBoxLongitude.Text;
-            // Half-side lengths must be whole numbers; other text makes Convert.ToInt32 throw.
-            _areaDetails.AHalfSideLength = Convert.ToInt32(textBoxAHalf.Text);
-            _areaDetails.BHalfSideLength = Convert.ToInt32(textBoxBHalf.Text);
+            _areaDetails.AHalfSideLength = aHalf;
+            _areaDetails.BHalfSideLength = bHalf;
             _areaDetails.UsersName = textBoxName.Text;
             Close();
         }

@@ -579,7 +579,8 @@ namespace WelvoVia.Centaur.PositionDatabase
             //connect to db
             try
             {
-                sqlConnection.ConnectionString = "Data Source=" + pathName;
+                // Times are stored as UTC text (FormatDate), so the reader returns them as UTC.
+                sqlConnection.ConnectionString = "Data Source=" + pathName + ";DateTimeKind=Utc";
                 sqlConnection.Open();
             }
             catch (SQLiteException e)

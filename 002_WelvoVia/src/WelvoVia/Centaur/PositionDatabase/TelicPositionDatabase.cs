@@ -652,7 +652,8 @@ namespace WelvoVia.Centaur.PositionDatabase
             try
             {
                 //try to open connection
-                this.sqlConnection.ConnectionString = "Data Source=" + this.pathName;                
+                // Times are stored as UTC text (FormatDate), so the reader returns them as UTC.
+                this.sqlConnection.ConnectionString = "Data Source=" + this.pathName + ";DateTimeKind=Utc";                
                 // Opening must come before CreateTable, because the table is created through this
                 // same connection.
                 this.sqlConnection.Open();
@@ -1084,7 +1085,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     {
                         if (rw == ReadWriteOpt.GetFromSQLite)
                         {
-                            gpsInfo.GPSTime = DateTime.SpecifyKind(sqlreader.GetDateTime(idx), DateTimeKind.Utc);
+                            gpsInfo.GPSTime = sqlreader.GetDateTime(idx);
                         }
                         else
                         {
@@ -1213,7 +1214,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     {
                         if (rw == ReadWriteOpt.GetFromSQLite)
                         {
-                            userInfo.EventTimestamp = DateTime.SpecifyKind(sqlreader.GetDateTime(idx), DateTimeKind.Utc); 
+                            userInfo.EventTimestamp = sqlreader.GetDateTime(idx); 
                         }
                         else
                         {
@@ -1341,7 +1342,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     {
                         if (rw == ReadWriteOpt.GetFromSQLite)
                         {
-                            info.ReceiveTime = DateTime.SpecifyKind(sqlreader.GetDateTime(idx), DateTimeKind.Utc);
+                            info.ReceiveTime = sqlreader.GetDateTime(idx);
                         }
                         else
                         {

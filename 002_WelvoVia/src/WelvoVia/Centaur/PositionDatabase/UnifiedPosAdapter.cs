@@ -291,7 +291,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     if (rw == ReadWriteOpt.ReadUnifiedPos)
                         readObject = FormatDate(eventInfo.EventTimestamp);
                     else
-                        eventInfo.EventTimestamp = DateTime.SpecifyKind(sqlreader.GetDateTime(columnID), DateTimeKind.Utc);
+                        eventInfo.EventTimestamp = sqlreader.GetDateTime(columnID);
                     break;
                 
                 case ColumnID.FixType:
@@ -305,7 +305,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     if (rw == ReadWriteOpt.ReadUnifiedPos)
                         readObject = FormatDate(posext.GPSTime);
                     else
-                        posext.GPSTime = DateTime.SpecifyKind(sqlreader.GetDateTime(columnID), DateTimeKind.Utc);
+                        posext.GPSTime = sqlreader.GetDateTime(columnID);
                     break;
 
                 case ColumnID.HDOP:
@@ -403,7 +403,7 @@ namespace WelvoVia.Centaur.PositionDatabase
                     if (rw == ReadWriteOpt.ReadUnifiedPos)
                         readObject = FormatDate(info.ReceiveTime);
                     else
-                        info.ReceiveTime = DateTime.SpecifyKind(sqlreader.GetDateTime(columnID), DateTimeKind.Utc);
+                        info.ReceiveTime = sqlreader.GetDateTime(columnID);
                     break;
 
                 case ColumnID.SatsInView:

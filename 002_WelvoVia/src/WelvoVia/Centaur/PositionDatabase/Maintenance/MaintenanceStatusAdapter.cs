@@ -157,7 +157,7 @@ namespace WelvoVia.Centaur.PositionDatabase.Maintenance
             // Each column is read by its ColumnID value as the ordinal, so the table column order
             // must match the enum order.
             set.DeviceID = (uint)sqlreader.GetDecimal((int)ColumnID.DeviceID);
-            set.ReceiveTime = DateTime.SpecifyKind(sqlreader.GetDateTime((int)ColumnID.ReceiveTime), DateTimeKind.Utc);
+            set.ReceiveTime = sqlreader.GetDateTime((int)ColumnID.ReceiveTime);
             StatusID statusType = StatusID.Invalid;
 
             // A status type text that does not parse to a StatusID becomes Invalid, so no read
@@ -174,7 +174,7 @@ namespace WelvoVia.Centaur.PositionDatabase.Maintenance
             // The status value is read without a type conversion and keeps whatever type the
             // SQLite reader returns.
             set.StatusValue = sqlreader.GetValue((int)ColumnID.StatusValue);
-            set.TimeStamp = DateTime.SpecifyKind(sqlreader.GetDateTime((int)ColumnID.Timestamp), DateTimeKind.Utc);
+            set.TimeStamp = sqlreader.GetDateTime((int)ColumnID.Timestamp);
 
             readData = set;
         }
